@@ -1,0 +1,14 @@
+namespace TorvaRa.Networking.Leaderboard
+{
+	/// <summary>
+	/// Operation selected by a leaderboard request.
+	/// </summary>
+	public enum LeaderboardRequestType
+	{
+		Join,
+		JoinCheck,
+		GetRows,
+		GetActive,
+		SubmitScore
+	}
+}

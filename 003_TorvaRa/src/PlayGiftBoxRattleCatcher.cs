@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PlayGiftBoxRattleCatcher : MonoBehaviour
+{
+	public void PlayGiftBoxRattle()
+	{
+	}	
+}
