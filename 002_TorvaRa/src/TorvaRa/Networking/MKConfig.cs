@@ -76,12 +76,12 @@ namespace TorvaRa.Networking
 				if (result.json != config.CachedVersion.ToString())
 				{
 					config.TryCacheToPrefs(result.json);
+					RefreshConfigData();
 				}
 
 			}
 
-			// Config is read here but nothing in this callback rebuilds it from a newly cached
-			// response; -1 is the fallback when the key is missing or unparsable.
+			// -1 is the fallback when the key is missing or unparsable.
 			MKNetTime.SetTrustworthyWindow(Config.TryGetValue("trustworthyWindowMs", -1));
 
 			if (onConfigRequestComplete != null)

@@ -44,7 +44,7 @@ namespace TorvaRa.Networking
             // field picks the operation.
             string controller = "leaderboard";
             MKRequestLeaderboard request = new MKRequestLeaderboard();
-            request.action = LeaderboardRequestType.ALL_LEADERBOARDS;
+            request.action = LeaderboardRequestType.GetActive;
             MKNet.SendPostRequest(
                 controller,
                 null,
@@ -114,7 +114,7 @@ namespace TorvaRa.Networking
         {
             string controller = "leaderboard";
             MKRequestLeaderboard request = new MKRequestLeaderboard();
-            request.action = LeaderboardRequestType.JOIN_LEADERBOARD;
+            request.action = LeaderboardRequestType.Join;
             request.leaderboardId = leaderboardId;
 
             MKNet.SendPostRequest(
@@ -146,7 +146,7 @@ namespace TorvaRa.Networking
         {
             string controller = "leaderboard";
             MKRequestLeaderboard request = new MKRequestLeaderboard();
-            request.action = LeaderboardRequestType.GET_LEADERBOARD;
+            request.action = LeaderboardRequestType.GetRows;
             request.leaderboardId = leaderboardId;
 
             MKNet.SendPostRequest(
@@ -197,7 +197,7 @@ namespace TorvaRa.Networking
         {
             string controller = "leaderboard";
             MKRequestLeaderboard request = new MKRequestLeaderboard();
-            request.action = LeaderboardRequestType.CHECK_LEADERBOARD;
+            request.action = LeaderboardRequestType.JoinCheck;
             request.leaderboardId = leaderboardId;
 
             MKNet.SendPostRequest(
@@ -231,7 +231,7 @@ namespace TorvaRa.Networking
             // associatedEventId defaults to -1 and is sent as given.
             MKRequestLeaderboard request = new MKRequestLeaderboard
             {
-                action = LeaderboardRequestType.SET_SCORE,
+                action = LeaderboardRequestType.SubmitScore,
                 leaderboardId = leaderboardId,
                 score = score,
                 associatedEventId = associatedEventId
@@ -421,7 +421,7 @@ namespace TorvaRa.Networking
                         {
                             rows.Sort(delegate (MKLeaderboardRow a, MKLeaderboardRow b)
                             {
-                                return a.score.CompareTo(b.score);
+                                return b.score.CompareTo(a.score);
                             });
                         }
                     }
@@ -468,7 +468,7 @@ namespace TorvaRa.Networking
                         {
                             rows.Sort(delegate (MKTeamLeaderboardRow a, MKTeamLeaderboardRow b)
                             {
-                                return a.score.CompareTo(b.score);
+                                return b.score.CompareTo(a.score);
                             });
                         }
                     }

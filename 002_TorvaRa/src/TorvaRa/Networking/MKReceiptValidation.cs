@@ -46,9 +46,9 @@ namespace TorvaRa.Networking
                 MKIAPValidationRepsonse responseObj = JsonConvert.DeserializeObject<MKIAPValidationRepsonse>(response.json);
                 MKNetLog.Info("Verification result: " + (responseObj != null ? responseObj.result.ToString() : "null"), MKNetLogSettings.Instance.IAPVerification);
 
-                // Verified unless the response is null, ServerError or InvalidReceipt. Any other
-                // result value, including one added later, counts as verified.
-                callback(responseObj != null && responseObj.result != VerificationResult.ServerError && responseObj.result != VerificationResult.InvalidReceipt, responseObj != null && responseObj.sendToAppsFlyer);
+                // Verified unless the response is null or one of the failures. Any other result
+                // value, including one added later, counts as verified.
+                callback(responseObj != null && responseObj.result != VerificationResult.Unknown && responseObj.result != VerificationResult.Failure && responseObj.result != VerificationResult.FailureSandbox && responseObj.result != VerificationResult.IncorrectProject, responseObj != null && responseObj.sendToAppsFlyer);
             });
         }
     }

@@ -311,24 +311,24 @@ namespace TorvaRa.Networking
         /// </summary>
         public static void SetTeamValue( string category, string key, int value)
         {
-            SetTeamValue(category, key, value.ToString(), ValueTypes.INT);
+            SetTeamValue(category, key, value.ToString(), ValueTypes.Int);
         }
 
         public static void SetTeamValue( string category, string key, float value)
         {
-            SetTeamValue(category, key, value.ToString(), ValueTypes.FLOAT);
+            SetTeamValue(category, key, value.ToString(), ValueTypes.Float);
         }
 
         public static void SetTeamValue( string category, string key, string value)
         {
-            SetTeamValue(category, key, value.ToString(), ValueTypes.STRING);
+            SetTeamValue(category, key, value.ToString(), ValueTypes.String);
         }
 
         /// <summary>
         /// Wraps a single value in a one-item batch so every write goes through SetTeamValues'
         /// key-length check.
         /// </summary>
-        public static void SetTeamValue( string category, string key, string value, ValueTypes type = ValueTypes.STRING)
+        public static void SetTeamValue( string category, string key, string value, ValueTypes type = ValueTypes.String)
         {
             List<MKRequestSetTeamValues.Value> valueList = new List<MKRequestSetTeamValues.Value>();
             valueList.Add(new MKRequestSetTeamValues.Value
@@ -574,7 +574,7 @@ namespace TorvaRa.Networking
                 else
                 {
                     string valueSuffix = string.Format("_{0}_{1}", category, key);
-                    foreach (string k in UserTeam.teamData.integers.Keys)
+                    foreach (string k in UserTeam.teamData.strings.Keys)
                     {
                         if (k.EndsWith(valueSuffix))
                         {

@@ -70,11 +70,13 @@ namespace TorvaRa.Networking.Analytics
 				{ "type", "custom" }
 			};
 			
+#if UNITY_ANDROID
 			MKLocale.LocaleData locale = MKLocale.GetLocale();
 			if(locale != null)
 			{
 				eventDetails.Add("country", locale.CountryCode);
 			}
+#endif
 
 			var detailsString = JsonConvert.SerializeObject(eventDetails);
 			var md5Hash = CalculateMD5Hash(detailsString);
@@ -90,7 +92,7 @@ namespace TorvaRa.Networking.Analytics
 				{
 					if (onComplete != null)
 					{
-						onComplete(MKAnalyticsResponseCode.Error_Failedtosend);
+						onComplete(MKAnalyticsResponseCode.Failed);
 					}
 				}
 				else

@@ -963,13 +963,6 @@ namespace TorvaRa.Networking.UserData
 			Loading,
 			ResolvingConflict
 		}
-
-		public enum ValueTypes
-		{
-			Int,
-			Float,
-			String,
-		}
 	}
 
 	public static class DateTimeExtension
@@ -1050,19 +1043,19 @@ namespace TorvaRa.Networking.UserData
 			// Bools go through the Int path, matching SetBool's 1/0 storage.
 			if ((type == typeof(bool)) || (type == typeof(int)))
 			{
-				RecoverPreferenceKey(key, MKUserData.ValueTypes.Int);
+				RecoverPreferenceKey(key, ValueTypes.Int);
 			}
 			else if (type == typeof(float))
 			{
-				RecoverPreferenceKey(key, MKUserData.ValueTypes.Float);
+				RecoverPreferenceKey(key, ValueTypes.Float);
 			}
 			else
 			{
-				RecoverPreferenceKey(key, MKUserData.ValueTypes.String);
+				RecoverPreferenceKey(key, ValueTypes.String);
 			}
 		}
 
-		public static void RecoverPreferenceKey(string key, MKUserData.ValueTypes type)
+		public static void RecoverPreferenceKey(string key, ValueTypes type)
 		{
 			// Keys absent from PlayerPrefs are skipped, so nothing is tracked or queued for them.
 			if (!PlayerPrefs.HasKey(key))
@@ -1073,9 +1066,9 @@ namespace TorvaRa.Networking.UserData
 			switch (type)
 			{
 				// This goes through SetX, so the key becomes tracked and queued for the server.
-				case MKUserData.ValueTypes.Int: MKUserData.SetInt(key, PlayerPrefs.GetInt(key)); break;
-				case MKUserData.ValueTypes.Float: MKUserData.SetFloat(key, PlayerPrefs.GetFloat(key)); break;
-				case MKUserData.ValueTypes.String: MKUserData.SetString(key, PlayerPrefs.GetString(key)); break;
+				case ValueTypes.Int: MKUserData.SetInt(key, PlayerPrefs.GetInt(key)); break;
+				case ValueTypes.Float: MKUserData.SetFloat(key, PlayerPrefs.GetFloat(key)); break;
+				case ValueTypes.String: MKUserData.SetString(key, PlayerPrefs.GetString(key)); break;
 			}
 		}
 	}

@@ -27,7 +27,7 @@ namespace TorvaRa.Networking.UserFiles
         {
             // One or more word characters or hyphens. Names therefore carry no path separators or
             // dots, and they also become part of cache file names.
-            nameRegex = new Regex(@"^[\w\-\_]+$");
+            nameRegex = new Regex(@"^[\w\-_]+$");
             Cache = new MKUserFileCache();
         }
 
@@ -328,7 +328,7 @@ namespace TorvaRa.Networking.UserFiles
             SuccessFailDelegate callback)
         {
             MKRequestUserFilesUpload req = new MKRequestUserFilesUpload(name, base64, mode,
-                isPrivate ? FileAccessMode.@private : FileAccessMode.@public);
+                isPrivate ? FileAccessMode.Private : FileAccessMode.Public);
             return MKNet.SendPostRequest("userfiles", null, req, result =>
             {
                 if (result.IsError)

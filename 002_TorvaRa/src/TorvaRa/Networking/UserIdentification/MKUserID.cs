@@ -80,7 +80,7 @@ namespace TorvaRa.Networking.UserIdentification
 
                 var requestBody = new MKRequestUser()
                 {
-                    action = UserDataSyncServiceAction.GetOrTransfer,
+                    action = UserDataSyncServiceAction.GetUserById,
                     identifier = new MKIdentifier()
                     {
                         type = UserDataSyncServiceIdType.User,
@@ -112,7 +112,7 @@ namespace TorvaRa.Networking.UserIdentification
 
                 var requestBody = new MKRequestUser()
                 {
-                    action = UserDataSyncServiceAction.GetOrTransfer,
+                    action = UserDataSyncServiceAction.GetUserById,
                     identifier = new MKIdentifier()
                     {
                         type = UserDataSyncServiceIdType.Device,
@@ -141,14 +141,14 @@ namespace TorvaRa.Networking.UserIdentification
                 if (MKNet.RestrictedTracking)
                 {
                     // No ID tracks, only create new
-                    var requestBody = new MKRequestUser {action = UserDataSyncServiceAction.Create};
+                    var requestBody = new MKRequestUser {action = UserDataSyncServiceAction.NewUnidentifiedUser};
                     SendRequest(requestBody, NewUserCallback);
                 }
                 else
                 {
                     var requestBody = new MKRequestUser()
                     {
-                        action = UserDataSyncServiceAction.CreateWithIdentifier,
+                        action = UserDataSyncServiceAction.NewIdentifiedUser,
                         identifier = DeviceIdentifier
                     };
 
@@ -228,7 +228,7 @@ namespace TorvaRa.Networking.UserIdentification
             
             var requestBody = new MKRequestUser()
             {
-                action = UserDataSyncServiceAction.GetOrTransfer,
+                action = UserDataSyncServiceAction.GetUserById,
                 identifier = new MKIdentifier()
                 {
                     type = platform,
@@ -256,7 +256,7 @@ namespace TorvaRa.Networking.UserIdentification
 
                     var assignRequest = new MKRequestUser()
                     {
-                        action = UserDataSyncServiceAction.Reassign,
+                        action = UserDataSyncServiceAction.ReassignIdentifier,
                         identifier = 
                             conflictingUser.CreateIdentifier(UserDataSyncServiceIdType.Device, SystemInfo.deviceUniqueIdentifier)
                     };
@@ -315,7 +315,7 @@ namespace TorvaRa.Networking.UserIdentification
             {
                 var requestBody = new MKRequestUser()
                 {
-                    action = UserDataSyncServiceAction.Unassign,
+                    action = UserDataSyncServiceAction.UnassignIdentifier,
                     identifier = CurrentUser.CreateIdentifier(platform, id)
                 };
 
@@ -387,7 +387,7 @@ namespace TorvaRa.Networking.UserIdentification
 
                             var assignRequest = new MKRequestUser()
                             {
-                                action = UserDataSyncServiceAction.Reassign,
+                                action = UserDataSyncServiceAction.ReassignIdentifier,
                                 identifier =
                                     conflictingUser.CreateIdentifier(UserDataSyncServiceIdType.Device, SystemInfo.deviceUniqueIdentifier)
                             };
@@ -445,7 +445,7 @@ namespace TorvaRa.Networking.UserIdentification
 
             var requestBody = new MKRequestUser()
             {
-                action = UserDataSyncServiceAction.Assign,
+                action = UserDataSyncServiceAction.AssignIdentifier,
                 identifier = user.CreateIdentifier(platform, id)
             };
 
@@ -499,7 +499,7 @@ namespace TorvaRa.Networking.UserIdentification
         {
             var requestBody = new MKRequestUser
             {
-                action = UserDataSyncServiceAction.UserUpdate,
+                action = UserDataSyncServiceAction.Sync,
                 user = CurrentUser
             };
 

@@ -1,0 +1,11 @@
+namespace TorvaRa.Networking.UserData
+{
+    /// <summary>
+    /// The side a conflict resolver keeps when local and server data differ.
+    /// </summary>
+    public enum ConflictResolutionType
+    {
+        Local,
+        Remote
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for UnityEngine.Purchasing.ProductDefinition (Unity IAP), written from the game's calls.
+namespace UnityEngine.Purchasing
+{
+    public class ProductDefinition
+    {
+        public ProductDefinition(string id, ProductType type)
+        {
+            this.id = id;
+            storeSpecificId = id;
+            this.type = type;
+        }
+
+        public string id { get; private set; }
+
+        public string storeSpecificId { get; private set; }
+
+        public ProductType type { get; private set; }
+    }
+}

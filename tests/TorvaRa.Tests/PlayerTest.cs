@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using TorvaRa.Networking;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TorvaRa.Tests
+{
+    /// <summary>
+    /// Each test starts the stand-in player loop afresh, with empty prefs.
+    /// </summary>
+    public abstract class PlayerTest : IDisposable
+    {
+        static PlayerTest()
+        {
+            Environment.SetEnvironmentVariable("TORVARA_DATA_PATH", Path.Combine(Path.GetTempPath(), "TorvaRa.Tests", Guid.NewGuid().ToString("N")));
+        }
+
+        protected PlayerTest()
+        {
+            StandInPlayer.Reset();
+            StandInPlayer.Start(typeof(MKNet).Assembly);
+        }
+
+        public void Dispose()
+        {
+            MKNet.KillAllRequests();
+            StandInPlayer.Reset();
+        }
+
+        /// <summary>
+        /// Points MKNet at another server, as the settings asset would.
+        /// </summary>
+        protected static void UseServer(string url)
+        {
+            JsonUtility.FromJsonOverwrite("{\"server\":{\"production\":\"" + url + "\",\"staging\":\"" + url + "\",\"localhost\":\"" + url + "\"}}", MKNetSettings.Instance);
+        }
+    }
+}
