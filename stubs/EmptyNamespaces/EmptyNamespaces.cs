@@ -1,0 +1,28 @@
+// Stand-in for third-party namespaces the game names only in using lines (Pixelplacement, DarkTonic.MasterAudio, Parse, TouchScript).
+namespace Pixelplacement
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace DarkTonic.MasterAudio
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace Parse
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}
+
+namespace TouchScript.Gestures.TransformGestures
+{
+    internal static class NamespacePlaceholder
+    {
+    }
+}

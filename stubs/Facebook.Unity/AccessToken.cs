@@ -1,0 +1,23 @@
+// Stand-in for Facebook.Unity.AccessToken (Facebook SDK for Unity), written from the game's calls.
+using System.Collections.Generic;
+
+namespace Facebook.Unity
+{
+    public class AccessToken
+    {
+        internal AccessToken(string tokenString, string userId, IEnumerable<string> permissions)
+        {
+            TokenString = tokenString;
+            UserId = userId;
+            Permissions = permissions;
+        }
+
+        public static AccessToken CurrentAccessToken { get; internal set; }
+
+        public string TokenString { get; private set; }
+
+        public string UserId { get; private set; }
+
+        public IEnumerable<string> Permissions { get; private set; }
+    }
+}

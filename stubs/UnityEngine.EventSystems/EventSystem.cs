@@ -1,0 +1,26 @@
+// Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI package), written from the game's calls.
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : UIBehaviour
+    {
+        public static EventSystem current { get; set; }
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            if (current == null)
+            {
+                current = this;
+            }
+        }
+
+        protected override void OnDisable()
+        {
+            if (current == this)
+            {
+                current = null;
+            }
+            base.OnDisable();
+        }
+    }
+}
