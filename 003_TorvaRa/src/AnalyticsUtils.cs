@@ -116,4 +116,12 @@ public static class AnalyticsUtils {
         return dictOfStrings;
     }
 
+    /// <summary>
+    /// The dictionary as a JSON object, for example {"Furniture":20,"Cat":5}.
+    /// </summary>
+    public static string DictionaryToJsonString(Dictionary<string, int> dict)
+    {
+        return JsonConvert.SerializeObject(dict);
+    }
+
 }

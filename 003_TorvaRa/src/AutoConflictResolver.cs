@@ -49,9 +49,9 @@ public class AutoConflictResolver : PersistentSingleton<AutoConflictResolver>
         
         // Ties go to local data, because ConflictResolver returns LocalData when level and XP are
         // both equal.
-        if (ConflictResolver(localData, remoteData) == ConflictResolutionType.LocalData)
+        if (ConflictResolver(localData, remoteData) == ConflictResolutionType.Local)
         {
-            resolveCallback.Invoke(ConflictResolutionType.LocalData);
+            resolveCallback.Invoke(ConflictResolutionType.Local);
         }
         else
         {
@@ -72,13 +72,13 @@ public class AutoConflictResolver : PersistentSingleton<AutoConflictResolver>
         if (localLevel > remoteLevel)
         {
             Debug.LogError("AutoConflictResolver (LEVEL): Local");
-            return ConflictResolutionType.LocalData;
+            return ConflictResolutionType.Local;
         }
 
         if (localLevel < remoteLevel)
         {
             Debug.LogError("AutoConflictResolver (LEVEL): Remote");
-            return ConflictResolutionType.RemoteData;
+            return ConflictResolutionType.Remote;
         }
 
         // Levels are identical, check XP
@@ -89,11 +89,11 @@ public class AutoConflictResolver : PersistentSingleton<AutoConflictResolver>
         if (localXP >= remoteXP)
         {
             Debug.LogError("AutoConflictResolver (XP): Local");
-            return ConflictResolutionType.LocalData;
+            return ConflictResolutionType.Local;
         }
 
         Debug.LogError("AutoConflictResolver (XP): Remote");
-        return ConflictResolutionType.RemoteData;
+        return ConflictResolutionType.Remote;
     }
 
     private int GetLevel(MKUserDataCollection data)
@@ -176,7 +176,7 @@ public class AutoConflictResolver : PersistentSingleton<AutoConflictResolver>
             else
             {
                 MKLog.Log("[HandleDataRecoveryConflict] Resolving Conflict with local Progress");
-                resolveCallback.Invoke(ConflictResolutionType.LocalData);
+                resolveCallback.Invoke(ConflictResolutionType.Local);
                 resolveCallback = null;
             }
             return;

@@ -82,7 +82,7 @@ public class CandyBar : MonoBehaviour
     public void ShowCandyStorePanel()
     {
         // Ignored while the house is in edit mode so the store does not open over placement.
-        if (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.HouseLayoutMode.not_in_edit)
+        if (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditModes.None)
         {
             return;
         }

@@ -163,13 +163,13 @@ public class CardRevealPanel : Panel
 
         foreach (var chest in Singleton<KittyChestsManager>.Instance.FoundChests)
         {
-            if (chest.foundState == KittyChestFoundState.NewFind)
+            if (chest.foundState == ChestFoundStates.NewFind)
             {
                 return;
             }
         }
 
-        Singleton<PanelManager>.Instance.GetPanel<InventoryPanel>().ShowWithCategory(InventoryCategories.Cards);
+        Singleton<PanelManager>.Instance.GetPanel<InventoryPanel>().ShowWithCategory(InventoryPanel.CategoryType.CatCards);
 
         StoryMomentManager.Instance.TriggerMomentOnCurrentGroup(StoryMomentManager.MomentTriggers.MI5_AssignCards, true);
     }

@@ -54,7 +54,7 @@ public class CatLevelUpCell : MonoBehaviour
             InventoryPanel panel = PanelManager.Instance.GetPanel<InventoryPanel>();
             if (panel != null)
             {
-                panel.ShowWithCategory(Category.KeepSakes);
+                panel.ShowWithCategory(InventoryPanel.CategoryType.Keepsakes);
             }
         }
         PanelManager.Instance.GetPanel<CatLevelUpPanel>().Hide();

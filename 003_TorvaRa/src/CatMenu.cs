@@ -215,7 +215,7 @@ public class CatMenu : MonoBehaviour
 		// only when a controller exists to remove it visually.
 		if (kitty.HasHat)
 		{
-			Hat hat = HatManager.Instance.GetHat(kitty.hatId);
+			ShopHatItem hat = HatManager.Instance.GetHatWithId(kitty.hatId);
 			if (hat != null)
 			{
 				HatManager.Instance.ReturnHatToInventory(hat);

@@ -172,7 +172,7 @@ public class CatReward : BaseReward
             return;
         }
 
-        NewCatPanel.NewCatSource newCatSource = IsDailyReward ? NewCatPanel.NewCatSource.DailyRewards : NewCatPanel.NewCatSource.Victory;
+        NewCatPanel.NewCatSource newCatSource = IsDailyReward ? NewCatPanel.NewCatSource.DailyReward : NewCatPanel.NewCatSource.Exploration;
         
         // Common rewards use kitty or a newly created kitty and never kittyItem.
         if (IsCommon)

@@ -68,7 +68,7 @@ public class CollectionCell : MonoBehaviour
 
 		// A multiplier appears only for non-base cats that have a matching item and are in the
 		// player's collection.
-		if (attributes.rarity != KittyItem.Rarity.Base)
+		if (attributes.rarity != KittyController.Rarity.Common)
 		{
 			KittyItem catItem = KittyManager.Instance.GetKittyItem(attributes.catId);
 			if (catItem != null)

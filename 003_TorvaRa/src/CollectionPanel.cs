@@ -559,7 +559,7 @@ public class CollectionPanel : Panel
 					}
 					else
 					{
-						GameObject kittyGo = HouseController.Instance.LoadKitty(cka, room, teleporting: false, autoDespawn: true);
+						GameObject kittyGo = HouseController.Instance.LoadKitty(cka, room, false, true);
 						if (kittyGo != null)
 						{
 							// The coroutine runs on the camera because this panel hides right
@@ -633,7 +633,7 @@ public class CollectionPanel : Panel
 									namePanel.Configure(cka);
 								}
 							}
-							GameObject kittyGo = HouseController.Instance.LoadKitty(cka, room, teleporting: false, autoDespawn: true);
+							GameObject kittyGo = HouseController.Instance.LoadKitty(cka, room, false, true);
 							if (kittyGo != null)
 							{
 								MasterCamera.Instance.StartCoroutine(SetCamNode(kittyGo));

@@ -32,12 +32,12 @@ public class ConflictResolverPanel : Panel
 
             dataDisplay.Display(true, localData, () =>
             {
-                HandleResolution(ConflictResolutionType.LocalData);
+                HandleResolution(ConflictResolutionType.Local);
             });
 
             remoteDisplay.Display(false, remoteData, () =>
             {
-                HandleResolution(ConflictResolutionType.RemoteData);
+                HandleResolution(ConflictResolutionType.Remote);
             });
 
             Show();
@@ -52,9 +52,9 @@ public class ConflictResolverPanel : Panel
 
         areYouSure.SetMessageDelegate(() =>
         {
-            if (type == ConflictResolutionType.LocalData)
+            if (type == ConflictResolutionType.Local)
             {
-                resolveCallback(ConflictResolutionType.LocalData);
+                resolveCallback(ConflictResolutionType.Local);
                 // The panel is hidden only on the local path. The remote path hands the callback
                 // to RemoteDataReplace.
                 Hide();

@@ -57,6 +57,16 @@ public class ContentCodePanel : Panel
 				{
 					MessagePanel.ShowMessage(MessagePanel.MessageType.Generic, "Code response malformed, please contact support.", "Okay");
 				}
+				else
+				{
+					foreach(PlayerReward reward in parsedJson.rewards)
+					{
+						if(reward.type == PlayerReward.Reward.Coins)
+							PlayerCurrency.Instance.AddCoins(reward.amount, PlayerCurrency.CurrencyTypes.Soft, "ContentCode", codeInput.text);
+						else if(reward.type == PlayerReward.Reward.Gems)
+							PlayerCurrency.Instance.AddGems(reward.amount, PlayerCurrency.CurrencyTypes.Soft, "ContentCode", codeInput.text);
+					}
+				}
 			}
 			else
 			{

@@ -55,13 +55,13 @@ public static class DataReset {
 			
 			switch(keyData.type)
 			{
-				case MKUserData.ValueTypes.Int:
+				case ValueTypes.Int:
 					dataResetKeyValues[keyData] = PlayerPrefs.GetInt(keyData.key);
 					break;
-				case MKUserData.ValueTypes.Float:
+				case ValueTypes.Float:
 					dataResetKeyValues[keyData] = PlayerPrefs.GetFloat(keyData.key);
 					break;
-				case MKUserData.ValueTypes.String:
+				case ValueTypes.String:
 					dataResetKeyValues[keyData] = PlayerPrefs.GetString(keyData.key);
 					break;
 			}
@@ -81,15 +81,15 @@ public static class DataReset {
 		{
 			switch(keyValue.Key.type)
 			{
-				case MKUserData.ValueTypes.Int:
+				case ValueTypes.Int:
 					// The casts match the types read in StoreCurrentValues, since both switch on
 					// the same keyData.type.
 					MKUserData.SetInt(keyValue.Key.key, (int)keyValue.Value);
 					break;
-				case MKUserData.ValueTypes.Float:
+				case ValueTypes.Float:
 					MKUserData.SetFloat(keyValue.Key.key, (float)keyValue.Value);
 					break;
-				case MKUserData.ValueTypes.String:
+				case ValueTypes.String:
 					MKUserData.SetString(keyValue.Key.key, (string)keyValue.Value);
 					break;
 				default:

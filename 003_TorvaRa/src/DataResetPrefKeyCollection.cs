@@ -14,7 +14,7 @@ public class DataResetPrefKeyCollection : ScriptableObject {
 		/// Must match the PlayerPrefs key exactly; type decides which getter and setter are used.
 		/// </summary>
 		public string key;
-		public MKUserData.ValueTypes type;
+		public ValueTypes type;
 	}
 
 	[SerializeField] private List<PrefKey> keys;

@@ -20,7 +20,7 @@ public class DialogueComponent
     /// <summary>
     /// Merges in keywords; existing keys win over new ones with the same key.
     /// </summary>
-    public void AddKeywords(Translation.KeyWordReplacement[] keywords)
+    public void AddKeywords(params Translation.KeyWordReplacement[] keywords)
     {
         if (this.keywords == null || this.keywords.Length < 1)
         {

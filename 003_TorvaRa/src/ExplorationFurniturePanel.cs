@@ -19,7 +19,7 @@ public class ExplorationFurniturePanel : Panel
 
         // With the house camera the player picks a room first. Otherwise the item goes straight to
         // placement.
-        if (MasterCamera.Instance.CurrentCamType == MasterCamera.CameraType.House)
+        if (MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan)
         {
             RoomSelectorPanel rsp = Singleton<PanelManager>.Instance.GetPanel<RoomSelectorPanel>();
             if (rsp != null)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TorvaRa;
 using UnityEngine;
 using Newtonsoft.Json;
 

@@ -253,7 +253,7 @@ public class ExploringKittyButton : KittyButton
     public void OnSelect()
     {
         // Taps are ignored while the returning-cats panel is off.
-        if (Singleton<PanelManager>.Instance.GetPanel<ReturningExplorationCatsPanel>().PanelState == PanelManager.PanelState.OFF)
+        if (((Panel)Singleton<PanelManager>.Instance.GetPanel<ReturningExplorationCatsPanel>()).PanelState == PanelManager.PanelState.OFF)
         {
             return;
         }

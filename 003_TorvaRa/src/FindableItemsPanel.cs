@@ -195,7 +195,7 @@ public class FindableItemsPanel : MonoBehaviour
             {
                 case SpecialEventManager.RewardGiverType.Exploration:
                     LocationItem location = rewardGiver.RewardGiver as LocationItem;
-                    MapManager.Instance.ZoomToLocation(MapManager.Instance.GetMapLocationFromLocationItem(location));
+                    MapManager.Instance.ZoomToLocation(MapManager.Instance.GetMapLocationFromLocationItem(location), false);
                     break;
                 case SpecialEventManager.RewardGiverType.Purchase:
                     Singleton<PanelManager>.Instance.GetPanel<EventCatPanel>().ShowWithKitty(KittyManager.Instance.Nosfurratu);

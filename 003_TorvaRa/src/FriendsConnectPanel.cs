@@ -80,7 +80,7 @@ public class FriendsConnectPanel : Panel
 
         // FriendsList is iterated without a null check, so call this only after the friend list
         // has loaded.
-        foreach (Friend friend in BetterSingleton<FacebookManager>.Instance.FriendsList)
+        foreach (FacebookManager.Friend friend in BetterSingleton<FacebookManager>.Instance.FriendsList)
         {
             var newFriend = Instantiate(friendItemPrefab, friendsContentParent);
             newFriend.GetComponent<FacebookFriendCell>().SetFriend(friend);

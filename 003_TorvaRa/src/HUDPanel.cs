@@ -163,9 +163,9 @@ public class HUDPanel : Panel
 	[Header("Kitty Adventures")] 
 	[SerializeField] private KittyButton kittyAdventuresButton;
 
-	private static TorvaRa.DebugMenu.DebugFunction cdo;
+	private static DebugMenu.DebugFunction cdo;
 
-	private static TorvaRa.DebugMenu.DebugFunction cdp;
+	private static DebugMenu.DebugFunction cdp;
 
 	private float uiUpdateDelay = 0.3f;
 

@@ -60,14 +60,14 @@ public class HideWalls : MonoBehaviour {
 
             // In Home view, trees are checked once on entry and then left. Any other view rechecks
             // them each cycle.
-            if (MasterCamera.Instance.CurrentCamType != CameraNode.CameraNodeTypes.Home)
+            if (MasterCamera.Instance.CurrentCamType != CameraNode.CameraNodeTypes.Pan)
             {
                 RunTreeCheck();
                 treeCheckOnce = false;
             }
             else
             {
-                if(MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Home && treeCheckOnce == false)
+                if(MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan && treeCheckOnce == false)
                 {
                     RunTreeCheck();
                     treeCheckOnce = true;
@@ -169,7 +169,7 @@ public class HideWalls : MonoBehaviour {
 					&& ItemPlacement.Instance.CurrentEditMode == ItemPlacement.EditModes.None)
 			{
                 // In Home view nothing is hidden, but the walls restored above stay visible.
-                if (MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Home)
+                if (MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan)
                     continue;
 
                 if (hits[i].transform.gameObject.CompareTag("BackWall") && hits[i].transform.gameObject.GetComponent<BackWall>().CurrentRoom.RoomNumber == HouseController.Instance.CurrentRoom.RoomNumber)

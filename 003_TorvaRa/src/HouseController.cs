@@ -509,7 +509,7 @@ public class HouseController : MonoBehaviour
 
 	public void FocusOnRoom(string roomId, bool instant = false)
 	{
-		if (MasterCamera.Instance.CurrentCamType != MasterCamera.CameraType.Room)
+		if (MasterCamera.Instance.CurrentCamType != CameraNode.CameraNodeTypes.Room)
 		{
 			MasterCamera.Instance.ReturnToPan(instant);
 		}

@@ -147,7 +147,7 @@ public class InventoryCatCollectionBonusCell : MonoBehaviour {
 		if(HatManager.Instance.AllOwnedHats().Count == 0) {
 			StorePanel storePanel = Singleton<PanelManager>.Instance.GetPanel<StorePanel>();
 			if (storePanel != null) {
-				storePanel.ShowWithCategory(StoreItemType.Hat);
+				storePanel.ShowWithCategory(StorePanel.Categories.Hats);
 			}
 
 			return;
@@ -162,7 +162,7 @@ public class InventoryCatCollectionBonusCell : MonoBehaviour {
 		// pet.
 		PlayerKitties.Instance.SelectedKitty = attributes;
 		inv.CanEquipHat = true;
-		inv.ShowWithCategory(StoreItemType.Hat);
+		inv.ShowWithCategory(InventoryPanel.CategoryType.Hats);
 	}
 
 	void OnDestroy() {

@@ -62,7 +62,7 @@ public class InventoryCatCollectionPreviewCell : InventoryShopPanelPreviewCell {
     /// </summary>
     private bool IsPurchasable() {
         if (attributes == null) return false;
-        if (attributes.rarity == CatCollectionItem.Rarity.None) return false;        
+        if (attributes.rarity == KittyController.Rarity.Common) return false;        
         KittyItem item = KittyManager.Instance.GetKittyItem(attributes.catId);
         if (item == null) return false;
         return item.Purchasable;

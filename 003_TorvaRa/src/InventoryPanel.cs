@@ -9,6 +9,17 @@ using Utils;
 /// Inventory screen with a rewarded video button that gives free treats after a cooldown.
 /// </summary>
 public class InventoryPanel : InventoryShopBasePanel {
+    /// <summary>
+    /// The inventory's category containers, in their order in the panel.
+    /// </summary>
+    public enum CategoryType {
+        Furniture,
+        Hats,
+        Treats,
+        CatCards,
+        Keepsakes
+    }
+
     [SerializeField] private WatchVideoCamera watchAdButton;
     [SerializeField] private GameObject kittieCount;
     [SerializeField] private TextMeshProUGUI kittieCountText;
@@ -33,6 +44,10 @@ public class InventoryPanel : InventoryShopBasePanel {
 
     public int BasePhotoCount { get; set; }
     public bool CanEquipHat { get; set; }
+
+    public void ShowWithCategory(CategoryType category) {
+        ShowWithCategory((int)category);
+    }
 
     /// <summary>
     /// The reward first grants the treats, then stamps the watch time, which restarts the cooldown

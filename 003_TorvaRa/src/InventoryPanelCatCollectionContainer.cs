@@ -403,11 +403,11 @@ public class InventoryPanelCatCollectionContainer : InventoryShopPanelCategoryCo
             {
                 return TranslateTerm(TranslationType.View);
             }
-            else if (selectedKitty.rarity != KittyController.Rarity.Normal && selectedKitty.isSpecialEventCat)
+            else if (selectedKitty.rarity != KittyController.Rarity.Common && selectedKitty.isSpecialEventCat)
             {
                 return TranslateTerm(TranslationType.View);
             }
-            else if (selectedKitty.rarity != KittyController.Rarity.Normal)
+            else if (selectedKitty.rarity != KittyController.Rarity.Common)
             {
                 return TranslateTerm(TranslationType.Explore);
             }
@@ -528,7 +528,7 @@ public class InventoryPanelCatCollectionContainer : InventoryShopPanelCategoryCo
 
         // Buying is checked first, so a purchasable non-normal cat opens the purchase screen even
         // if it is also exploring.
-        if (selectedKitty.rarity != KittyController.Rarity.Normal && !IsKittyInCollection && GetKittyItem != null && GetKittyItem.Purchasable)
+        if (selectedKitty.rarity != KittyController.Rarity.Common && !IsKittyInCollection && GetKittyItem != null && GetKittyItem.Purchasable)
         {
             // Show a purchase screen
             InventoryCatCollectionPanel.PurchaseKitty(selectedKitty);

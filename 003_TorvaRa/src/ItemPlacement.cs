@@ -335,7 +335,7 @@ public class ItemPlacement : MonoBehaviour {
 
 						// Only the first idle or wandering cat whose walk can be cancelled is
 						// sent, so at most one cat goes to the new item.
-						if (kitty.CurrentAction == KittyController.CurrentActions.None || kitty.CurrentAction == KittyController.CurrentActions.WalkingToProp || kitty.CurrentAction == KittyController.CurrentActions.WalkingToRandom) {
+						if (kitty.CurrentAction == KittyController.CurrentActions.Idle || kitty.CurrentAction == KittyController.CurrentActions.WalkingToProp || kitty.CurrentAction == KittyController.CurrentActions.WalkingToRandom) {
 							if (kitty.CurrentAction == KittyController.CurrentActions.WalkingToProp && !kitty.CanKittyPropWalkBeCancelled()) {
 								continue;
 							}

@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
-using MKAnalytics;
+using static TorvaRa.MKAnalytics;
 using Newtonsoft.Json;
 
 /// <summary>
@@ -140,7 +140,7 @@ public class KittyCardCell : MonoBehaviour
 
         if (overlay != null)
         {
-            overlay.SetSprite(ManagedSprite.GetParameterWrapper(kittyCard, true, small: small));
+            overlay.SetSprite(ManagedSprite.GetParameterWrapper(kittyCard, true, smallOverlay: small));
             overlay.type = Image.Type.Sliced;
         }
 

@@ -76,7 +76,7 @@ public class KittyCardsPanel : Panel
 			{
 				// The index passed is the position in filteredCards and is counted even when a
 				// cell fails to instantiate, so indices stay aligned with the list.
-				cell.Configure(card: kittyCard, index: cellIndex, true,
+				cell.Configure(kittyCard: kittyCard, index: cellIndex, true,
 					(int index, KittyCard card) =>
 					{
 						selectedIndex = index;
@@ -85,7 +85,7 @@ public class KittyCardsPanel : Panel
 						// Choosing a card hands it to the collection panel and closes this one.
 						Hide();
 					},
-					showInspectionDelegate: true
+					shownInInventory: true
 				);
 
 				cell.SetInspectionDelegate((int index) =>
@@ -128,7 +128,7 @@ public class KittyCardsPanel : Panel
 			{
 				ShowCardPanel(false);
 			},
-			showInspectionDelegate: true
+			shownInInventory: true
 		);
 	}
 }

@@ -20,6 +20,7 @@ public class KittyChestsManager : Singleton<KittyChestsManager>
         Locate,
         Found,
         Locked,
+        NewFind,
     }
 
     [Serializable]

@@ -1094,7 +1094,7 @@ public class KittyController : MonoBehaviour
         transform.position = currentProp.AnimationOffsetAnchor.position;
         transform.rotation = currentProp.EntryPosition.rotation;
 
-        currentProp.TriggerAudio();
+        currentProp.TriggerAudio(false);
         currentProp.InteractionBegan(this, FurnitureItem.PropInteractionTypes.WalkUp);
         animator.SetInteger(currentProp.PropCycleParameterName, currentProp.CurrentPropCycle);
         animator.SetTrigger(currentProp.WalkUpTrigger);
@@ -1449,7 +1449,7 @@ public class KittyController : MonoBehaviour
             return;
         }
         
-        if (MasterCamera.Instance.CurrentCamType != MasterCamera.CamTypes.HouseKittyCam)
+        if (MasterCamera.Instance.CurrentCamType != CameraNode.CameraNodeTypes.Kitty)
         {
             // Fire off to the rest of the UI if camera has control
             if (onFurnitureInteractionComplete != null) onFurnitureInteractionComplete(this, currentProp);

@@ -74,7 +74,7 @@ public class LevelBar : MonoBehaviour
             yield return new WaitForSeconds(0.2f);
             yield return StartCoroutine(AnimateProgress(0, updated, BetterSingleton<PlayerLevel>.Instance.PointsForNextLevel));
             yield return new WaitForSeconds(0.2f);
-            while (HouseController.Instance.ItemPlacement.CurrentEditMode != RoomItemPlacementComponent.EditModes.Off)
+            while (HouseController.Instance.ItemPlacement.CurrentEditMode != ItemPlacement.EditModes.None)
             {
                 yield return new WaitForEndOfFrame();
             }

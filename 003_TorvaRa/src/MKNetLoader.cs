@@ -1,4 +1,4 @@
-using TorvaRa.Analytics;
+using TorvaRa.Networking.Analytics;
 using TorvaRa.LoginManagement;
 using TorvaRa.Networking.DeviceData;
 using TorvaRa.Networking.UserData;
@@ -46,7 +46,7 @@ public class MKNetLoader : MonoBehaviour
     // Resolve with the server's data since we default to using local and only get a conflict report when we have pending changes
     // This instant-resolution exists so that when we finally get save/load support online we can instantly sync with the server
     private void InstaResolveWithRemote(MKUserDataCollection local, MKUserDataCollection remote, MKUserData.ConflictResolutionCallback resolve) {
-        resolve(ConflictResolutionType.UseRemote);
+        resolve(ConflictResolutionType.Remote);
         PlayerKitties.needsImageRegen = true;
     }
 

@@ -558,7 +558,7 @@ public class ManagedSprite
 			return LoadOrigins.Preloaded;
 		}
 		
-		if (customKittyAttributes.rarity == KittyController.Rarity.NA || KittyManager.Instance.IsAdventuresKitty(customKittyAttributes.catId))
+		if (customKittyAttributes.rarity == KittyController.Rarity.Common || KittyManager.Instance.IsAdventuresKitty(customKittyAttributes.catId))
 		{
 			return LoadOrigins.Texture;
 		}

@@ -43,6 +43,6 @@ public class MaterialItem : ScriptableObject
     public string QuestRequirementForCount(int count)
     {
         // The plural term passed is "Hardware/{key}/QuestStringName".
-        return QuestRequirements.GetString(count: count, pluralTerm: string.Format("{0}/QuestStringName", Term));
+        return QuestRequirements.GetString(count: count, termFormat: string.Format("{0}/QuestStringName", Term));
     }
 }

@@ -1,7 +1,7 @@
 using System.Collections;
 using TorvaRa;
 using DG.Tweening;
-using TorvaRa.Utils;
+using Utils;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

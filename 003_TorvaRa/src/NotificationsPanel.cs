@@ -1,6 +1,6 @@
 using TorvaRa;
 using TorvaRa.Managers;
-using TorvaRa.Utils;
+using Utils;
 using UnityEngine;
 
 public class NotificationsPanel : Panel

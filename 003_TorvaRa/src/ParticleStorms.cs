@@ -1,3 +1,4 @@
+using TorvaRa;
 using UnityEngine;
 
 /// <summary>
@@ -113,12 +114,12 @@ public class ParticleStorms : Singleton<ParticleStorms>
     #endregion
 
     #region Storm Calls
-    public void SpawnCoinStorm(Vector3 screenPos, int particleCount, Transform worldAnchor = null)
+    public void SpawnCoinStorm(Vector3 screenPos, int particleCount = SmallCount, Transform worldAnchor = null)
     {
         SpawnStorm(coinPrefab, coinTarget, screenPos, CoinStorm, particleCount, null, Color.white, worldAnchor);
     }
 
-    public void SpawnGemStorm(Vector3 screenPos, int particleCount, Transform worldAnchor = null)
+    public void SpawnGemStorm(Vector3 screenPos, int particleCount = SmallCount, Transform worldAnchor = null)
     {
         SpawnStorm(gemPrefab, gemTarget, screenPos, GemStorm, particleCount, null, Color.white, worldAnchor);
     }
@@ -168,12 +169,12 @@ public class ParticleStorms : Singleton<ParticleStorms>
     /// Overload that flies candy to a caller-given target instead of the candy counter; the
     /// seasonal and gift storms below always need an explicit target.
     /// </summary>
-    public void SpawnCandyStorm(Vector3 screenPos, Transform target, int particleCount, Transform worldAnchor = null)
+    public void SpawnCandyStorm(Vector3 screenPos, Transform target, int particleCount = SmallCount, Transform worldAnchor = null)
     {
         SpawnStorm(candyPrefab, target, screenPos, CandyStorm, particleCount, null, Color.white, worldAnchor);
     }
 
-    public void SpawnChristmasCandyStorm(Vector3 screenPos, Transform target, int particleCount, Transform worldAnchor = null)
+    public void SpawnChristmasCandyStorm(Vector3 screenPos, Transform target, int particleCount = SmallCount, Transform worldAnchor = null)
     {
         SpawnStorm(christmasCandyPrefab, target, screenPos, ChristmasCandyStorm, particleCount, null, Color.white, worldAnchor);
     }
@@ -198,7 +199,7 @@ public class ParticleStorms : Singleton<ParticleStorms>
         SpawnStorm(ribbonPrefab, target, screenPos, RibbonStorm, particleCount, null, Color.white, worldAnchor);
     }
 
-    public void SpawnEasterEggStorm(Vector3 screenPos, Transform target, int particleCount, Transform worldAnchor = null)
+    public void SpawnEasterEggStorm(Vector3 screenPos, Transform target, int particleCount = SmallCount, Transform worldAnchor = null)
     {
         SpawnStorm(easterEggPrefab, target, screenPos, EggStorm, particleCount, null, Color.white, worldAnchor);
     }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TMPro;
+using TorvaRa;
 using UnityEngine;
 using UnityEngine.UI;
 

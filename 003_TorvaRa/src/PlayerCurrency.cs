@@ -94,6 +94,29 @@ public class PlayerCurrency : BetterSingleton<PlayerCurrency> {
     }
 
     /// <summary>
+    /// Takes the amount of a shop cost, or nothing and false when the player cannot afford it. The
+    /// caller reports the spend.
+    /// </summary>
+    public bool RemoveCurrency(ShopItemCost itemCost)
+    {
+        if (!CanAffordItem(itemCost))
+        {
+            return false;
+        }
+
+        switch (itemCost.CostType)
+        {
+            case ShopItemCost.CostTypes.Coin:
+                Coins.Value -= itemCost.CostAmount;
+                break;
+            case ShopItemCost.CostTypes.Gem:
+                Gems.Value -= itemCost.CostAmount;
+                break;
+        }
+        return true;
+    }
+
+    /// <summary>
     /// Determines whether if the user can afford the item cost.
     /// </summary>
     public bool CanAffordItem(ShopItemCost itemCost)
@@ -117,7 +140,7 @@ public class PlayerCurrency : BetterSingleton<PlayerCurrency> {
     /// <summary>
     /// Adds currency to the current player currency.
     /// </summary>
-    public void AddCoins(int coinsToAdd, PlayerCurrency.CurrencyTypes currencyType, string source, string purchaseId)
+    public void AddCoins(int coinsToAdd, PlayerCurrency.CurrencyTypes currencyType, string source, string purchaseId = "")
     {
         // Earning coins
         Coins.Value += coinsToAdd;
@@ -175,7 +198,7 @@ public class PlayerCurrency : BetterSingleton<PlayerCurrency> {
     /// <summary>
     /// Add Gems to the current Gem count.
     /// </summary>
-    public void AddGems(int gemsToAdd, PlayerCurrency.CurrencyTypes currencyType, string source, string purchaseId)
+    public void AddGems(int gemsToAdd, PlayerCurrency.CurrencyTypes currencyType, string source, string purchaseId = "")
     {
         Gems.Value += gemsToAdd;
 

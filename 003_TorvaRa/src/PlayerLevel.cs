@@ -6,7 +6,7 @@ using DG.Tweening;
 using TorvaRa;
 using Newtonsoft.Json;
 using UnityEngine;
-using TorvaRa.Utils;
+using Utils;
 
 /// <summary>
 /// Singleton that stores the player's level and the XP earned toward the next level, and queues the

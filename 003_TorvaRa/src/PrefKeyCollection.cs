@@ -17,6 +17,6 @@ public class PrefKeyCollection : ScriptableObject
     public struct PrefKey
     {
         public string key;
-        public MKUserData.ValueTypes type;
+        public ValueTypes type;
     }
 }

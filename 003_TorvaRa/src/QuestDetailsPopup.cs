@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using TorvaRa;
-using Reward;
+using static Reward;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -677,9 +677,9 @@ public class QuestDetailsPopup : MonoBehaviour {
 
         // Exactly one cat is required; the callback ignores any other selection count or a
         // cancelled (null) result.
-        CatSelectionPanel.SelectCats(Translation.Get("Panels/Common/Term/Select"), 1, onlyUnconditionallyUnlocked: true, 
-            selectableCheck: kittyQuest.IsCatValid, 
-            reason: (CustomKittyAttributes[] selected) => {
+        CatSelectionPanel.SelectCats(Translation.Get("Panels/Common/Term/Select"), 1, requireMax: true, 
+            validationDelegate: kittyQuest.IsCatValid, configure: null,
+            onSelect: (CustomKittyAttributes[] selected) => {
                     if (selected != null && selected.Length == 1 && selected[0] != null) {
                         kittyQuest.GiveawayKitty(selected[0]);
                     }

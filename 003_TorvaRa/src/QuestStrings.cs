@@ -1,3 +1,4 @@
+using TorvaRa;
 using UnityEngine;
 
 

@@ -58,7 +58,7 @@ public class RemoteDataReplace : MonoBehaviour
         yield return new WaitForEndOfFrame();
 
         // Resolve with remote data
-        resolveCallback(TorvaRa.Networking.UserData.ConflictResolutionType.UseRemote);
+        resolveCallback(TorvaRa.Networking.UserData.ConflictResolutionType.Remote);
         yield return new WaitForEndOfFrame();
         PlayerKitties.needsImageRegen = true;
 
@@ -84,14 +84,14 @@ public class RemoteDataReplace : MonoBehaviour
         yield return new WaitForEndOfFrame();
 
         // Delete ALL data, locally
-        MKUserData.DeleteAll(saveOnDelete: false);
+        MKUserData.DeleteAll(includeUntracked: false);
 
         // Set us to debug mode so we can tell we need to prompt the user to close the game
         MKUserData.SetBool("MKNet_Debug", true);
 
         // Save it to the server
         MKUserData.onServerSaveComplete += onSaveComplete;
-        MKUserData.SaveToServer(force: false);
+        MKUserData.SaveToServer(fullReplace: false);
     }
 
     private void onSaveComplete(bool success) {

@@ -23,7 +23,7 @@ public class RibbonBar : MonoBehaviour
     public void ShowRibbonStorePanel()
     {
         StorePanel storePanel           = Singleton<PanelManager>.Instance.GetPanel<StorePanel>();
-        storePanel.ShowWithCategory(StoreLayout.PoshStore);
+        storePanel.ShowWithCategory(StorePanel.Categories.Ribbons);
     }
 
     /// <summary>

@@ -124,7 +124,7 @@ public class RoomCountPopup : MonoBehaviour
         MeetCatQuestFactory.MeetCatQuest.NewCatMet(kitty);
 
         // Only common cats open the naming panel here.
-        if (kitty.rarity == Rarity.Common)
+        if (kitty.rarity == KittyController.Rarity.Common)
         {
             NamePanel namePanel = Singleton<PanelManager>.Instance.GetPanel<NamePanel>();
 

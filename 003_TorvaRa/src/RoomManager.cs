@@ -358,7 +358,7 @@ public class RoomManager : MonoBehaviour
 
 	private bool CanShowInfoPanel()
 	{
-		return MasterCamera.Instance.CurrentCamType == CameraType.PANNING &&
+		return MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan &&
 			this.IsRenovated &&
 		    PassiveRewardsManager.Instance.PassiveRewardsCollection.Count == 0 &&
 		    !Singleton<RoomSelectionManager>.Instance.IsSelectingRoom &&
@@ -520,7 +520,7 @@ public class RoomManager : MonoBehaviour
 			}
 
 			RoomManager lastUnlockedRoomManager = PlayerLevel.Instance.GetUnlockedRoomManager();
-			if (MasterCamera.Instance.CurrentCamType != CameraType.PANNING && lastUnlockedRoomManager != null)
+			if (MasterCamera.Instance.CurrentCamType != CameraNode.CameraNodeTypes.Pan && lastUnlockedRoomManager != null)
 			{
 				MasterCamera.Instance.ReturnToPan(false);
 				MasterCamera.Instance.SetPassiveCamPosition(lastUnlockedRoomManager.RoomCameraNode.cameraPosition.position, false);

@@ -1,4 +1,4 @@
-using TorvaRa.Analytics;
+using TorvaRa.Networking.Analytics;
 using TorvaRa.Networking.UserData;
 using TorvaRa.Quests;
 using UnityEngine;
@@ -125,7 +125,7 @@ public class ServerSaveUtil : BetterSingleton<ServerSaveUtil>
 
         // Only one server save at a time; otherwise save locally and remember the trigger to
         // retry.
-        if (MKUserData.CurrentState == MKUserData.State.Waiting) {
+        if (MKUserData.CurrentState == MKUserData.State.Idle) {
             ++saveCount;
             // Counts accumulate across the session, for example two saves of 3 and 4 keys give
             // saveCount 2 and changeCount 7.

@@ -297,13 +297,13 @@ public class ShopCurrencyPanel : Panel
     {
         // True once the player's level is at least XPDoublerLevelUnlock and the doubler has not
         // been bought.
-        return !MKIAPManager.HasPurchasedItem(PurchaseManager.Instance.xpDoubler.friendlyID) && !(BetterSingleton<PlayerLevel>.Instance.Level < (PlayerLevel.Levels)PlayerDataManager.Instance.IAP.XPDoublerLevelUnlock);
+        return !MKIAPManager.HasPurchasedItem(PurchaseManager.Instance.xpDoubler.friendlyID) && !(BetterSingleton<PlayerLevel>.Instance.Level < PlayerDataManager.Instance.IAP.XPDoublerLevelUnlock);
     }
 
     public static bool CanShowXPDoublerOffer()
     {
         // Uses the popup offer level, not the unlock level, and also requires the shown-offer key
         // to be absent.
-        return !MKPlayerPrefs.HasKey(prefs) && !MKIAPManager.HasPurchasedItem(PurchaseManager.Instance.xpDoubler.friendlyID) && !(BetterSingleton<PlayerLevel>.Instance.Level < (PlayerLevel.Levels)PlayerDataManager.Instance.IAP.XPDoublerPopupOfferLevel);
+        return !MKPlayerPrefs.HasKey(prefs) && !MKIAPManager.HasPurchasedItem(PurchaseManager.Instance.xpDoubler.friendlyID) && !(BetterSingleton<PlayerLevel>.Instance.Level < PlayerDataManager.Instance.IAP.XPDoublerPopupOfferLevel);
     }
 }

@@ -495,7 +495,7 @@ public class ShopPanel : Panel
     {
         yield return new WaitForEndOfFrame();
         selectedItemTitle.text = item.ItemName;
-        selectedItemImage.sprite = item.Sprite;
+        selectedItemImage.sprite = SpriteManager.GetResourceSprite(item.SpriteResourcePath);
         selectedItemImage.gameObject.SetActive(true);
     }
     #endregion
@@ -557,8 +557,8 @@ public class ShopPanel : Panel
                 availableText.gameObject.SetActive(false);
 
                 locationImage.gameObject.SetActive(true);
-                locationImage.sprite = item.Location.Icon;
-                locationFound.text = "Found in " + item.Location.LocationName;
+                locationImage.sprite = SpriteManager.GetResourceSprite(item.Location.MapIconSpriteResourcePath());
+                locationFound.text = "Found in " + item.Location.NameText;
                 locationFound.alignment = TextAlignmentOptions.MidlineLeft;
             }
 
@@ -806,7 +806,7 @@ public class ShopPanel : Panel
     /// </summary>
     private void PlaceItem(ShopItem item)
     {
-        if (MasterCamera.Instance.CurrentCamType == MasterCamera.CameraType.House)
+        if (MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan)
         {
             var roomSelectorPanel = Singleton<PanelManager>.Instance.GetPanel<RoomSelectorPanel>();
             if (roomSelectorPanel != null)
@@ -901,7 +901,7 @@ public class ShopPanel : Panel
                 if (ItemManager.Instance.GetItemPlacedCount(item) < ItemManager.Instance.GetItemOwnedCount(item))
                 {
                     //Free button
-                    if (MasterCamera.Instance.CurrentCamType == MasterCamera.CameraType.House)
+                    if (MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan)
                     {
                         var roomSelectorPanel = Singleton<PanelManager>.Instance.GetPanel<RoomSelectorPanel>();
                         if (roomSelectorPanel != null)
@@ -943,7 +943,7 @@ public class ShopPanel : Panel
                     if (foundFurniture != null)
                     {
                         Hide();
-                        Debug.LogFormat("Furniture {0} found in {1}: {2}", item.ItemName, room.roomNumber, room.roomName);
+                        Debug.LogFormat("Furniture {0} found in {1}: {2}", item.ItemName, room.RoomNumber, room.Name);
                         HouseController.Instance.CurrentRoom = room;
                         MasterCamera.Instance.ReturnToRoom();
                         ItemPlacement.Instance.EditTouchStarted(foundFurniture);
@@ -955,7 +955,7 @@ public class ShopPanel : Panel
         else if (ItemManager.Instance.GetItemOwned(item))
         {
             //Free Item - Start off by going "Pick your room" with the store panel remaining open.
-            if (MasterCamera.Instance.CurrentCamType == MasterCamera.CameraType.House)
+            if (MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan)
             {
                 var roomSelectorPanel = Singleton<PanelManager>.Instance.GetPanel<RoomSelectorPanel>();
                 if (roomSelectorPanel != null)
@@ -983,7 +983,7 @@ public class ShopPanel : Panel
             var mapPanel = Singleton<PanelManager>.Instance.GetPanel<MapPanel>();
             if (mapPanel != null)
             {
-                mapPanel.Configure(item.Location);
+                mapPanel.ShowWithLocation(item.Location);
                 explore = true;
                 UnloadSelectedImage();
                 mainButtonPressed = false;

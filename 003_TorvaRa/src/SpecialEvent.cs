@@ -41,7 +41,7 @@ public class SpecialEvent : ScriptableObject
 
 	[Header("Story moment trigger")]
 	[SerializeField]
-	private StoryMomentManager.AnytimeMomentTriggers anyTimeMomentTrigger = StoryMomentManager.AnytimeMomentTriggers.None;
+	private StoryMomentManager.AnytimeMomentTriggers anyTimeMomentTrigger = StoryMomentManager.AnytimeMomentTriggers.NONE;
 
 	[SerializeField]
 	[Header("Special Offer")]

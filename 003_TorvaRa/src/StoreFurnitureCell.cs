@@ -83,7 +83,7 @@ public class StoreFurnitureCell : InventoryShopPanelCell {
         this.item = item;
         cellSelectedDelegate = cellSelected;
 
-        SetItemImage(ManagedSprite.GetParameterWrapper(item, sprite: SpriteManager.TransparentSprite));
+        SetItemImage(ManagedSprite.GetParameterWrapper(item, fallbackSprite: SpriteManager.TransparentSprite));
 
         itemImage.preserveAspect = true;
 

@@ -42,7 +42,7 @@ public class StoreHatCell : InventoryShopPanelCell
         this.item = item;
         cellSelectedDelegate = cellSelected;
 
-        SetItemImage(ManagedSprite.GetParameterWrapper(item, sprite: SpriteManager.TransparentSprite));
+        SetItemImage(ManagedSprite.GetParameterWrapper(item, fallbackSprite: SpriteManager.TransparentSprite));
 
         durationText.text = string.Empty;
 

@@ -274,7 +274,7 @@ public class StorePanelFurnitureContainer : InventoryShopPanelCategoryContainer
 
         // From the store camera the player first picks a room; the chosen room gets the item and
         // cancel does nothing.
-        if (MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Store)
+        if (MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Pan)
         {
             RoomSelectorPanel roomSelectorPanel = Singleton<PanelManager>.Instance.GetPanel<RoomSelectorPanel>();
             if (roomSelectorPanel != null)

@@ -88,7 +88,7 @@ public class StoreRibbonItemCell : InventoryShopPanelCell
     {
         kitty = reward;
 
-        SetItemImage(ManagedSprite.GetParameterWrapper(kitty, sprite: SpriteManager.TransparentSprite));
+        SetItemImage(ManagedSprite.GetParameterWrapper(kitty, fallbackSprite: SpriteManager.TransparentSprite));
 
         if (kitty == null)
         {
@@ -103,7 +103,7 @@ public class StoreRibbonItemCell : InventoryShopPanelCell
     {
         shopItem = reward;
 
-        SetItemImage(ManagedSprite.GetParameterWrapper(shopItem, sprite: SpriteManager.TransparentSprite));
+        SetItemImage(ManagedSprite.GetParameterWrapper(shopItem, fallbackSprite: SpriteManager.TransparentSprite));
 
         if (shopItem == null)
         {

@@ -48,7 +48,7 @@ public class StoreTreatsCell : InventoryShopPanelCell
         this.packAmount = packAmount;
 
         // The pack index picks which pack sprite variant is shown for the selected size.
-        SetItemImage(ManagedSprite.GetParameterWrapper(treat, TreatItem.GetPackIndex(packAmount), sprite: SpriteManager.TransparentSprite));
+        SetItemImage(ManagedSprite.GetParameterWrapper(treat, TreatItem.GetPackIndex(packAmount), fallbackSprite: SpriteManager.TransparentSprite));
 
         itemImage.preserveAspect = true;
 

@@ -106,7 +106,7 @@ public abstract class StoryMoment : ScriptableObject
         PanelManager.Instance.GetPanel<QuestPopupPanel>().SetStoryMomentReminder(text);
     }
 
-    protected void SetReminderTick(bool ticked)
+    protected void SetReminderTick(bool ticked = true)
     {
         PanelManager.Instance.GetPanel<QuestPopupPanel>().SetStoryMomentReminderTick(ticked);
     }
@@ -215,7 +215,7 @@ public abstract class StoryMoment : ScriptableObject
         // started, so preparing the step again does not start a duplicate.
         if (OnStateInitialise.forceKittyQuestOnStart != null) {
             if (!QuestAlreadyActive(OnStateInitialise.forceKittyQuestOnStart)) {
-                KittyQuestManager.Instance.Quests.StartQuest(OnStateInitialise.forceKittyQuestOnStart.GenerateQuest());
+                KittyQuestManager.Instance.Quests.StartQuest(OnStateInitialise.forceKittyQuestOnStart.GenerateQuest(), KittyQuestManager.GetQuestSlotID(OnStateInitialise.forceKittyQuestOnStart.QuestClass));
             }
         }
         if (OnStateInitialise.forceNextKittyQuestOnStart != null)
@@ -315,7 +315,7 @@ public abstract class StoryMoment : ScriptableObject
         }
 
         if (OnStateComplete.forceKittyQuestOnComplete  != null)
-            KittyQuestManager.Instance.Quests.StartQuest(OnStateComplete.forceKittyQuestOnComplete.GenerateQuest());
+            KittyQuestManager.Instance.Quests.StartQuest(OnStateComplete.forceKittyQuestOnComplete.GenerateQuest(), KittyQuestManager.GetQuestSlotID(OnStateComplete.forceKittyQuestOnComplete.QuestClass));
 
 
         if (OnStateComplete.unlockRandomInteractions)

@@ -24,7 +24,7 @@ public class StoryMomentAdventuresRibbonShop : StoryMoment
         Singleton<PanelManager>.Instance.onPanelHidden += OnPanelHidden;
 
         StorePanel storePanel = Singleton<PanelManager>.Instance.GetPanel<StorePanel>();
-        storePanel.ShowWithCategory(CurrencyCategory.Ribbons);
+        storePanel.ShowWithCategory(StorePanel.Categories.Ribbons);
 
         RibbonShopIntroduction();
     }

@@ -56,7 +56,7 @@ public class StoryMomentBuySecondFurniture : StoryMoment
             FurnitureItem item = room.GetFurnitureWithId(forceSelectedShopItem.ItemId);
             if(item != null)
             {
-                QuestRewardItem data = item.Data;
+                ShopFurnitureItem data = item.Data;
                 ItemManager.Instance.SetItemPlaced(data, false);
                 room.RoomFurniture.RemoveItemFromRoom(item, false);
                 Destroy(item.gameObject);

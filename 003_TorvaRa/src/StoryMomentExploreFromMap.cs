@@ -157,7 +157,7 @@ public class StoryMomentExploreFromMap : StoryMoment
 
     private void SecondDialogueComplete()
     {
-        MapManager.Instance.ZoomToLocation(MapManager.Instance.GetMapLocationFromLocationItem(location));
+        MapManager.Instance.ZoomToLocation(MapManager.Instance.GetMapLocationFromLocationItem(location), false);
 
         MapPanel mapPanel = Singleton<PanelManager>.Instance.GetPanel<MapPanel>();
         mapPanel.LockAll(false);
@@ -172,7 +172,7 @@ public class StoryMomentExploreFromMap : StoryMoment
 
     private void ThirdDialogueComplete()
     {
-        MapManager.Instance.ZoomToLocation(MapManager.Instance.GetMapLocationFromLocationItem(location));
+        MapManager.Instance.ZoomToLocation(MapManager.Instance.GetMapLocationFromLocationItem(location), false);
 
         MapPanel mapPanel = Singleton<PanelManager>.Instance.GetPanel<MapPanel>();
         mapPanel.ForceVisit();

@@ -62,7 +62,7 @@ public class StoryMomentForcePhoto : StoryMoment
             // above.
             if (string.IsNullOrEmpty(catId))
             {
-                worldTapTarget = rm.RoomKitties.Instance.KittiesInRoom[0].transform;
+                worldTapTarget = rm.RoomKitties.KittiesInRoom[0].transform;
             }
             else
             {

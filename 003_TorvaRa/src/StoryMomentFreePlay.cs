@@ -186,7 +186,7 @@ public class StoryMomentFreePlay : StoryMoment
 
         if (quest != null)
         {
-            BetterSingleton<KittyQuestManager>.Instance.Quests.StartQuest(quest);
+            BetterSingleton<KittyQuestManager>.Instance.Quests.StartQuest(quest, quest.QuestSlotID);
             SetReminderText(quest.RequirementString);
             SetReminderTick(false);
         }

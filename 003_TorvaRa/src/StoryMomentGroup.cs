@@ -52,7 +52,7 @@ public abstract class StoryMomentGroup : StoryMomentGroupBase
         Time.timeScale = 0;
         yield return new WaitForEndOfFrame();
        
-        while (MKUserData.CurrentState != MKUserData.State.IDLE) {
+        while (MKUserData.CurrentState != MKUserData.State.Idle) {
             yield return new WaitForSecondsRealtime(0.1f);
         }
         MKLog.Log("DELETING ALL DATA. VERSION BELOW MIN VERSION NUMBER", "purple");
@@ -152,7 +152,7 @@ public abstract class StoryMomentGroup : StoryMomentGroupBase
         {
             // HUD buttons are hidden for UI moments only outside item placement, so edit mode
             // controls stay visible.
-            if (moment != null && moment.IsUIMoment() && ItemPlacement.Instance.CurrentEditMode == ItemPlacement.EditMode.None)
+            if (moment != null && moment.IsUIMoment() && ItemPlacement.Instance.CurrentEditMode == ItemPlacement.EditModes.None)
             {
                 PanelManager.Instance.GetPanel<HUDPanel>().HideButtons(false);
             }
@@ -178,7 +178,7 @@ public abstract class StoryMomentGroup : StoryMomentGroupBase
     /// </summary>
     public override void MomentComplete(StoryMoment moment)
     {
-        if (ItemPlacement.Instance.CurrentEditMode == ItemPlacement.EditMode.None)
+        if (ItemPlacement.Instance.CurrentEditMode == ItemPlacement.EditModes.None)
         {
             PanelManager.Instance.GetPanel<HUDPanel>().ShowButtons(false);
         }

@@ -37,7 +37,7 @@ public class StoryMomentHerbsPhotoFix : StoryMoment {
         if(!StoryChainController.Instance.StoryComplete(herbStory)) {
             StoryChainController.Instance.SilentlyComplete(herbStory);
             KittyQuestManager.Instance.ClearPending(-1);
-            KittyQuestManager.Instance.Quests.RemoveQuest(1);
+            KittyQuestManager.Instance.Quests.RemoveQuest(1, false);
             PanelManager.Instance.GetPanel<QuestPopupPanel>().PopulateQuests();
         }
 

@@ -97,7 +97,7 @@ public class StoryMomentIntroduceTreats : StoryMoment
         if(panel is InventoryPanel) {
             // Each time the inventory opens it is locked with slot 2 highlighted; only the treats
             // tab also blocks closing and shows the feed dialogue.
-            InventoryPanelRef.LockDown(highlightIndex: 2);
+            InventoryPanelRef.LockDown(categoryIndex: 2);
 
             // If we are ready to give treats, offer them
             if(InventoryPanelRef.CurrentInventoryCategoryContainer.GetType() == typeof(InventoryPanelTreatsContainer)) {

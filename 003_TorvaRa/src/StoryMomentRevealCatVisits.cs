@@ -20,7 +20,7 @@ public class StoryMomentRevealCatVisits : StoryMoment
         HUDPanel hud = Singleton<PanelManager>.Instance.GetPanel<HUDPanel>();
         hud.ShowOverlay();
         hud.SlidingDrawer.SetSlideState(SlidingDrawer.SlideState.Open);
-        hud.PulseVisitImage();
+        hud.PulseVisitImage(true);
     }
 
     IEnumerator WaitForUnlock()

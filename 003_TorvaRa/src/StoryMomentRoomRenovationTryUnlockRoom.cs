@@ -82,7 +82,7 @@ public class StoryMomentRoomRenovationTryUnlockRoom : StoryMoment
 	/// </summary>
 	IEnumerator WaitForSafeStart ()
 	{
-		while (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditMode.IDLE)
+		while (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditModes.None)
 		{
 			yield return null;
 		}
@@ -181,7 +181,7 @@ public class StoryMomentRoomRenovationTryUnlockRoom : StoryMoment
 	{
 		// Blocks while not ready, while an edit is underway, while a room is being selected, or
 		// while any panel is active.
-		return !ReadyToProceedToExploration() || ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditMode.IDLE || RoomSelectionManager.Instance.IsSelectingRoom || PanelManager.Instance.GetActivePanel() != null;
+		return !ReadyToProceedToExploration() || ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditModes.None || RoomSelectionManager.Instance.IsSelectingRoom || PanelManager.Instance.GetActivePanel() != null;
 	}
 
 	IEnumerator WaitForReadyness ()

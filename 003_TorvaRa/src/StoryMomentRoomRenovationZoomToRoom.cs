@@ -25,7 +25,7 @@ public class StoryMomentRoomRenovationZoomToRoom : StoryMoment
 
 		base.PrepareMoment ();
 
-		if (MasterCamera.Instance.CurrentCamType != MasterCamera.CamTypes.PAN)
+		if (MasterCamera.Instance.CurrentCamType != CameraNode.CameraNodeTypes.Pan)
 			MasterCamera.Instance.ReturnToPan (false);
 
 		StoryMomentManager.Instance.StartCoroutine (MoveCameraToRoom());
@@ -74,7 +74,7 @@ public class StoryMomentRoomRenovationZoomToRoom : StoryMoment
 		// never cut short.
 		yield return new WaitForSecondsRealtime (delayComplete);
 
-		while (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditMode.IDLE)
+		while (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditModes.None)
 		{
 			yield return null;
 		}

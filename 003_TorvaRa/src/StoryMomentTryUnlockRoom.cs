@@ -43,7 +43,7 @@ public class StoryMomentTryUnlockRoom : StoryMoment
 
     private IEnumerator WaitForSafeStart()
     {
-        while (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditMode.Normal)
+        while (ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditModes.None)
         {
             yield return null;
         }
@@ -146,7 +146,7 @@ public class StoryMomentTryUnlockRoom : StoryMoment
         // Polled every half second; it also waits for edit mode, room selection and any open panel
         // to clear so the renovate panel does not open over them.
         while (!ReadyToProceedToExploration() || 
-            ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditMode.Normal || 
+            ItemPlacement.Instance.CurrentEditMode != ItemPlacement.EditModes.None || 
             RoomSelectionManager.Instance.IsSelectingRoom || 
             PanelManager.Instance.GetActivePanel() != null)
         {

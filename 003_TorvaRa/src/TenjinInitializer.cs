@@ -55,7 +55,7 @@ public class TenjinInitializer : MonoBehaviour {
         // The short realtime wait lets the panel system finish starting; realtime keeps it running
         // if timeScale is 0.
         yield return new WaitForSecondsRealtime(.1f);
-        PanelManager.Instance.ShowPanel(typeof(GDPRPanel), fade: false);
+        PanelManager.Instance.ShowPanel(typeof(GDPRPanel), false);
     }
 
     public void OptIn()

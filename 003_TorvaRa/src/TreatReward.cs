@@ -13,6 +13,14 @@ public class TreatReward : BaseReward
     {
         this.treat = treat;
     }
+
+    /// <summary>
+    /// Treats of a random kind, as gift boxes give them.
+    /// </summary>
+    public TreatReward(PlayerReward reward) :
+        this(reward, PlayerTreats.Instance.GetTreat(TreatsManager.Instance.GetRandomItem().TreatId))
+    {
+    }
     
     public override ManagedSprite.ParameterWrapper GetSprite()
     {

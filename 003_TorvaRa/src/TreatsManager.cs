@@ -473,7 +473,7 @@ public class TreatsManager : MonoBehaviour {
             StorePanel p = PanelManager.Instance.GetPanel<StorePanel>();
 
             if (p != null) {
-                p.ShowWithCategory(StoreCategory.Treats);
+                p.ShowWithCategory(StorePanel.Categories.Treats);
             }
         } else {
             foreach (KittyController kitty in kittiesInRoom) {

@@ -380,7 +380,7 @@ public class TreatsPanel : Panel
         }
 
         StoryMomentManager.Instance.TriggerMomentOnCurrentGroup(StoryMomentManager.MomentTriggers.GiveTreat);
-        kitty.MoveToTreat(kittyTreat);
+        kitty.MoveToTreat(kittyTreat, true);
 
 
         // Treats are consumed only after every tutorial group is completed, so tutorial treats are

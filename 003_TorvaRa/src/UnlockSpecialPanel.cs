@@ -703,7 +703,7 @@ public class UnlockSpecialPanel : Panel
 
                         MeetCatQuestFactory.MeetCatQuest.NewCatMet( this.kitty );
 
-                        if( kitty.rarity == Rarity.Common )
+                        if( kitty.rarity == KittyController.Rarity.Common )
                         {
                             NamePanel namePanel = PanelManager.Instance.GetPanel<NamePanel>();
                             if( namePanel != null )

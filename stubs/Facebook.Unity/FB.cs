@@ -1,4 +1,4 @@
-// Stand-in for Facebook.Unity.FB (Facebook SDK for Unity): initialises, never signs in, written from the game's calls.
+// Stand-in for Facebook.Unity.FB (Facebook SDK for Unity): initialises, signs in only an account a test approved, written from the game's calls.
 using System.Collections.Generic;
 
 namespace Facebook.Unity
@@ -29,9 +29,19 @@ namespace Facebook.Unity
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
+            AccessToken approved = FacebookTestHook.TakeApproval();
+            if (approved == null)
+            {
+                if (callback != null)
+                {
+                    callback(ResultStandIn.CancelledResult());
+                }
+                return;
+            }
+            AccessToken.CurrentAccessToken = new AccessToken(approved.TokenString, approved.UserId, permissions ?? new string[0]);
             if (callback != null)
             {
-                callback(ResultStandIn.CancelledResult());
+                callback(ResultStandIn.LoginResult(AccessToken.CurrentAccessToken));
             }
         }
 

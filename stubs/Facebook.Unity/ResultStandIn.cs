@@ -1,4 +1,4 @@
-// Stand-in for the Facebook.Unity result objects (Facebook SDK for Unity): every answer is cancelled or an error, written from the game's calls.
+// Stand-in for the Facebook.Unity result objects (Facebook SDK for Unity): every answer but an approved login is cancelled or an error, written from the game's calls.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,6 +22,12 @@ namespace Facebook.Unity
             RawResult = Facebook.MiniJSON.Json.Serialize(ResultDictionary);
         }
 
+        private ResultStandIn(IDictionary<string, object> result)
+        {
+            ResultDictionary = result;
+            RawResult = Facebook.MiniJSON.Json.Serialize(result);
+        }
+
         public string Error { get; private set; }
 
         public IDictionary<string, object> ResultDictionary { get; private set; }
@@ -38,6 +44,16 @@ namespace Facebook.Unity
         internal static ResultStandIn CancelledResult()
         {
             return new ResultStandIn(null, true);
+        }
+
+        internal static ResultStandIn LoginResult(AccessToken token)
+        {
+            return new ResultStandIn(new Dictionary<string, object>
+            {
+                { "user_id", token.UserId },
+                { "access_token", token.TokenString },
+                { "granted_permissions", new List<string>(token.Permissions) }
+            });
         }
 
         internal static ResultStandIn ErrorResult(string error)

@@ -10,5 +10,11 @@ namespace I2.Loc
             get { return currentLanguageCode; }
             set { currentLanguageCode = value; }
         }
+
+        // No language sources are loaded, so no term has a translation.
+        public static string GetTranslation(string Term)
+        {
+            return null;
+        }
     }
 }

@@ -5,6 +5,12 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current { get; set; }
 
+        // There is no pointer, so it is never over a UI object.
+        public bool IsPointerOverGameObject()
+        {
+            return false;
+        }
+
         protected override void OnEnable()
         {
             base.OnEnable();

@@ -6,5 +6,7 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
         }
+
+        public Vector2 position { get; set; }
     }
 }

@@ -9,6 +9,8 @@ namespace UnityEngine.Purchasing
 
         void InitiatePurchase(string productId);
 
+        void InitiatePurchase(string productId, string payload);
+
         void ConfirmPendingPurchase(Product product);
     }
 }

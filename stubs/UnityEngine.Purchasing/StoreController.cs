@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 namespace UnityEngine.Purchasing
 {
-    internal class StoreController : IStoreController, IExtensionProvider
+    internal class StoreController : IStoreController, IExtensionProvider, IAppleExtensions
     {
         private readonly IStoreListener listener;
         private readonly ProductCollection collection;
@@ -33,6 +33,11 @@ namespace UnityEngine.Purchasing
             InitiatePurchase(product);
         }
 
+        public void InitiatePurchase(string productId, string payload)
+        {
+            InitiatePurchase(productId);
+        }
+
         public void InitiatePurchase(Product product)
         {
             StoreRunner.Enqueue(() => AnswerPurchase(product));
@@ -45,7 +50,13 @@ namespace UnityEngine.Purchasing
 
         public T GetExtension<T>() where T : IStoreExtension
         {
-            return default(T);
+            return this is T extension ? extension : default(T);
+        }
+
+        // The stand-in store keeps no purchase history, so a restore succeeds with nothing to replay.
+        public void RestoreTransactions(Action<bool> callback)
+        {
+            StoreRunner.Enqueue(() => callback(true));
         }
 
         internal static ProductMetadata EmptyMetadata(string id)

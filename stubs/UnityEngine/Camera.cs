@@ -12,6 +12,11 @@ namespace UnityEngine
         public float farClipPlane { get; set; } = 1000f;
         public RenderTexture targetTexture { get; set; }
 
+        // Nothing is rendered.
+        public void Render()
+        {
+        }
+
         private int PixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         private int PixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         private float Aspect => PixelHeight == 0 ? 1f : (float)PixelWidth / PixelHeight;

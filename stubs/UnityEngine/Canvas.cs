@@ -14,6 +14,7 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
+        public bool overrideSorting { get; set; }
         public float planeDistance { get; set; } = 100f;
 
         public static void ForceUpdateCanvases()

@@ -128,7 +128,8 @@ namespace UnityEngine
 
         private void AddRequired(Type required)
         {
-            if (required == null || GetComponent(required) != null)
+            // Unity ignores a required type that is not a component.
+            if (required == null || !typeof(Component).IsAssignableFrom(required) || GetComponent(required) != null)
             {
                 return;
             }

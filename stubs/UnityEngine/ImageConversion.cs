@@ -25,6 +25,62 @@ namespace UnityEngine
             return true;
         }
 
+        // The bytes given to LoadImage, or else a PNG holding only the texture's size.
+        public static byte[] EncodeToPNG(this Texture2D tex)
+        {
+            if (tex == null)
+            {
+                throw new ArgumentNullException(nameof(tex));
+            }
+            if (tex.encodedData != null)
+            {
+                return (byte[])tex.encodedData.Clone();
+            }
+            byte[] header = new byte[13];
+            WriteBigEndian(header, 0, tex.width);
+            WriteBigEndian(header, 4, tex.height);
+            header[8] = 8;
+            header[9] = 6;
+            byte[] signature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
+            byte[] ihdr = Chunk("IHDR", header);
+            byte[] iend = Chunk("IEND", new byte[0]);
+            byte[] png = new byte[signature.Length + ihdr.Length + iend.Length];
+            signature.CopyTo(png, 0);
+            ihdr.CopyTo(png, signature.Length);
+            iend.CopyTo(png, signature.Length + ihdr.Length);
+            return png;
+        }
+
+        private static byte[] Chunk(string type, byte[] data)
+        {
+            byte[] chunk = new byte[12 + data.Length];
+            WriteBigEndian(chunk, 0, data.Length);
+            for (int i = 0; i < 4; i++)
+            {
+                chunk[4 + i] = (byte)type[i];
+            }
+            data.CopyTo(chunk, 8);
+            uint crc = 0xFFFFFFFF;
+            for (int i = 4; i < 8 + data.Length; i++)
+            {
+                crc ^= chunk[i];
+                for (int bit = 0; bit < 8; bit++)
+                {
+                    crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+                }
+            }
+            WriteBigEndian(chunk, 8 + data.Length, (int)~crc);
+            return chunk;
+        }
+
+        private static void WriteBigEndian(byte[] data, int offset, int value)
+        {
+            data[offset] = (byte)(value >> 24);
+            data[offset + 1] = (byte)(value >> 16);
+            data[offset + 2] = (byte)(value >> 8);
+            data[offset + 3] = (byte)value;
+        }
+
         private static bool TryReadPngSize(byte[] data, out int width, out int height)
         {
             width = 0;

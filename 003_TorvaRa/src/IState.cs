@@ -1,0 +1,9 @@
+/// <summary>
+/// A state of a StateMachine.
+/// </summary>
+public interface IState
+{
+    void Enter();
+    void Execute();
+    void Exit();
+}

@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// Backend server tuning.
+/// </summary>
+[Serializable]
+public struct MkServerDetails
+{
+}

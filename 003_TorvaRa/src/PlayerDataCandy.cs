@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// Candy tuning.
+/// </summary>
+[Serializable]
+public struct PlayerDataCandy
+{
+    public int CoinConversionRate;
+}

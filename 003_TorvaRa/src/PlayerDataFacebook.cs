@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// Facebook tuning.
+/// </summary>
+[Serializable]
+public struct PlayerDataFacebook
+{
+}

@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// Inventory tuning.
+/// </summary>
+[Serializable]
+public struct PlayerDataInventory
+{
+    public int BasePhotoCount;
+}

@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// Kitty Adventures tuning.
+/// </summary>
+[Serializable]
+public struct PlayerDataKittyAdventures
+{
+}

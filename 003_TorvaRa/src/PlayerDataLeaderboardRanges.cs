@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// Leaderboard ranges.
+/// </summary>
+[Serializable]
+public struct PlayerDataLeaderboardRanges
+{
+}

@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// Mystery island tuning.
+/// </summary>
+[Serializable]
+public struct PlayerDataMysteryIsland
+{
+}

@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// Ribbon tuning.
+/// </summary>
+[Serializable]
+public struct PlayerDataRibbon
+{
+    public int IntroductionAmount;
+}

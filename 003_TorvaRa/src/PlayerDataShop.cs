@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// Shop tuning.
+/// </summary>
+[Serializable]
+public struct PlayerDataShop
+{
+}

@@ -1,0 +1,12 @@
+namespace Utils
+{
+    /// <summary>
+    /// Developers who can switch on their own debug output.
+    /// </summary>
+    public enum DebuggerId
+    {
+        None,
+        Reece,
+        Zalnenex
+    }
+}

@@ -1,0 +1,293 @@
+using System.Linq;
+using TorvaRa;
+using UnityEngine;
+using Xunit;
+
+namespace TorvaRa.Tests
+{
+    /// <summary>
+    /// The cat jobs: visits and adoption, extra cat slots, the collection, play, treats, hats and
+    /// cat levels.
+    /// </summary>
+    public class CatTests : PlayerTest
+    {
+        [Fact]
+        public void VisitingCatAdoptedAndNamedJoinsCollectionAndIsSaved()
+        {
+            CatScene scene = CatScene.Build();
+
+            // The player hurries the next visit.
+            scene.Spawner.ForceCatVisit();
+            CustomKittyAttributes visitor = PlayerKitties.Instance.CatCollection.Single(cat => cat.isVisiting);
+            Assert.False(visitor.owned);
+            Assert.True(scene.Room.RoomKitties.ContainsCat(visitor.catId));
+
+            // Tapping the cat opens its profile; the player keeps it in the collection and names it.
+            ProfilePanel profile = scene.Panels.GetPanel<ProfilePanel>();
+            profile.ConfigureKitty(visitor, true);
+            profile.OnAddToCollection();
+            NamePanel namePanel = scene.Panels.GetPanel<NamePanel>();
+            namePanel.Configure(visitor);
+            CatScene.Get<TMPro.TMP_InputField>(namePanel, "nameInput").text = "Whiskers";
+            Assert.True(namePanel.OnConfirmPressed());
+
+            CustomKittyAttributes saved = CatScene.SavedCats().Single(cat => cat.catId == visitor.catId);
+            Assert.True(saved.owned);
+            Assert.False(saved.isVisiting);
+            Assert.False(saved.placed);
+            Assert.Equal("Whiskers", saved.GeneratedOrUserDefinedName);
+            Assert.False(scene.Room.RoomKitties.ContainsCat(visitor.catId));
+        }
+
+        [Fact]
+        public void BadNameIsRefused()
+        {
+            CatScene scene = CatScene.Build();
+            KittyController kitty = scene.AddCatToRoom("Tom");
+            NamePanel namePanel = scene.Panels.GetPanel<NamePanel>();
+            TMPro.TMP_InputField input = CatScene.Get<TMPro.TMP_InputField>(namePanel, "nameInput");
+            string confirmed = null;
+
+            foreach (string badName in new[] { "Shitty Kitty", "Fluffy ass", "   ", "A name far too long for a cat" })
+            {
+                namePanel.Configure(kitty.Attributes);
+                namePanel.SetConfirmDelegate(name => confirmed = name);
+                input.text = badName;
+                Assert.False(namePanel.OnConfirmPressed());
+            }
+
+            Assert.Null(confirmed);
+            Assert.Equal("Tom", CatScene.SavedCats().Single(cat => cat.catId == kitty.Attributes.catId).GeneratedOrUserDefinedName);
+
+            // Ordinary names that only contain a banned word inside them are kept.
+            input.text = "Cassie";
+            Assert.True(namePanel.OnConfirmPressed());
+            Assert.Equal("Cassie", confirmed);
+        }
+
+        [Fact]
+        public void ProfanityFilterPassesCleanTextOnly()
+        {
+            Assert.True(ProfanityFilter.Check("Sir Pounce-a-lot"));
+            Assert.True(ProfanityFilter.Check("Shelley"));
+            Assert.True(ProfanityFilter.Check(string.Empty));
+            Assert.False(ProfanityFilter.Check("F.u.c.k"));
+            Assert.False(ProfanityFilter.Check("Mr Dick"));
+        }
+
+        [Fact]
+        public void ExtraCatSlotBoughtSpendsItsCostAndRaisesRoomLimit()
+        {
+            CatScene scene = CatScene.Build(roomCapacity: 1);
+            PlayerCurrency.Instance.AddGems(25, PlayerCurrency.CurrencyTypes.Soft, "Test", string.Empty);
+            scene.AddCatToRoom();
+            Assert.True(scene.Room.IsFullRoom);
+
+            AdditionalCatsPanel panel = scene.Panels.GetPanel<AdditionalCatsPanel>();
+            panel.ShowForRoom(scene.Room);
+            panel.OnAddCatSlot();
+
+            Assert.Equal(15, PlayerCurrency.Instance.Gems.Value);
+            Assert.Equal(1, scene.Room.RoomKitties.AdditionalNumberOfCats.Value);
+            Assert.False(scene.Room.IsFullRoom);
+            Assert.NotNull(KittySpawner.Instance.FindNextRoomWithAvailableSpace());
+        }
+
+        [Fact]
+        public void ExtraCatSlotNotAffordedLeavesRoomLimit()
+        {
+            CatScene scene = CatScene.Build(roomCapacity: 1);
+            PlayerCurrency.Instance.AddGems(5, PlayerCurrency.CurrencyTypes.Soft, "Test", string.Empty);
+
+            AdditionalCatsPanel panel = scene.Panels.GetPanel<AdditionalCatsPanel>();
+            panel.ShowForRoom(scene.Room);
+            panel.OnAddCatSlot();
+
+            Assert.Equal(5, PlayerCurrency.Instance.Gems.Value);
+            Assert.Equal(0, scene.Room.RoomKitties.AdditionalNumberOfCats.Value);
+        }
+
+        [Fact]
+        public void CatMovedFromHouseToCollection()
+        {
+            CatScene scene = CatScene.Build();
+            KittyController kitty = scene.AddCatToRoom("Tom");
+
+            // The cat menu's move button asks first; confirming takes the cat out of the house.
+            CatMenu menu = CatScene.Wire(CatScene.Child("CatMenu", kitty.transform).AddComponent<CatMenu>());
+            menu.OnSwapSelected();
+            scene.Panels.GetPanel<CharacterMessagePanel>().OnConfirmPressed();
+
+            CustomKittyAttributes saved = CatScene.SavedCats().Single(cat => cat.catId == kitty.Attributes.catId);
+            Assert.False(saved.placed);
+            Assert.True(saved.owned);
+            Assert.False(scene.Room.RoomKitties.ContainsCat(saved.catId));
+            Assert.DoesNotContain(PlayerKitties.Instance.CatCollectionInHouse, cat => cat.catId == saved.catId);
+
+            // Placing it again puts it back in the room and the house list.
+            scene.House.LoadKitty(PlayerKitties.Instance.GetKitty(saved.catId), scene.Room, false, false);
+            Assert.True(scene.Room.RoomKitties.ContainsCat(saved.catId));
+            Assert.Contains(PlayerKitties.Instance.CatCollectionInHouse, cat => cat.catId == saved.catId);
+            Assert.True(CatScene.SavedCats().Single(cat => cat.catId == saved.catId).placed);
+        }
+
+        [Fact]
+        public void PlayingWithCatOnFurnitureGivesXpAndCoinsAndStartsCooldown()
+        {
+            CatScene scene = CatScene.Build();
+            KittyController kitty = scene.AddCatToRoom("Tom");
+            FurnitureItem sofa = scene.AddFurniture("F0001", "Sofa");
+
+            // The player drops the cat on the sofa; the sofa animation then ends.
+            kitty.DropProp(sofa);
+            kitty.PropAnimComplete();
+
+            int xp = scene.Levels.GetAdjustedBonus(1, scene.Data.Furniture.BaseXP);
+            int coins = scene.Data.Furniture.BaseCoins + scene.Levels.GetAdjustedBonus(1, scene.Data.Furniture.BaseCoins);
+            Assert.Equal(xp, PlayerLevel.Instance.XP.Value);
+            Assert.Equal(coins, PlayerCurrency.Instance.Coins.Value);
+            Assert.True(CatScene.Get<bool>(kitty, "furnitureOnCoolDown"));
+            Assert.Equal("F0001", PlayerKitties.Instance.GetKitty(kitty.Attributes.catId).lastUsedItemId);
+        }
+
+        [Fact]
+        public void TreatFedToCatUsesOneAndGivesTheCatItsBonus()
+        {
+            CatScene scene = CatScene.Build();
+            TreatItem cookie = scene.AddTreat("Cookie", hours: 2, xpMultiplier: 2, coinMultiplier: 3);
+            PlayerTreats.Instance.LoadTreats();
+            KittyController kitty = scene.AddCatToRoom("Tom");
+
+            // In kitty cam the treat goes straight to the cat in view.
+            MasterCamera.Instance.EnterKittyCam(kitty);
+            PlayerKitties.Instance.SelectedKitty = kitty.Attributes;
+            TreatsManager.Instance.GiveTreat(cookie);
+
+            Assert.Equal(4, PlayerTreats.Instance.GetTreat("Cookie").amount);
+            CustomKittyAttributes saved = CatScene.SavedCats().Single(cat => cat.catId == kitty.Attributes.catId);
+            Assert.Equal("Cookie", saved.treatId);
+            Assert.True(saved.HasTreat);
+            Assert.Equal(2f, saved.xpMultiplier);
+            Assert.Equal(3f, saved.coinMultiplier);
+            Assert.DoesNotContain(kitty, TreatsManager.Instance.KittiesWithoutTreats(scene.Room));
+        }
+
+        [Fact]
+        public void TreatRunsOutAfterItsHoursAndIsCleared()
+        {
+            CustomKittyAttributes kitty = new CustomKittyAttributes { catId = "C1" };
+            TreatItem cookie = ScriptableObject.CreateInstance<TreatItem>();
+            CatScene.Set(cookie, "treatName", "Cookie");
+            CatScene.Set(cookie, "tiers", new[] { new TreatTier { duration = 1, xpMultiplier = 2, coinMultiplier = 2, explorationLuckMultiplier = 2 } });
+
+            Assert.True(kitty.IsTreatComplete());
+            kitty.SetTreat(cookie, 0);
+            Assert.False(kitty.IsTreatComplete());
+            Assert.Equal(2f, kitty.luckMultiplier);
+
+            kitty.treatStart = System.DateTime.Now.AddHours(-1);
+            Assert.True(kitty.IsTreatComplete());
+            Assert.False(kitty.HasTreat);
+
+            kitty.ClearTreat();
+            Assert.True(string.IsNullOrEmpty(kitty.treatId));
+            Assert.Equal(1f, kitty.xpMultiplier);
+            Assert.Equal(1f, kitty.coinMultiplier);
+        }
+
+        [Fact]
+        public void TreatBoughtSpendsCoinsAndAddsThePack()
+        {
+            CatScene scene = CatScene.Build();
+            TreatItem cookie = scene.AddTreat("Cookie", hours: 2, xpMultiplier: 2, coinMultiplier: 2);
+            scene.Data.Treats.PackAmounts = new[] { 5 };
+            scene.Data.Treats.CookiePrices = new[] { 50 };
+            PlayerTreats.Instance.LoadTreats();
+            PlayerCurrency.Instance.AddCoins(60, PlayerCurrency.CurrencyTypes.Soft, "Test");
+
+            ShopTreatCell cell = CatScene.Make<ShopTreatCell>("ShopTreatCell", null, CatScene.WireCell);
+            cell.Configure(cookie, 5);
+            cell.OnBuy();
+
+            Assert.Equal(10, PlayerCurrency.Instance.Coins.Value);
+            Assert.Equal(10, PlayerTreats.Instance.GetTreat("Cookie").amount);
+
+            // Without the coins for another pack nothing is added.
+            cell.OnBuy();
+            Assert.Equal(10, PlayerCurrency.Instance.Coins.Value);
+            Assert.Equal(10, PlayerTreats.Instance.GetTreat("Cookie").amount);
+        }
+
+        [Fact]
+        public void HatPutOnTakenOffAndBackInInventory()
+        {
+            CatScene scene = CatScene.Build();
+            ShopHatItem hat = scene.AddHat("HAT0001", xpBonus: 0.25f);
+            HatManager.Instance.IncreaseHatOwned(hat);
+            KittyController kitty = scene.AddCatToRoom("Tom");
+
+            // Giving a hat shows a hat button over each cat; the player taps this cat's.
+            HatManager.Instance.GiveHat(hat);
+            kitty.HatMenu.OnHat();
+
+            Assert.Equal(0, HatManager.Instance.GetHatOwnedCount(hat));
+            CustomKittyAttributes saved = CatScene.SavedCats().Single(cat => cat.catId == kitty.Attributes.catId);
+            Assert.Equal("HAT0001", saved.hatId);
+            Assert.Equal(1.25f, saved.xpMultiplier);
+
+            // The cat menu takes it off again.
+            CatMenu menu = CatScene.Wire(CatScene.Child("CatMenu", kitty.transform).AddComponent<CatMenu>());
+            menu.OnRemoveHatSelected();
+
+            Assert.Equal(1, HatManager.Instance.GetHatOwnedCount(hat));
+            saved = CatScene.SavedCats().Single(cat => cat.catId == kitty.Attributes.catId);
+            Assert.False(saved.HasHat);
+            Assert.Equal(1f, saved.xpMultiplier);
+        }
+
+        [Fact]
+        public void CatLevelsUpAtItsXpThresholdWithItsUnlockTier()
+        {
+            CatScene scene = CatScene.Build();
+            ShopFurnitureItem bed = ScriptableObject.CreateInstance<ShopFurnitureItem>();
+            UnlockLevel unlocks = ScriptableObject.CreateInstance<UnlockLevel>();
+            unlocks.unlockTiers = new System.Collections.Generic.List<UnlockTier> { new UnlockTier { unlockItem = bed } };
+            CatLevel levelTwo = scene.Levels.CatLevels[1];
+            levelTwo.unlockLevels = unlocks;
+            scene.Levels.CatLevels[1] = levelTwo;
+            KittyController kitty = scene.AddCatToRoom("Tom");
+            CustomKittyAttributes attributes = kitty.Attributes;
+            int threshold = scene.Levels.CalculateXPRequiredForLevel(1, KittyController.Rarity.Common);
+
+            LevelProgress progress = CatScene.Make<LevelProgress>("LevelProgress", null, bar => CatScene.Wire(bar));
+            bool levelledUp = false;
+            progress.Configure(ref attributes, () => levelledUp = true);
+            progress.Animate(attributes.levelXP, threshold);
+            Assert.True(StandInPlayer.RunUntil(() => levelledUp, 30f));
+
+            CustomKittyAttributes saved = CatScene.SavedCats().Single(cat => cat.catId == attributes.catId);
+            Assert.Equal(2, saved.level);
+            Assert.Equal(0, saved.levelXP);
+            Assert.Same(bed, scene.Levels.GetUnlocksForLevel(saved.level).unlockTiers[0].unlockItem);
+            Assert.Contains(attributes, scene.Levels.CatsAtOrAboveLevel(2));
+            Assert.Equal(11, scene.Levels.GetAdjustedBonus(saved.level, 10));
+        }
+
+        [Fact]
+        public void CatBelowItsThresholdKeepsItsLevel()
+        {
+            CatScene scene = CatScene.Build();
+            KittyController kitty = scene.AddCatToRoom("Tom");
+            CustomKittyAttributes attributes = kitty.Attributes;
+
+            LevelProgress progress = CatScene.Make<LevelProgress>("LevelProgress", null, bar => CatScene.Wire(bar));
+            bool levelledUp = false;
+            progress.Configure(ref attributes, () => levelledUp = true);
+            progress.Animate(attributes.levelXP, 4);
+            Assert.True(StandInPlayer.RunUntil(() => CatScene.SavedCats().Single(cat => cat.catId == attributes.catId).levelXP == 4, 30f));
+
+            Assert.False(levelledUp);
+            Assert.Equal(1, CatScene.SavedCats().Single(cat => cat.catId == attributes.catId).level);
+        }
+    }
+}

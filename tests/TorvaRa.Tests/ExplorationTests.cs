@@ -1,0 +1,501 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TorvaRa;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace TorvaRa.Tests
+{
+    /// <summary>
+    /// Exploration, lures, Mystery Island chests and kitty cards. Each test builds the Home scene
+    /// objects the exploration code reads (there is no scene file) and taps through the panels.
+    /// </summary>
+    public class ExplorationTests : PlayerTest
+    {
+        readonly ITestOutputHelper output;
+        readonly List<string> exceptions = new List<string>();
+
+        GameObject managers;
+        Transform canvas;
+        LocationItem park;
+        IslandLocationItem island;
+        KittyCard sportsCard;
+        CustomKittyAttributes kitty;
+        RoomManager livingRoom;
+        MaterialItem hammer;
+
+        public ExplorationTests(ITestOutputHelper output)
+        {
+            this.output = output;
+            // The user data store keeps its key list across player resets.
+            MKPlayerPrefs.ClearPrefs();
+            Application.logMessageReceived += OnLog;
+        }
+
+        void OnLog(string condition, string stackTrace, LogType type)
+        {
+            if (type == LogType.Exception)
+            {
+                exceptions.Add(condition);
+                output.WriteLine(condition);
+            }
+        }
+
+        void NoExceptions()
+        {
+            Application.logMessageReceived -= OnLog;
+            Assert.Empty(exceptions);
+        }
+
+        #region Scene helpers
+        static readonly BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        static FieldInfo Field(Type type, string name)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(name, Fields);
+                if (field != null)
+                {
+                    return field;
+                }
+            }
+            throw new ArgumentException(type.Name + " has no field " + name);
+        }
+
+        static void Set(object target, string name, object value)
+        {
+            Field(target.GetType(), name).SetValue(target, value);
+        }
+
+        static T Get<T>(object target, string name)
+        {
+            return (T)Field(target.GetType(), name).GetValue(target);
+        }
+
+        static bool IsSerialized(FieldInfo field)
+        {
+            return !field.IsInitOnly && !field.IsLiteral && (field.IsPublic || field.IsDefined(typeof(SerializeField), false));
+        }
+
+        /// <summary>
+        /// What the scene file gives a component before Awake: lists and arrays empty rather than
+        /// null, and every UI reference (buttons, texts, images, transforms) pointing at an object.
+        /// </summary>
+        static void Prepare(object target, Transform owner, int depth = 0)
+        {
+            for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(Fields))
+                {
+                    if (!IsSerialized(field) || field.GetValue(target) != null && !(field.FieldType.IsValueType && field.FieldType.IsDefined(typeof(SerializableAttribute), false)))
+                    {
+                        continue;
+                    }
+                    Type type = field.FieldType;
+                    if (type.IsArray)
+                    {
+                        field.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                    }
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                    {
+                        field.SetValue(target, Activator.CreateInstance(type));
+                    }
+                    else if (type == typeof(GameObject) && owner != null)
+                    {
+                        GameObject child = new GameObject(field.Name);
+                        child.transform.SetParent(owner, false);
+                        field.SetValue(target, child);
+                    }
+                    else if (owner != null && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && IsUi(type, field.Name))
+                    {
+                        GameObject child = new GameObject(field.Name);
+                        child.transform.SetParent(owner, false);
+                        field.SetValue(target, type == typeof(Transform) ? child.transform : child.AddComponent(type));
+                    }
+                    else if (depth < 2 && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsEnum && !type.IsPrimitive && type != typeof(string))
+                    {
+                        object value = field.GetValue(target) ?? Activator.CreateInstance(type, true);
+                        Prepare(value, owner, depth + 1);
+                        field.SetValue(target, value);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Engine and UI parts and the game's own small widgets; panels, managers and prefabs the
+        /// tests place themselves.
+        /// </summary>
+        static bool IsUi(Type type, string field)
+        {
+            string ns = type.Namespace ?? string.Empty;
+            return ns.StartsWith("UnityEngine") || ns == "TMPro" || typeof(KittyButton).IsAssignableFrom(type) || type == typeof(ManagedImage)
+                || type == typeof(KittyCardCell) && !field.Contains("Prefab");
+        }
+
+        /// <summary>
+        /// A scene object: made inactive, given its scene data (json of its serialized fields and
+        /// references), then woken as a loaded scene wakes it.
+        /// </summary>
+        static T Make<T>(Transform parent, string json = null, Action<T> setup = null, bool active = true) where T : Component
+        {
+            GameObject go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+            T component = go.AddComponent<T>();
+            foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
+            {
+                Prepare(behaviour, go.transform);
+            }
+            if (json != null)
+            {
+                JsonUtility.FromJsonOverwrite(json, component);
+            }
+            if (setup != null)
+            {
+                setup(component);
+            }
+            go.SetActive(active);
+            return component;
+        }
+
+        /// <summary>
+        /// An asset as the player loads it: serialized fields first, then OnEnable.
+        /// </summary>
+        static T Asset<T>(string name, string json) where T : ScriptableObject
+        {
+            T asset = (T)Activator.CreateInstance(typeof(T), true);
+            asset.name = name;
+            Prepare(asset, null);
+            JsonUtility.FromJsonOverwrite(json, asset);
+            MethodInfo onEnable = typeof(T).GetMethod("OnEnable", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            if (onEnable != null)
+            {
+                onEnable.Invoke(asset, null);
+            }
+            return asset;
+        }
+        #endregion
+
+        #region The Home scene
+        /// <summary>
+        /// The managers exploration reads, a player at level 5 with coins and gems, one cat placed
+        /// in the living room and Waverly Park on the map.
+        /// </summary>
+        void BuildHome(int coins = 1000, int gems = 50)
+        {
+            MKPlayerPrefs.SetInt("PlayerManager_Level", 5);
+            MKPlayerPrefs.SetInt("PlayerCurrency_Coins", coins);
+            MKPlayerPrefs.SetInt("PlayerCurrency_Gems", gems);
+
+            JsonHelper.SaveMKNetJson("PlayerKitties_Collection", new[] { new CustomKittyAttributes { catId = "cat-1", roomNumber = "R01", placed = true, owned = true, interests = "Football" } });
+
+            island = Asset<IslandLocationItem>("TreasureCove", "{\"id\":\"Treasure Cove\",\"minVisitTime\":60,\"maxVisitTime\":120}");
+            park = Asset<LocationItem>("WaverlyPark", "{\"id\":\"Waverly Park\",\"minVisitTime\":30,\"maxVisitTime\":60,\"maximumChanceBonusPercentage\":0.5,\"locationLureCombo\":{\"salmon\":0,\"tuna\":2,\"mackerel\":0}}");
+
+            managers = new GameObject("Managers");
+            Make<PlayerDataManager>(managers.transform, null, data =>
+            {
+                data.Exploration.MaxLimitOfCatsPerLocation = 3;
+                // Every return brings 40 coins, 3 XP and (from the manager's tuning) 2 hardware.
+                data.Exploration.CoinRewardChance = 100;
+                data.Exploration.MinCoinsLevels1To11 = data.Exploration.MaxCoinsLevels1To11 = 40;
+                data.Exploration.MinXPLevels1To11 = data.Exploration.MaxXPLevels1To11 = 3;
+                data.Exploration.NoCatsInNeighbourhoodDuration = 24;
+                data.KittyChests.CooldownDuration = 24;
+                data.Lures.BaseCost = 10;
+                data.Lures.MaxLimit = 5;
+            });
+
+            Canvas root = Make<Canvas>(null, null, c => c.worldCamera = Make<Camera>(c.transform, null, camera => camera.name = "UICamera"));
+            canvas = root.transform;
+            Make<DebugMenu>(canvas, null, menu =>
+            {
+                Set(menu, "buttonTemplate", Make<KittyTextButton>(menu.transform, active: false));
+                Set(menu, "toggleTemplate", Make<KittyToggleButton>(menu.transform, active: false));
+            }, false);
+
+            Make<PlayerLevel>(managers.transform, null, level => Set(level, "levelData", new List<PlayerLevel.LevelData>
+            {
+                new PlayerLevel.LevelData { level = 1, pointsNeeded = 10, exploreLocation = park },
+                new PlayerLevel.LevelData { level = 2, pointsNeeded = 20, lureUnlock = "Tuna" },
+                new PlayerLevel.LevelData { level = 3, pointsNeeded = 30 },
+                new PlayerLevel.LevelData { level = 4, pointsNeeded = 40 },
+                new PlayerLevel.LevelData { level = 5, pointsNeeded = 50 },
+                new PlayerLevel.LevelData { level = 6, pointsNeeded = 60 },
+            }));
+            Make<PlayerCurrency>(managers.transform);
+            Make<PlayerKitties>(managers.transform);
+            Make<KittyGenerator>(managers.transform);
+            Make<KittyManager>(managers.transform);
+            Make<CatLevelManager>(managers.transform);
+            Make<ItemManager>(managers.transform);
+            Make<LockdownManager>(managers.transform);
+            Make<TreeRewardsManager>(managers.transform);
+            Make<PlayerManager>(managers.transform);
+            Make<PlayerInventory>(managers.transform);
+            Make<LocationManager>(managers.transform, null, locations =>
+            {
+                locations.Locations.Add(park);
+                locations.Locations.Add(island);
+            });
+            // Without island lures every chest is small; each lure moves the odds towards the big ones.
+            Make<LuresManager>(managers.transform, "{\"lureChances\":[{\"smallLureChance\":1,\"mediumLureChance\":0},{\"smallLureChance\":0,\"mediumLureChance\":1},{\"smallLureChance\":0,\"mediumLureChance\":0}]}");
+            // One card, for sporty cats.
+            sportsCard = new KittyCard { identifier = "card-sports", name = "Sports", category = KittyCardManager.KittyCardCategory.Interests, type = KittyCardManager.KittyCardType.Sports, colour = "FF0000FF" };
+            Make<KittyCardManager>(managers.transform, "{\"cardCategories\":[{\"cardTypeTraits\":[{\"type\":0,\"traits\":[\"Football\"]}]},{},{}]}", cards => cards.KittyCards.Add(sportsCard));
+            Make<KittyAdventuresManager>(managers.transform);
+            Make<PlayerLures>(managers.transform);
+            Make<Notifications>(managers.transform);
+            Make<StoryMomentManager>(managers.transform, null, story => Set(story, "anytimeStoryMomentGroup", Asset<StoryMomentGroupAnyTime>("AnyTime", "{}")));
+            Make<ExplorationManager>(managers.transform, "{\"sessionLengthInMins\":60,\"hardwareRewardData\":{\"percentage\":100,\"min\":2,\"max\":2}}");
+
+            hammer = Asset<MaterialItem>("Hammer", "{\"materialKey\":\"hammer\",\"id\":\"Hammer\"}");
+            Make<HardwareManager>(managers.transform, null, hardware => Set(hardware, "allHardware", new List<MaterialItem> { hammer }));
+            Make<ParticleStorms>(canvas, null, storms =>
+            {
+                ParticleStorm storm = Make<ParticleStorm>(storms.transform, active: false);
+                Set(storms, "hardwareTarget", Make<KittyButton>(storms.transform).transform);
+                foreach (FieldInfo prefab in typeof(ParticleStorms).GetFields(Fields).Where(f => f.FieldType == typeof(ParticleStorm)))
+                {
+                    prefab.SetValue(storms, storm);
+                }
+            });
+            // Three chests to find each day, and two slots to buy.
+            Make<KittyChestsManager>(managers.transform, "{\"defaultChests\":[{\"foundState\":0},{\"foundState\":0},{\"foundState\":0},{\"foundState\":2},{\"foundState\":2}],\"cardsForSmallChest\":1,\"cardsForMediumChest\":2,\"cardsForLargeChest\":3}");
+            Make<SpecialEventManager>(managers.transform);
+            Make<CandyManager>(managers.transform);
+            HouseController house = Make<HouseController>(managers.transform, null, h => Set(h, "pendingManager", Make<PendingManager>(h.transform)));
+            livingRoom = Make<RoomManager>(Get<Transform>(house, "roomTransform"), "{\"roomNumber\":\"R01\"}", room =>
+            {
+                Set(room, "roomSelectionOverlay", Make<RoomSelectionOverlay>(room.transform));
+                Set(room, "renovateInfoPrefab", Make<RenovateInfo>(room.transform, active: false).gameObject);
+            });
+            house.RoomsRenovated.Add(livingRoom);
+            Make<StoryChainController>(managers.transform);
+            Make<KittyQuestManager>(managers.transform);
+            Make<PurchaseManager>(managers.transform, null, purchases =>
+            {
+                foreach (FieldInfo item in typeof(PurchaseManager).GetFields().Where(f => f.FieldType == typeof(IAPItem)))
+                {
+                    item.SetValue(purchases, Asset<IAPItem>(item.Name, "{\"friendlyID\":\"" + item.Name + "\"}"));
+                }
+            });
+            Make<TreatsManager>(managers.transform);
+            Make<LuckySpinManager>(managers.transform);
+            Make<PlayerTreats>(managers.transform);
+
+            // The scene starts: every Start runs and the house loads the save.
+            StandInPlayer.Frame();
+            kitty = PlayerKitties.Instance.CatCollection.First(cat => cat.catId == "cat-1");
+        }
+
+        MapPanel mapPanel;
+        MapLocation parkPin;
+        LuresPanel luresPanel;
+        CardRevealPanel cardReveal;
+
+        /// <summary>
+        /// The UI: the map with Waverly Park's pin and its zoomed view, and the lures panel.
+        /// </summary>
+        void BuildMap()
+        {
+            PanelManager panels = Make<PanelManager>(canvas, active: false);
+            mapPanel = Make<MapPanel>(panels.transform, null, map =>
+            {
+                MapZoomedView zoomed = Make<MapZoomedView>(map.transform, active: false);
+                Set(map, "mapManager", Make<MapManager>(map.transform, null, manager =>
+                {
+                    parkPin = Make<MapLocation>(manager.transform, null, pin =>
+                    {
+                        Set(pin, "locationItem", park);
+                        Set(pin, "kittyIcon", Make<MapKittyIcon>(pin.transform));
+                        Set(pin, "mapZoomedAnchors", Make<MapZoomedAnchors>(pin.transform, null, anchors => Set(anchors, "kittyAnchors", new[] { anchors.transform })));
+                    });
+                    MapLocation islandPin = Make<MapLocation>(manager.transform, null, pin =>
+                    {
+                        Set(pin, "locationItem", island);
+                        Set(pin, "kittyIcon", Make<MapKittyIcon>(pin.transform));
+                    });
+                    Set(manager, "mapLocations", new List<MapLocation> { parkPin, islandPin });
+                    Set(manager, "zoomedLocation", zoomed);
+                }));
+                Set(map, "visitCatCell", Make<MapVisitCatCell>(map.transform));
+            }, false);
+            Make<HUDPanel>(panels.transform, active: false);
+            cardReveal = Make<CardRevealPanel>(panels.transform, null, reveal => Set(reveal, "cells", new[] { Make<KittyCardCell>(reveal.transform) }), false);
+            Make<ExplorationPanel>(panels.transform, null, rewards => Set(rewards, "explorationCellPrefab", Make<ExplorationCell>(rewards.transform, active: false)), false);
+            luresPanel = Make<LuresPanel>(panels.transform, null, lures =>
+            {
+                foreach (string cell in new[] { "salmonLure", "tunaLure", "mackerelLure", "islandLure" })
+                {
+                    Set(lures, cell, Make<LuresCell>(lures.transform));
+                }
+            }, false);
+            panels.gameObject.SetActive(true);
+        }
+        #endregion
+
+        [Fact]
+        public void SendingACatExploringMarksItOutWithAReturnTime()
+        {
+            BuildHome();
+            BuildMap();
+            CustomKittyAttributes cat = kitty;
+
+            luresPanel.Configure(new[] { cat }, park);
+            luresPanel.OnExplore();
+
+            Assert.True(cat.exploring);
+            Assert.False(cat.placed);
+            Assert.Equal("Waverly Park", cat.location);
+            // Below level 10 the visit takes the location's 30 to 60 seconds times the level (5).
+            Assert.InRange((cat.explorationReturn - DateTime.Now).TotalSeconds, 140, 300);
+            Assert.Equal(new[] { cat }, ExplorationManager.Instance.ExploringCats);
+            Assert.Equal(new[] { cat }, ExplorationManager.Instance.GetExploringCatsForLocation(park));
+
+            // A cat already out cannot be picked again, and sending it again changes nothing.
+            Assert.False(PlayerKitties.CatIsAvailableToExplore(cat));
+            DateTime back = cat.explorationReturn;
+            ExplorationManager.Instance.AddExploringCat(cat, park);
+            Assert.Single(ExplorationManager.Instance.ExploringCats);
+            Assert.Equal(back, cat.explorationReturn);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ALureChangesTheChanceAndIsPaidForWhenTheCatLeaves()
+        {
+            BuildHome();
+            BuildMap();
+            CustomKittyAttributes cat = kitty;
+            luresPanel.Configure(new[] { cat }, park);
+            LuresCell tuna = Get<LuresCell>(luresPanel, "tunaLure");
+
+            // Waverly Park's rare cats want two tuna: each one fills half the meter.
+            tuna.OnPlus();
+            tuna.OnPlus();
+            Assert.Equal(1f, luresPanel.SpecialRewardChance);
+            tuna.OnMinus();
+            Assert.Equal(0.5f, luresPanel.SpecialRewardChance);
+
+            luresPanel.OnExplore();
+
+            Assert.Equal(1000 - 10, PlayerCurrency.Instance.Coins.Value);
+            Assert.Equal(1, BetterSingleton<PlayerLures>.Instance.GetLure("Waverly Park").tuna);
+            Assert.Equal(1.5f, cat.LuresChanceModifier);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void RushingAnExplorationWithGemsBringsTheCatHomeAtOnce()
+        {
+            BuildHome(gems: 50);
+            BuildMap();
+            CustomKittyAttributes cat = kitty;
+            ExplorationManager.Instance.AddExploringCat(cat, park);
+            MapKittyIcon icon = Make<MapKittyIcon>(canvas, null, i => Set(i, "barBackground", Make<QuestTypeSprite>(i.transform)));
+            icon.SetIcon(cat);
+            int cost = icon.RushGemRequirement;
+            Assert.InRange(cost, 1, 50);
+
+            icon.OnRush();
+            StandInPlayer.Frame();
+
+            Assert.Equal(50 - cost, PlayerCurrency.Instance.Gems.Value);
+            Assert.False(cat.exploring);
+            Assert.True(cat.placed);
+            Assert.Empty(ExplorationManager.Instance.ExploringCats);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void TheRewardsOfAReturnedCatAreCollectedIntoCoinsAndHardware()
+        {
+            BuildHome();
+            BuildMap();
+            int xp = PlayerLevel.Instance.XP.Value;
+
+            // One tuna makes the lure modifier 1.5, which adds half again to the 40 coins found.
+            luresPanel.ForceExplorationDuration = 0.005f;
+            luresPanel.Configure(new[] { kitty }, park);
+            Get<LuresCell>(luresPanel, "tunaLure").OnPlus();
+            luresPanel.OnExplore();
+            MapKittyIcon icon = Make<MapKittyIcon>(canvas, null, i => Set(i, "barBackground", Make<QuestTypeSprite>(i.transform)));
+            icon.SetIcon(kitty);
+
+            // The map icon's countdown runs out and the cat comes home with what it found.
+            Assert.True(StandInPlayer.RunUntil(() => PanelManager.Instance.GetActivePanel() is ExplorationPanel, 5));
+            ExplorationPanel found = (ExplorationPanel)PanelManager.Instance.GetActivePanel();
+            Assert.Same(kitty, found.Kitty);
+            Assert.False(kitty.exploring);
+            Assert.True(kitty.placed);
+
+            found.OnDone();
+
+            Assert.Equal(1000 - 10 + 60, PlayerCurrency.Instance.Coins.Value);
+            Assert.Equal(2, HardwareManager.Instance.GetHardwareCount(hammer));
+            Assert.Equal(xp + 3, PlayerLevel.Instance.XP.Value);
+            Assert.Null(PanelManager.Instance.GetActivePanel());
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AChestFoundOnTheIslandOpensIntoCards()
+        {
+            MKPlayerPrefs.SetBool("Completed_Moment_Groups_MysteryIsland", true);
+            BuildHome();
+            BuildMap();
+
+            luresPanel.ForceExplorationDuration = 0.005f;
+            luresPanel.ConfigureIslandLures(new[] { kitty }, island);
+            luresPanel.OnExplore();
+            MapKittyIcon icon = Make<MapKittyIcon>(canvas, null, i => Set(i, "barBackground", Make<QuestTypeSprite>(i.transform)));
+            icon.SetIcon(kitty);
+            Assert.True(StandInPlayer.RunUntil(() => PanelManager.Instance.GetActivePanel() is ExplorationPanel, 5));
+
+            // The first chest slot is filled and the island is done until the chests reset.
+            KittyChestsManager chests = KittyChestsManager.Instance;
+            Assert.Equal(KittyChestsManager.ChestFoundStates.Found, chests.FoundChests[0].foundState);
+            Assert.Equal(KittyChestsManager.KittyChestType.Small, chests.FoundChests[0].chestType);
+            Assert.Equal(1, chests.FoundIndex.Value);
+            Assert.True(LocationManager.Instance.IsLocationLocked(island));
+
+            ((ExplorationPanel)PanelManager.Instance.GetActivePanel()).OnDone();
+
+            // A small chest holds one card, which comes with one to three extra copies.
+            Assert.Equal(PanelManager.PanelState.ON, cardReveal.PanelState);
+            Assert.InRange(KittyCardManager.Instance.GetOwnedCardCount(sportsCard), 2, 4);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ARevealedCardAssignedToACatRaisesItsLevelProgress()
+        {
+            BuildHome();
+            BuildMap();
+            InventoryCatCollectionPanel collection = Make<InventoryCatCollectionPanel>(PanelManager.Instance.transform, null, panel =>
+                Set(panel, "levelProgress", Make<LevelProgress>(panel.transform)), false);
+            KittyCardManager.Instance.AddCards(new List<KittyCard> { sportsCard, sportsCard });
+            int xp = kitty.levelXP;
+
+            collection.ConfigureWithType(InventoryCatCollectionPanel.CollectionType.AssignCard, sportsCard);
+            collection.FillItems(kitty);
+            collection.OnAssign();
+            // The card flies to the cat; when its animation ends the card is spent.
+            ScriptableObject.CreateInstance<AssignCardCompleteBehaviour>().OnStateExit(collection.GetComponent<Animator>(), default(AnimatorStateInfo), 0);
+            Assert.True(StandInPlayer.RunUntil(() => KittyCardManager.Instance.GetOwnedCardCount(sportsCard) == 1, 5));
+
+            Assert.Equal(xp + 1, kitty.levelXP);
+            NoExceptions();
+        }
+    }
+}

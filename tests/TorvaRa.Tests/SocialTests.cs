@@ -1,0 +1,252 @@
+using System.Linq;
+using Facebook.Unity;
+using GameServer;
+using TMPro;
+using TorvaRa.Networking.UserIdentification;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace TorvaRa.Tests
+{
+    public class SocialTests : GameServerTest
+    {
+        private PanelManager panels;
+        private MessagePanel message;
+        private TextMeshProUGUI messageText;
+
+        /// <summary>
+        /// The panel manager with the message popup; the caller adds its own panels before Start.
+        /// </summary>
+        private void OpenPanels()
+        {
+            panels = PurchaseScene.Add<PanelManager>("Panels", null, false);
+            message = PurchaseScene.Panel<MessagePanel>(panels);
+            messageText = PurchaseScene.Text(message.transform);
+            PurchaseScene.Set(message, "messageText", messageText);
+        }
+
+        private bool Showing(string text)
+        {
+            return message.PanelState == PanelManager.PanelState.ON && messageText.text == text;
+        }
+
+        private static TMP_InputField Input(Component panel, string field)
+        {
+            TMP_InputField input = PurchaseScene.Add<TMP_InputField>(field, panel.transform);
+            PurchaseScene.Set(panel, field, input);
+            return input;
+        }
+
+        private static GameObject Group(Component panel, string field)
+        {
+            GameObject group = new GameObject(field);
+            group.transform.SetParent(panel.transform);
+            PurchaseScene.Set(panel, field, group);
+            return group;
+        }
+
+        /// <summary>
+        /// Coming back to the app makes MKConnect check the server at once.
+        /// </summary>
+        private static void Online()
+        {
+            StandInPlayer.Pause(true);
+            StandInPlayer.Pause(false);
+            Wait(() => Utils.Connectivity.HasInternetAccess());
+        }
+
+        [Fact]
+        public void FacebookLoginFromTheSettingsLinksTheUserOnTheServer()
+        {
+            MKUser me = LogIn();
+            FacebookManager facebook = PurchaseScene.Add<FacebookManager>("FacebookManager");
+            FacebookConnectButton connect = PurchaseScene.Add<FacebookConnectButton>("FacebookConnect", null, false);
+            PurchaseScene.Set(connect, "onClickHandler", new UnityEngine.Events.UnityEvent());
+            connect.gameObject.SetActive(true);
+            Online();
+
+            FacebookTestHook.ApproveNextLogin("10001", "token-10001");
+            PurchaseScene.Tap(connect);
+            Wait(() => facebook.FacebookConnectedToMKNet);
+
+            Assert.Equal(me.userId, Backend.OwnerOf(Backend.IdFacebook, "10001"));
+            Assert.True(facebook.IsLoggedIn);
+            Assert.True(connect.IsChecked);
+        }
+
+        [Fact]
+        public void RefusedFacebookLoginLeavesTheToggleOff()
+        {
+            LogIn();
+            FacebookManager facebook = PurchaseScene.Add<FacebookManager>("FacebookManager");
+            FacebookConnectButton connect = PurchaseScene.Add<FacebookConnectButton>("FacebookConnect", null, false);
+            PurchaseScene.Set(connect, "onClickHandler", new UnityEngine.Events.UnityEvent());
+            connect.gameObject.SetActive(true);
+            Online();
+
+            PurchaseScene.Tap(connect);
+            StandInPlayer.RunFor(0.5f);
+
+            Assert.False(facebook.IsLoggedIn);
+            Assert.False(facebook.DeviceFacebookLoginOptIn);
+            Assert.False(connect.IsChecked);
+        }
+
+        [Fact]
+        public void ContentCodeGrantsItsCurrencyAndRefusalsShowTheirText()
+        {
+            LogIn();
+            Backend.ContentCodes.Add(new ContentCodeDefinition { code = "KITTYGEMS", json = "{\"rewards\":[{\"type\":\"Coins\",\"amount\":300},{\"type\":\"Gems\",\"amount\":40}]}" });
+            PurchaseScene.DebugMenu();
+            PurchaseScene.Add<PlayerCurrency>("PlayerCurrency");
+            OpenPanels();
+            ContentCodePanel codes = PurchaseScene.Panel<ContentCodePanel>(panels);
+            Group(codes, "inputGroup");
+            Group(codes, "sendingGroup");
+            TMP_InputField code = Input(codes, "codeInput");
+            panels.gameObject.SetActive(true);
+            codes.Show();
+
+            code.text = "kittygems";
+            codes.ButtonEvent_RedeemCode();
+            Wait(() => PlayerCurrency.Instance.Gems.Value == 40);
+            Assert.Equal(300, PlayerCurrency.Instance.Coins.Value);
+
+            codes.ButtonEvent_RedeemCode();
+            Wait(() => Showing("You have already redeemed this code."));
+
+            code.text = "nosuchcode";
+            codes.ButtonEvent_RedeemCode();
+            Wait(() => Showing("Code is invalid, please check code and try again."));
+            Assert.Equal(40, PlayerCurrency.Instance.Gems.Value);
+        }
+
+        [Fact]
+        public void SettingsTogglesAreKeptInThePrefs()
+        {
+            PurchaseScene.Add<GDPR>("GDPR");
+            SettingsPanel settings = PurchaseScene.Add<SettingsPanel>("SettingsPanel", null, false);
+            foreach (string image in new[] { "soundOff", "musicOff", "gdprOff", "gdprOn", "soundIcon", "musicIcon" })
+            {
+                PurchaseScene.Set(settings, image, PurchaseScene.Add<Image>(image, settings.transform));
+            }
+
+            settings.OnSoundToggle();
+            settings.OnMusicToggle();
+            settings.OnGDPRToggle();
+
+            Assert.Equal(0, PlayerPrefs.GetInt("MKAudioManager_SoundEffectsEnabled", 1));
+            Assert.Equal(0, PlayerPrefs.GetInt("MKAudioManager_MusicEnabled", 1));
+            Assert.True(MKPlayerPrefs.GetBool("PlayerManager_GDPR"));
+            Assert.True(settings.transform.Find("soundOff").gameObject.activeSelf);
+
+            settings.OnSoundToggle();
+
+            Assert.Equal(1, PlayerPrefs.GetInt("MKAudioManager_SoundEffectsEnabled", 0));
+            Assert.False(settings.transform.Find("soundOff").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void SupportTicketFromTheSettingsReachesTheServer()
+        {
+            MKUser me = LogIn();
+            OpenPanels();
+            SettingsPanel settings = PurchaseScene.Panel<SettingsPanel>(panels);
+            SupportPanel support = PurchaseScene.Panel<SupportPanel>(panels);
+            GameObject inputGroup = Group(support, "inputGroup");
+            Group(support, "sendingGroup");
+            TMP_InputField email = Input(support, "emailInput");
+            TMP_InputField text = Input(support, "messageInput");
+            panels.gameObject.SetActive(true);
+
+            settings.OnSupportPressed();
+            email.text = "not an email";
+            text.text = "My cat is stuck behind the sofa";
+            support.OnSendPressed();
+            Wait(() => Showing("Panels/SupportPanel/BadEmail"));
+            Assert.Empty(Backend.SupportTickets);
+            Assert.True(inputGroup.activeSelf);
+
+            message.OnConfirmPressed();
+            email.text = "mochi@example.com";
+            support.OnSendPressed();
+            Wait(() => Showing("Panels/SupportPanel/Sent"));
+
+            SupportTicketRecord ticket = Assert.Single(Backend.SupportTickets);
+            Assert.Equal(me.userId, ticket.userId);
+            Assert.Equal("mochi@example.com", ticket.email);
+            Assert.Equal("My cat is stuck behind the sofa", ticket.message);
+            Assert.Equal(PanelManager.PanelState.OFF, support.PanelState);
+        }
+
+        [Fact]
+        public void PhotoTakenAndDecoratedIsListedInTheAlbum()
+        {
+            PurchaseScene.Add<PhotoUtils>("PhotoUtils");
+            MasterCamera cameras = PurchaseScene.Add<MasterCamera>("MasterCamera", null, false);
+            PurchaseScene.Set(cameras, "uiCam", PurchaseScene.Add<Camera>("UICamera"));
+            cameras.gameObject.SetActive(true);
+            panels = PurchaseScene.Add<PanelManager>("Panels", null, false);
+            TakePhotoPanel take = PurchaseScene.Panel<TakePhotoPanel>(panels);
+            PhotoPanel taken = PurchaseScene.Panel<PhotoPanel>(panels);
+
+            EditPhotoPanel edit = PurchaseScene.Panel<EditPhotoPanel>(panels);
+            PurchaseScene.Set(edit, "photo", PurchaseScene.Add<ManagedImage>("Photo", edit.transform));
+            PurchaseScene.Set(edit, "photoCamera", PurchaseScene.Add<Camera>("PhotoCamera", edit.transform));
+            StickerItem heart = ScriptableObject.CreateInstance<StickerItem>();
+            JsonUtility.FromJsonOverwrite("{\"stickerId\":\"heart\"}", heart);
+            PurchaseScene.Set(edit, "stickers", new System.Collections.Generic.List<StickerItem> { heart });
+            StickerCell stickerCell = PurchaseScene.Add<StickerCell>("StickerCell");
+            PurchaseScene.Set(stickerCell, "stickerImage", PurchaseScene.Add<ManagedImage>("Image", stickerCell.transform));
+            PurchaseScene.Set(edit, "stickerCellPrefab", stickerCell);
+            PurchaseScene.Set(edit, "stickerCellParent", PurchaseScene.Add<RectTransform>("Palette", edit.transform));
+            StickerDraggableItem sticker = PurchaseScene.Add<StickerDraggableItem>("Sticker", null, false);
+            sticker.gameObject.AddComponent<RectTransform>();
+            PurchaseScene.Set(edit, "stickerPrefab", sticker);
+            PurchaseScene.Set(edit, "stickerParent", PurchaseScene.Add<RectTransform>("Stickers", edit.transform));
+
+            PhotoAlbumPanel album = PurchaseScene.Panel<PhotoAlbumPanel>(panels);
+            PhotoAlbumCell albumCell = PurchaseScene.Add<PhotoAlbumCell>("AlbumCell");
+            PurchaseScene.Set(albumCell, "photo", PurchaseScene.Add<ManagedImage>("Photo", albumCell.transform));
+            PurchaseScene.Set(albumCell, "filename", PurchaseScene.Text(albumCell.transform));
+            PurchaseScene.Set(album, "photoAlbumCellPrefab", albumCell);
+            ScrollRect scroll = PurchaseScene.Add<ScrollRect>("Scroll", album.transform);
+            Transform cells = PurchaseScene.Add<RectTransform>("Content", PurchaseScene.Add<RectTransform>("Viewport", scroll.transform));
+            PurchaseScene.Set(album, "scrollParent", cells);
+            TextMeshProUGUI count = PurchaseScene.Text(album.transform);
+            PurchaseScene.Set(album, "count", count);
+            panels.gameObject.SetActive(true);
+
+            take.Show();
+            take.CameraButtonPressed();
+            Assert.Equal(PanelManager.PanelState.ON, taken.PanelState);
+            taken.OnEdit();
+            edit.GetComponentInChildren<StickerCell>().OnCreateSticker();
+            Assert.Equal(1, edit.UndoManager.Count);
+            edit.OnSave();
+
+            album.Show();
+            Wait(() => cells.childCount == 1);
+
+            string photo = Assert.Single(PhotoUtils.Instance.GetPhotos());
+            Assert.Equal(PhotoUtils.Instance.StoredPath(0, PhotoUtils.PhotoType.Photo), photo);
+            Assert.Equal(photo, cells.GetComponentInChildren<PhotoAlbumCell>().File);
+            Assert.Equal("1", count.text);
+            Assert.Equal(1, PhotoUtils.PhotoIndex);
+        }
+
+        [Fact]
+        public void DebugMenuButtonCallsItsFunction()
+        {
+            DebugMenu menu = PurchaseScene.DebugMenu();
+            PurchaseScene.Add<PlayerCurrency>("PlayerCurrency");
+
+            DebugMenu.Instance.Show();
+            KittyTextButton addCoins = menu.GetComponentsInChildren<KittyTextButton>().Single(b => b.GetText() == "Add 1 milion coins");
+            PurchaseScene.Tap(addCoins);
+
+            Assert.Equal(1000000, PlayerCurrency.Instance.Coins.Value);
+        }
+    }
+}
