@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TorvaRa;
 using UnityEngine;
 using Newtonsoft.Json;
 

@@ -25,7 +25,8 @@ public class InventoryPanelFurnitureContainer : InventoryShopPanelCategoryContai
     }
 
     /// <summary>
-    /// The first tab shows everything in storage; wall items have no tab.
+    /// The first tab shows everything in storage; found furniture has its own tab whatever its
+    /// sub-category; wall items have no tab.
     /// </summary>
     private List<ItemManager.FurnitureSubCategories> GetFurnitureSubCategories()
     {
@@ -51,7 +52,7 @@ public class InventoryPanelFurnitureContainer : InventoryShopPanelCategoryContai
             .OfType<ShopFurnitureItem>()
             .Where(item => StoredCount(item) > 0)
             .Where(item => subCategory == ItemManager.FurnitureSubCategories.Any
-                || (subCategory == ItemManager.FurnitureSubCategories.Findable ? item.IsFindable : item.SubCategory == subCategory))
+                || (subCategory == ItemManager.FurnitureSubCategories.Findable ? item.IsFindable : !item.IsFindable && item.SubCategory == subCategory))
             .ToList();
     }
 

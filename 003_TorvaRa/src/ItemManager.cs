@@ -121,13 +121,9 @@ public class ItemManager : Singleton<ItemManager>
         ownedCountDict[item.ItemId].Value += count;
         SetItemPurchaseDate(item, DateTime.Now);
 
-        if (notify)
+        if (notify && onItemOwned != null)
         {
-            item.IsNew = true;
-            if (onItemOwned != null)
-            {
-                onItemOwned(item);
-            }
+            onItemOwned(item);
         }
     }
 
@@ -258,8 +254,8 @@ public class ItemManager : Singleton<ItemManager>
     }
 
     /// <summary>
-    /// Premium items cost gems, special ones belong to an event, an offer or Kitty Adventures, and
-    /// starting ones are free.
+    /// Premium items come with in-app purchases, special ones belong to an event or Kitty
+    /// Adventures, and starting ones are free.
     /// </summary>
     private bool IsIncluded(ShopItem item, bool includePremium, bool includeSpecial, bool includeStarting)
     {
@@ -268,14 +264,13 @@ public class ItemManager : Singleton<ItemManager>
             return false;
         }
 
-        if (!includePremium && item.ItemCost.CostType == ShopItemCost.CostTypes.Gem)
+        ShopFurnitureItem furniture = item as ShopFurnitureItem;
+        if (!includePremium && furniture != null && furniture.IapItem)
         {
             return false;
         }
 
-        ShopFurnitureItem furniture = item as ShopFurnitureItem;
-        bool special = item.IsSpecialEventItem || item.IsKittyAdventuresItem || (furniture != null && furniture.IapItem);
-        if (!includeSpecial && special)
+        if (!includeSpecial && (item.IsSpecialEventItem || item.IsKittyAdventuresItem))
         {
             return false;
         }

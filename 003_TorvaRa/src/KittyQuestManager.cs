@@ -37,6 +37,7 @@ public class KittyQuestManager : BetterSingleton<KittyQuestManager>, QuestSystem
         new ObservablePrefDictionary<ObservablePrefDateTime, DateTime>(nextQuestTimePrefsKey);
     private Dictionary<long, KittyQuest> pendingQuests = new Dictionary<long, KittyQuest>();
     private Blackboard questBlackboard;
+    private StoryChainController storyChains;
 
     public QuestSystem Quests { get { return quests; } }
     public ObservablePrefInt TotalQuestsCompleted { get { return totalQuestsCompleted; } }
@@ -104,16 +105,20 @@ public class KittyQuestManager : BetterSingleton<KittyQuestManager>, QuestSystem
         {
             return;
         }
-        StoryChainController storyChains = slot == StoryChainController.QUEST_ID ? FindObjectOfType<StoryChainController>() : null;
-        bool storyChainActive = storyChains != null && storyChains.Initialized && storyChains.StoryChainActive;
+        if (slot == StoryChainController.QUEST_ID && storyChains == null)
+        {
+            storyChains = FindObjectOfType<StoryChainController>();
+        }
+        StoryChainController chains = slot == StoryChainController.QUEST_ID ? storyChains : null;
+        bool storyChainActive = chains != null && chains.Initialized && chains.StoryChainActive;
         if (!PostFtuQuestsEnabled && !storyChainActive)
         {
             return;
         }
         SetNextQuestTime(slot);
-        if (storyChains != null && storyChains.Initialized && storyChains.TryStartNextStoryChain())
+        if (chains != null && chains.Initialized && chains.TryStartNextStoryChain())
         {
-            storyChains.TriggerMessage(() => { });
+            chains.TriggerMessage(() => { });
             quests.SaveQuestData();
             return;
         }

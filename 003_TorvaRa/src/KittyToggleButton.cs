@@ -71,10 +71,5 @@ public class KittyToggleButton : KittyButton
         {
             uncheckedObject.SetActive(!value);
         }
-
-        if (animator != null && animator.isActiveAndEnabled)
-        {
-            animator.SetBool("Checked", value);
-        }
     }
 }

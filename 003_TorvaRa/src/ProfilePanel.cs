@@ -412,8 +412,7 @@ public class ProfilePanel : Panel
                 attributes.placed = false;
                 PlayerKitties.Instance.SaveCats(false);
             }
-            PlayerKitties.Instance.CatCollection.Remove(attributes);
-            PlayerKitties.Instance.SaveCats(false);
+            PlayerKitties.Instance.RemoveCatFromCollection(attributes);
         }
 
         KittySpawner.Instance.LiftVisitingKittyUILocks(attributes, false);

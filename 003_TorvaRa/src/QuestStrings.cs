@@ -1,4 +1,3 @@
-using TorvaRa;
 using UnityEngine;
 
 

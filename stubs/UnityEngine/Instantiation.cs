@@ -49,6 +49,10 @@ namespace UnityEngine
             foreach (KeyValuePair<Component, Component> pair in pairs)
             {
                 CopySerializedFields(pair.Key, pair.Value, map, 0);
+                if (!(pair.Key is MonoBehaviour) && pair.Key.GetType().Assembly == typeof(Object).Assembly)
+                {
+                    CopyEngineState(pair.Key, pair.Value, map);
+                }
             }
 
             Transform cloneTransform = clone.transform;
@@ -112,6 +116,32 @@ namespace UnityEngine
                 CopyObject(child.gameObject, copy.transform, map, pairs);
             }
             return copy;
+        }
+
+        // An engine component (collider, renderer, camera...) keeps its whole state in a copy,
+        // as Unity's native components do.
+        private static void CopyEngineState(Component source, Component target, Dictionary<Object, Object> map)
+        {
+            for (Type type = source.GetType(); type != null && type != typeof(Component) && type != typeof(Behaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsInitOnly || field.IsLiteral)
+                    {
+                        continue;
+                    }
+                    object value = field.GetValue(source);
+                    if (value is Array array)
+                    {
+                        value = array.Clone();
+                    }
+                    else if (value is Object unityObject && map.TryGetValue(unityObject, out Object mapped))
+                    {
+                        value = mapped;
+                    }
+                    field.SetValue(target, value);
+                }
+            }
         }
 
         internal static void CopySerializedFields(object source, object target, Dictionary<Object, Object> map, int depth)

@@ -20,9 +20,11 @@ namespace UnityEngine
             }
         }
 
+        // A material asset always has a shader.
         internal Material(string name)
         {
             this.name = name;
+            shader = Shader.Find("Standard");
         }
 
         public Shader shader { get; set; }

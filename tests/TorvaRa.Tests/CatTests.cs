@@ -9,8 +9,15 @@ namespace TorvaRa.Tests
     /// The cat jobs: visits and adoption, extra cat slots, the collection, play, treats, hats and
     /// cat levels.
     /// </summary>
-    public class CatTests : PlayerTest
+    public class CatTests : PlayerTest, System.IDisposable
     {
+        // The user data store outlives the player loop's reset; later tests start without the cats.
+        void System.IDisposable.Dispose()
+        {
+            MKPlayerPrefs.ClearPrefs();
+            Dispose();
+        }
+
         [Fact]
         public void VisitingCatAdoptedAndNamedJoinsCollectionAndIsSaved()
         {
@@ -37,6 +44,39 @@ namespace TorvaRa.Tests
             Assert.False(saved.placed);
             Assert.Equal("Whiskers", saved.GeneratedOrUserDefinedName);
             Assert.False(scene.Room.RoomKitties.ContainsCat(visitor.catId));
+        }
+
+        [Fact]
+        public void VisitingCatNotKeptLeavesWithTheProfile()
+        {
+            CatScene scene = CatScene.Build();
+            KittyController resident = scene.AddCatToRoom("Tom");
+            scene.Spawner.ForceCatVisit();
+            CustomKittyAttributes visitor = PlayerKitties.Instance.CatCollection.Single(cat => cat.isVisiting);
+
+            ProfilePanel profile = scene.Panels.GetPanel<ProfilePanel>();
+            profile.ConfigureKitty(visitor, true);
+            profile.Hide();
+
+            Assert.DoesNotContain(CatScene.SavedCats(), cat => cat.catId == visitor.catId);
+            Assert.Contains(CatScene.SavedCats(), cat => cat.catId == resident.Attributes.catId);
+            Assert.False(scene.Room.RoomKitties.ContainsCat(visitor.catId));
+        }
+
+        [Fact]
+        public void CatsVisitWhenTheTimerRunsOutUnlessVisitsAreLocked()
+        {
+            CatScene scene = CatScene.Build();
+
+            LockdownManager.Instance.LockCatVisits = true;
+            scene.Spawner.SetSpawnTimeExplicitly(System.DateTime.Now.AddSeconds(-1));
+            StandInPlayer.RunFor(0.5f);
+            Assert.DoesNotContain(PlayerKitties.Instance.CatCollection, cat => cat.isVisiting);
+
+            LockdownManager.Instance.LockCatVisits = false;
+            Assert.True(StandInPlayer.RunUntil(() => PlayerKitties.Instance.CatCollection.Any(cat => cat.isVisiting), 5f));
+            Assert.True(scene.Spawner.NextSpawnTime > System.DateTime.Now.AddMinutes(59));
+            Assert.Equal(5, scene.Spawner.CurrentSkipCost);
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -14,7 +13,7 @@ namespace TorvaRa.Tests
     /// Exploration, lures, Mystery Island chests and kitty cards. Each test builds the Home scene
     /// objects the exploration code reads (there is no scene file) and taps through the panels.
     /// </summary>
-    public class ExplorationTests : PlayerTest
+    public class ExplorationTests : PlayerTest, IDisposable
     {
         readonly ITestOutputHelper output;
         readonly List<string> exceptions = new List<string>();
@@ -25,15 +24,18 @@ namespace TorvaRa.Tests
         IslandLocationItem island;
         KittyCard sportsCard;
         CustomKittyAttributes kitty;
-        RoomManager livingRoom;
         MaterialItem hammer;
 
         public ExplorationTests(ITestOutputHelper output)
         {
             this.output = output;
-            // The user data store keeps its key list across player resets.
-            MKPlayerPrefs.ClearPrefs();
             Application.logMessageReceived += OnLog;
+        }
+
+        public new void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            base.Dispose();
         }
 
         void OnLog(string condition, string stackTrace, LogType type)
@@ -115,7 +117,12 @@ namespace TorvaRa.Tests
                     {
                         GameObject child = new GameObject(field.Name);
                         child.transform.SetParent(owner, false);
-                        field.SetValue(target, type == typeof(Transform) ? child.transform : child.AddComponent(type));
+                        Component part = type == typeof(Transform) ? child.transform : child.AddComponent(type);
+                        if (part is MonoBehaviour widget && depth < 2 && (widget.GetType().Namespace ?? string.Empty) == string.Empty)
+                        {
+                            Prepare(widget, child.transform, depth + 1);
+                        }
+                        field.SetValue(target, part);
                     }
                     else if (depth < 2 && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsEnum && !type.IsPrimitive && type != typeof(string))
                     {
@@ -135,8 +142,13 @@ namespace TorvaRa.Tests
         {
             string ns = type.Namespace ?? string.Empty;
             return ns.StartsWith("UnityEngine") || ns == "TMPro" || typeof(KittyButton).IsAssignableFrom(type) || type == typeof(ManagedImage)
-                || type == typeof(KittyCardCell) && !field.Contains("Prefab");
+                || Widgets.Contains(type) && !field.Contains("Prefab");
         }
+
+        static readonly HashSet<Type> Widgets = new HashSet<Type>
+        {
+            typeof(KittyCardCell), typeof(LevelProgress), typeof(CellResizer), typeof(InventoryShopPanelConfigurator), typeof(InventoryShopPanelPreviewCell), typeof(ScrollViewPagination), typeof(MultipliersCell),
+        };
 
         /// <summary>
         /// A scene object: made inactive, given its scene data (json of its serialized fields and
@@ -187,16 +199,22 @@ namespace TorvaRa.Tests
 
         #region The Home scene
         /// <summary>
-        /// The managers exploration reads, a player at level 5 with coins and gems, one cat placed
-        /// in the living room and Waverly Park on the map.
+        /// The managers exploration reads and a player at level 5 with coins, gems and two cats in
+        /// the living room; on the map Waverly Park and a Mystery Island area.
         /// </summary>
         void BuildHome(int coins = 1000, int gems = 50)
         {
-            MKPlayerPrefs.SetInt("PlayerManager_Level", 5);
-            MKPlayerPrefs.SetInt("PlayerCurrency_Coins", coins);
-            MKPlayerPrefs.SetInt("PlayerCurrency_Gems", gems);
-
-            JsonHelper.SaveMKNetJson("PlayerKitties_Collection", new[] { new CustomKittyAttributes { catId = "cat-1", roomNumber = "R01", placed = true, owned = true, interests = "Football" } });
+            if (!MKPlayerPrefs.HasKey("PlayerKitties_Collection"))
+            {
+                MKPlayerPrefs.SetInt("PlayerManager_Level", 5);
+                MKPlayerPrefs.SetInt("PlayerCurrency_Coins", coins);
+                MKPlayerPrefs.SetInt("PlayerCurrency_Gems", gems);
+                JsonHelper.SaveMKNetJson("PlayerKitties_Collection", new[]
+                {
+                    new CustomKittyAttributes { catId = "cat-1", roomNumber = "R01", placed = true, owned = true, interests = "Football" },
+                    new CustomKittyAttributes { catId = "cat-2", roomNumber = "R01", placed = true, owned = true, interests = "Chess" },
+                });
+            }
 
             island = Asset<IslandLocationItem>("TreasureCove", "{\"id\":\"Treasure Cove\",\"minVisitTime\":60,\"maxVisitTime\":120}");
             park = Asset<LocationItem>("WaverlyPark", "{\"id\":\"Waverly Park\",\"minVisitTime\":30,\"maxVisitTime\":60,\"maximumChanceBonusPercentage\":0.5,\"locationLureCombo\":{\"salmon\":0,\"tuna\":2,\"mackerel\":0}}");
@@ -236,11 +254,12 @@ namespace TorvaRa.Tests
             Make<PlayerKitties>(managers.transform);
             Make<KittyGenerator>(managers.transform);
             Make<KittyManager>(managers.transform);
-            Make<CatLevelManager>(managers.transform);
+            Make<CatLevelManager>(managers.transform, "{\"catLevels\":[{\"level\":1},{\"level\":2},{\"level\":3},{\"level\":4},{\"level\":5}]}");
             Make<ItemManager>(managers.transform);
             Make<LockdownManager>(managers.transform);
             Make<TreeRewardsManager>(managers.transform);
             Make<PlayerManager>(managers.transform);
+            Make<MasterCamera>(managers.transform);
             Make<PlayerInventory>(managers.transform);
             Make<LocationManager>(managers.transform, null, locations =>
             {
@@ -274,10 +293,11 @@ namespace TorvaRa.Tests
             Make<SpecialEventManager>(managers.transform);
             Make<CandyManager>(managers.transform);
             HouseController house = Make<HouseController>(managers.transform, null, h => Set(h, "pendingManager", Make<PendingManager>(h.transform)));
-            livingRoom = Make<RoomManager>(Get<Transform>(house, "roomTransform"), "{\"roomNumber\":\"R01\"}", room =>
+            RoomManager livingRoom = Make<RoomManager>(Get<Transform>(house, "roomTransform"), "{\"roomNumber\":\"R01\"}", room =>
             {
                 Set(room, "roomSelectionOverlay", Make<RoomSelectionOverlay>(room.transform));
                 Set(room, "renovateInfoPrefab", Make<RenovateInfo>(room.transform, active: false).gameObject);
+                JsonUtility.FromJsonOverwrite("{\"totalNumberOfCats\":6}", room.GetComponent<RoomKitties>());
             });
             house.RoomsRenovated.Add(livingRoom);
             Make<StoryChainController>(managers.transform);
@@ -298,8 +318,19 @@ namespace TorvaRa.Tests
             kitty = PlayerKitties.Instance.CatCollection.First(cat => cat.catId == "cat-1");
         }
 
+        /// <summary>
+        /// The game is closed and opened again: the scene goes and is built anew from the save.
+        /// </summary>
+        void Restart()
+        {
+            UnityEngine.Object.Destroy(managers);
+            UnityEngine.Object.Destroy(canvas.gameObject);
+            StandInPlayer.Frame();
+            BuildHome();
+            BuildMap();
+        }
+
         MapPanel mapPanel;
-        MapLocation parkPin;
         LuresPanel luresPanel;
         CardRevealPanel cardReveal;
 
@@ -314,7 +345,7 @@ namespace TorvaRa.Tests
                 MapZoomedView zoomed = Make<MapZoomedView>(map.transform, active: false);
                 Set(map, "mapManager", Make<MapManager>(map.transform, null, manager =>
                 {
-                    parkPin = Make<MapLocation>(manager.transform, null, pin =>
+                    MapLocation parkPin = Make<MapLocation>(manager.transform, null, pin =>
                     {
                         Set(pin, "locationItem", park);
                         Set(pin, "kittyIcon", Make<MapKittyIcon>(pin.transform));
@@ -331,7 +362,12 @@ namespace TorvaRa.Tests
                 Set(map, "visitCatCell", Make<MapVisitCatCell>(map.transform));
             }, false);
             Make<HUDPanel>(panels.transform, active: false);
-            cardReveal = Make<CardRevealPanel>(panels.transform, null, reveal => Set(reveal, "cells", new[] { Make<KittyCardCell>(reveal.transform) }), false);
+            Make<InventoryPanel>(panels.transform, active: false);
+            cardReveal = Make<CardRevealPanel>(panels.transform, null, reveal =>
+            {
+                reveal.gameObject.AddComponent<Animator>();
+                Set(reveal, "cells", new[] { Make<KittyCardCell>(reveal.transform) });
+            }, false);
             Make<ExplorationPanel>(panels.transform, null, rewards => Set(rewards, "explorationCellPrefab", Make<ExplorationCell>(rewards.transform, active: false)), false);
             luresPanel = Make<LuresPanel>(panels.transform, null, lures =>
             {
@@ -342,6 +378,16 @@ namespace TorvaRa.Tests
             }, false);
             panels.gameObject.SetActive(true);
         }
+
+        /// <summary>
+        /// The icon the map shows for a cat out exploring, with its countdown and rush button.
+        /// </summary>
+        MapKittyIcon IconFor(CustomKittyAttributes cat)
+        {
+            MapKittyIcon icon = Make<MapKittyIcon>(canvas, null, i => Set(i, "barBackground", Make<QuestTypeSprite>(i.transform)));
+            icon.SetIcon(cat);
+            return icon;
+        }
         #endregion
 
         [Fact]
@@ -349,25 +395,24 @@ namespace TorvaRa.Tests
         {
             BuildHome();
             BuildMap();
-            CustomKittyAttributes cat = kitty;
 
-            luresPanel.Configure(new[] { cat }, park);
+            luresPanel.Configure(new[] { kitty }, park);
             luresPanel.OnExplore();
 
-            Assert.True(cat.exploring);
-            Assert.False(cat.placed);
-            Assert.Equal("Waverly Park", cat.location);
+            Assert.True(kitty.exploring);
+            Assert.False(kitty.placed);
+            Assert.Equal("Waverly Park", kitty.location);
             // Below level 10 the visit takes the location's 30 to 60 seconds times the level (5).
-            Assert.InRange((cat.explorationReturn - DateTime.Now).TotalSeconds, 140, 300);
-            Assert.Equal(new[] { cat }, ExplorationManager.Instance.ExploringCats);
-            Assert.Equal(new[] { cat }, ExplorationManager.Instance.GetExploringCatsForLocation(park));
+            Assert.InRange((kitty.explorationReturn - DateTime.Now).TotalSeconds, 140, 300);
+            Assert.Equal(new[] { kitty }, ExplorationManager.Instance.ExploringCats);
+            Assert.Equal(new[] { kitty }, ExplorationManager.Instance.GetExploringCatsForLocation(park));
 
             // A cat already out cannot be picked again, and sending it again changes nothing.
-            Assert.False(PlayerKitties.CatIsAvailableToExplore(cat));
-            DateTime back = cat.explorationReturn;
-            ExplorationManager.Instance.AddExploringCat(cat, park);
+            Assert.False(PlayerKitties.CatIsAvailableToExplore(kitty));
+            DateTime back = kitty.explorationReturn;
+            ExplorationManager.Instance.AddExploringCat(kitty, park);
             Assert.Single(ExplorationManager.Instance.ExploringCats);
-            Assert.Equal(back, cat.explorationReturn);
+            Assert.Equal(back, kitty.explorationReturn);
             NoExceptions();
         }
 
@@ -376,8 +421,7 @@ namespace TorvaRa.Tests
         {
             BuildHome();
             BuildMap();
-            CustomKittyAttributes cat = kitty;
-            luresPanel.Configure(new[] { cat }, park);
+            luresPanel.Configure(new[] { kitty }, park);
             LuresCell tuna = Get<LuresCell>(luresPanel, "tunaLure");
 
             // Waverly Park's rare cats want two tuna: each one fills half the meter.
@@ -391,7 +435,7 @@ namespace TorvaRa.Tests
 
             Assert.Equal(1000 - 10, PlayerCurrency.Instance.Coins.Value);
             Assert.Equal(1, BetterSingleton<PlayerLures>.Instance.GetLure("Waverly Park").tuna);
-            Assert.Equal(1.5f, cat.LuresChanceModifier);
+            Assert.Equal(1.5f, kitty.LuresChanceModifier);
             NoExceptions();
         }
 
@@ -400,10 +444,8 @@ namespace TorvaRa.Tests
         {
             BuildHome(gems: 50);
             BuildMap();
-            CustomKittyAttributes cat = kitty;
-            ExplorationManager.Instance.AddExploringCat(cat, park);
-            MapKittyIcon icon = Make<MapKittyIcon>(canvas, null, i => Set(i, "barBackground", Make<QuestTypeSprite>(i.transform)));
-            icon.SetIcon(cat);
+            ExplorationManager.Instance.AddExploringCat(kitty, park);
+            MapKittyIcon icon = IconFor(kitty);
             int cost = icon.RushGemRequirement;
             Assert.InRange(cost, 1, 50);
 
@@ -411,8 +453,8 @@ namespace TorvaRa.Tests
             StandInPlayer.Frame();
 
             Assert.Equal(50 - cost, PlayerCurrency.Instance.Gems.Value);
-            Assert.False(cat.exploring);
-            Assert.True(cat.placed);
+            Assert.False(kitty.exploring);
+            Assert.True(kitty.placed);
             Assert.Empty(ExplorationManager.Instance.ExploringCats);
             NoExceptions();
         }
@@ -429,8 +471,7 @@ namespace TorvaRa.Tests
             luresPanel.Configure(new[] { kitty }, park);
             Get<LuresCell>(luresPanel, "tunaLure").OnPlus();
             luresPanel.OnExplore();
-            MapKittyIcon icon = Make<MapKittyIcon>(canvas, null, i => Set(i, "barBackground", Make<QuestTypeSprite>(i.transform)));
-            icon.SetIcon(kitty);
+            MapKittyIcon icon = IconFor(kitty);
 
             // The map icon's countdown runs out and the cat comes home with what it found.
             Assert.True(StandInPlayer.RunUntil(() => PanelManager.Instance.GetActivePanel() is ExplorationPanel, 5));
@@ -458,8 +499,7 @@ namespace TorvaRa.Tests
             luresPanel.ForceExplorationDuration = 0.005f;
             luresPanel.ConfigureIslandLures(new[] { kitty }, island);
             luresPanel.OnExplore();
-            MapKittyIcon icon = Make<MapKittyIcon>(canvas, null, i => Set(i, "barBackground", Make<QuestTypeSprite>(i.transform)));
-            icon.SetIcon(kitty);
+            MapKittyIcon icon = IconFor(kitty);
             Assert.True(StandInPlayer.RunUntil(() => PanelManager.Instance.GetActivePanel() is ExplorationPanel, 5));
 
             // The first chest slot is filled and the island is done until the chests reset.
@@ -483,18 +523,134 @@ namespace TorvaRa.Tests
             BuildHome();
             BuildMap();
             InventoryCatCollectionPanel collection = Make<InventoryCatCollectionPanel>(PanelManager.Instance.transform, null, panel =>
-                Set(panel, "levelProgress", Make<LevelProgress>(panel.transform)), false);
-            KittyCardManager.Instance.AddCards(new List<KittyCard> { sportsCard, sportsCard });
+            {
+                InventoryPanelCatCollectionContainer cats = Asset<InventoryPanelCatCollectionContainer>("Cats", "{}");
+                Set(cats, "cellPrefab", Make<InventoryCatCollectionCell>(panel.transform, null, cell => cell.gameObject.AddComponent<RectTransform>(), false).gameObject);
+                Set(panel, "containers", new List<InventoryShopPanelCategoryContainer> { cats });
+                Set(panel, "categoryButtons", new List<InventoryShopPanelCategoryButton> { Make<InventoryShopPanelCategoryButton>(panel.transform) });
+                Set(panel, "subCategoryButtonPrefab", Make<InventoryShopPanelSubCategoryButton>(panel.transform, active: false).gameObject);
+                JsonUtility.FromJsonOverwrite("{\"cellsPerPage\":12}", panel.ScrollViewPagination);
+                Set(panel, "profilePrefab", Make<ProfileCell>(panel.transform, active: false));
+                Get<Component>(panel, "cardPanel").gameObject.AddComponent<Animator>();
+                panel.LevelProgress.gameObject.AddComponent<Animator>();
+            }, false);
             int xp = kitty.levelXP;
 
+            // A small chest is opened: its card comes with extra copies, and a tap on the cards
+            // puts them away.
+            cardReveal.ShowWithChestType(KittyChestsManager.KittyChestType.Small);
+            int cards = KittyCardManager.Instance.GetOwnedCardCount(sportsCard);
+            Assert.InRange(cards, 2, 4);
+            Get<Animator>(cardReveal, "panelAnimator").Play("KittyCardsIdle1");
+            cardReveal.OnReveal();
+            Assert.Equal(PanelManager.PanelState.OFF, cardReveal.PanelState);
+
             collection.ConfigureWithType(InventoryCatCollectionPanel.CollectionType.AssignCard, sportsCard);
+            // The panel lists only the cats the card suits (sporty ones); the player picks one.
+            Assert.Equal(1, collection.ScrollViewPagination.CollectionCount);
             collection.FillItems(kitty);
+            StandInPlayer.RunFor(0.5f);
             collection.OnAssign();
             // The card flies to the cat; when its animation ends the card is spent.
-            ScriptableObject.CreateInstance<AssignCardCompleteBehaviour>().OnStateExit(collection.GetComponent<Animator>(), default(AnimatorStateInfo), 0);
-            Assert.True(StandInPlayer.RunUntil(() => KittyCardManager.Instance.GetOwnedCardCount(sportsCard) == 1, 5));
+            ScriptableObject.CreateInstance<AssignCardCompleteBehaviour>().OnStateExit(Get<Component>(collection, "cardPanel").GetComponent<Animator>(), default(AnimatorStateInfo), 0);
+            Assert.True(StandInPlayer.RunUntil(() => kitty.levelXP == xp + 1, 5));
 
-            Assert.Equal(xp + 1, kitty.levelXP);
+            Assert.Equal(cards - 1, KittyCardManager.Instance.GetOwnedCardCount(sportsCard));
+            Assert.Equal(1, kitty.level);
+            Assert.Equal(xp + 1, JsonHelper.FromMKNetJson<CustomKittyAttributes>("PlayerKitties_Collection").Single(cat => cat.catId == "cat-1").levelXP);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AnExplorationAndItsLuresSurviveARestart()
+        {
+            BuildHome();
+            BuildMap();
+            luresPanel.Configure(new[] { kitty }, park);
+            Get<LuresCell>(luresPanel, "tunaLure").OnPlus();
+            luresPanel.OnExplore();
+            DateTime back = kitty.explorationReturn;
+
+            Restart();
+
+            Assert.True(kitty.exploring);
+            Assert.Equal(back, kitty.explorationReturn);
+            Assert.Equal(new[] { "cat-1" }, ExplorationManager.Instance.ExploringCats.Select(cat => cat.catId));
+            // Opening the lures panel for the same place again starts from the lures used last.
+            luresPanel.Configure(new[] { PlayerKitties.Instance.CatCollection.Single(cat => cat.catId == "cat-2") }, park);
+            Assert.Equal(0.5f, luresPanel.SpecialRewardChance);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ACatIsNotSentOrRushedWithoutTheMoney()
+        {
+            BuildHome(coins: 5, gems: 0);
+            BuildMap();
+            luresPanel.Configure(new[] { kitty }, park);
+            Get<LuresCell>(luresPanel, "tunaLure").OnPlus();
+
+            luresPanel.OnExplore();
+
+            Assert.False(kitty.exploring);
+            Assert.Empty(ExplorationManager.Instance.ExploringCats);
+            Assert.Equal(5, PlayerCurrency.Instance.Coins.Value);
+
+            // Sent for free, it cannot then be rushed home without gems.
+            ExplorationManager.Instance.AddExploringCat(kitty, park);
+            MapKittyIcon icon = IconFor(kitty);
+            icon.OnRush();
+            StandInPlayer.Frame();
+
+            Assert.True(kitty.exploring);
+            Assert.Equal(0, PlayerCurrency.Instance.Gems.Value);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void IslandLuresMakeTheChestBigger()
+        {
+            MKPlayerPrefs.SetBool("Completed_Moment_Groups_MysteryIsland", true);
+            BuildHome();
+            BuildMap();
+            luresPanel.ConfigureIslandLures(new[] { kitty }, island);
+            LuresCell trout = Get<LuresCell>(luresPanel, "islandLure");
+
+            trout.OnPlus();
+            luresPanel.OnExplore();
+
+            Assert.Equal(1, BetterSingleton<PlayerLures>.Instance.GetLure("Treasure Cove").island);
+            Assert.Equal(KittyChestsManager.KittyChestType.Medium, ExplorationManager.Instance.GetChestTypeFromIslandLure(island, true));
+            BetterSingleton<PlayerLures>.Instance.UpdateLure("Treasure Cove", 0, 0, 0, 2, 0);
+            Assert.Equal(KittyChestsManager.KittyChestType.Large, ExplorationManager.Instance.GetChestTypeFromIslandLure(island, true));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void OnceTheCooldownHasPassedTheChestsAndIslandsReset()
+        {
+            MKPlayerPrefs.SetBool("Completed_Moment_Groups_MysteryIsland", true);
+            BuildHome();
+            BuildMap();
+            KittyChestsManager chests = KittyChestsManager.Instance;
+            // What a cat back from the island leaves: the first chest found and the island done.
+            chests.UpdateChest(new KittyChestsManager.KittyChestItem { chestType = KittyChestsManager.KittyChestType.Large, foundState = KittyChestsManager.ChestFoundStates.Found });
+            LocationManager.Instance.SetIslandLockState(island.Id, true);
+            mapPanel.gameObject.SetActive(true);
+
+            // Before the cooldown the map keeps them as they are.
+            StandInPlayer.Frame();
+            Assert.Equal(KittyChestsManager.ChestFoundStates.Found, chests.FoundChests[0].foundState);
+
+            chests.GatherDate.Value = DateTime.Now.AddSeconds(-1);
+            StandInPlayer.Frame();
+
+            Assert.Equal(new[] { 0, 0, 0, 2, 2 }, chests.FoundChests.Select(chest => (int)chest.foundState));
+            Assert.Equal(0, chests.FoundIndex.Value);
+            Assert.False(LocationManager.Instance.IsLocationLocked(island));
+            // The two bonus islands stay shut until their chest slots are bought.
+            Assert.Equal(new[] { "Treasure Trail", "Mount Meow" }, LocationManager.Instance.LockedLocations);
+            Assert.InRange((chests.GatherDate.Value - DateTime.Now).TotalHours, 23.9, 24);
             NoExceptions();
         }
     }

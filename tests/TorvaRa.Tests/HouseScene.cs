@@ -7,18 +7,18 @@ using UnityEngine;
 namespace TorvaRa.Tests
 {
     /// <summary>
-    /// Builds the Home scene objects the house jobs read, as the scene file would hold them.
-    /// Objects are made inactive, given their serialized fields, then woken.
+    /// Builds the Home scene objects the house jobs read, as the scene file would hold them:
+    /// objects are made inactive, given their serialized fields, then woken.
     /// </summary>
     public class HouseScene
     {
         public const string LivingRoom = "R01";
         public const string Bedroom = "R06";
+        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         public Transform Prefabs;
         public HouseController House;
-        public RoomManager LivingRoomManager;
-        public RoomManager BedroomManager;
+        public RoomManager LivingRoomManager, BedroomManager;
         public ItemPlacement Placement;
         public ItemManager Items;
         public HardwareManager Hardware;
@@ -28,22 +28,26 @@ namespace TorvaRa.Tests
         public PlayerCurrency Currency;
         public PlayerLevel Level;
         public readonly List<string> Exceptions = new List<string>();
+        private static HouseScene current;
+
+        static HouseScene()
+        {
+            Application.logMessageReceived += (text, stack, type) =>
+            {
+                if (type == LogType.Exception && current != null)
+                {
+                    current.Exceptions.Add(text);
+                }
+            };
+        }
 
         public HouseScene()
         {
+            current = this;
             // The user-data store keeps its key list in memory between players.
             MKUserData.DeleteAll(true);
             // An empty saved collection: no starting cat is seeded.
             JsonHelper.SaveMKNetJson("PlayerKitties_Collection", new CustomKittyAttributes[0]);
-
-            Application.logMessageReceived += (text, stack, type) =>
-            {
-                if (type == LogType.Exception)
-                {
-                    Exceptions.Add(text);
-                }
-            };
-
             Prefabs = Inactive("Prefabs").transform;
         }
 
@@ -52,11 +56,15 @@ namespace TorvaRa.Tests
         {
             GameObject go = new GameObject(name);
             go.SetActive(false);
-            if (parent != null)
-            {
-                go.transform.SetParent(parent, false);
-            }
+            go.transform.SetParent(parent, false);
             return go;
+        }
+
+        static GameObject Child(Component parent, string name)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
         }
 
         /// <summary>
@@ -70,31 +78,28 @@ namespace TorvaRa.Tests
             return Wire(go.AddComponent<T>());
         }
 
-        public static T Set<T>(T target, string field, object value)
+        static FieldInfo Field(object target, string field)
         {
             for (Type type = target.GetType(); type != null; type = type.BaseType)
             {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                FieldInfo info = type.GetField(field, Fields);
                 if (info != null)
                 {
-                    info.SetValue(target, value);
-                    return target;
+                    return info;
                 }
             }
             throw new ArgumentException(target.GetType().Name + " has no field " + field);
         }
 
+        public static T Set<T>(T target, string field, object value)
+        {
+            Field(target, field).SetValue(target, value);
+            return target;
+        }
+
         public static object Get(object target, string field)
         {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    return info.GetValue(target);
-                }
-            }
-            throw new ArgumentException(target.GetType().Name + " has no field " + field);
+            return Field(target, field).GetValue(target);
         }
 
         public static T Asset<T>(string json) where T : ScriptableObject
@@ -104,41 +109,31 @@ namespace TorvaRa.Tests
             return asset;
         }
 
+        static readonly Type[] WiredGameTypes =
+        {
+            typeof(KittyButton), typeof(ManagedImage), typeof(CellResizer), typeof(InventoryShopPanelConfigurator),
+            typeof(InventoryShopPanelPreviewCell), typeof(FurniturePurchasePopup), typeof(FurniturePlacementCanvas),
+            typeof(DescriptionPanel), typeof(ScrollViewPagination), typeof(WatchVideoCamera)
+        };
+
         static bool Wireable(Type type)
         {
-            if (type.IsAbstract || type.IsGenericType)
-            {
-                return false;
-            }
             string ns = type.Namespace ?? string.Empty;
-            return ns.StartsWith("UnityEngine") || ns == "TMPro"
-                || typeof(KittyButton).IsAssignableFrom(type)
-                || type == typeof(ManagedImage)
-                || type == typeof(CellResizer)
-                || type == typeof(InventoryShopPanelConfigurator)
-                || typeof(InventoryShopPanelPreviewCell).IsAssignableFrom(type)
-                || type == typeof(FurniturePurchasePopup)
-                || type == typeof(FurniturePlacementCanvas)
-                || type == typeof(DescriptionPanel)
-                || type == typeof(ScrollViewPagination)
-                || type == typeof(WatchVideoCamera);
+            return !type.IsAbstract && type != typeof(Camera)
+                && (ns.StartsWith("UnityEngine") || ns == "TMPro" || Array.Exists(WiredGameTypes, wired => wired.IsAssignableFrom(type)));
         }
 
         /// <summary>
-        /// Gives every empty serialized UI reference of the component a child object holding it,
-        /// as the prefab would.
+        /// Fills the component's serialized fields as loading the prefab would: data is never
+        /// null, and each empty UI reference gets a child object holding it.
         /// </summary>
         public static T Wire<T>(T component, int depth = 3) where T : Component
         {
-            for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             {
-                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (FieldInfo field in type.GetFields(Fields))
                 {
-                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
-                    {
-                        continue;
-                    }
-                    if (field.GetCustomAttribute<HideInInspector>() != null)
+                    if ((!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.GetCustomAttribute<HideInInspector>() != null)
                     {
                         continue;
                     }
@@ -146,21 +141,16 @@ namespace TorvaRa.Tests
                     object value = field.GetValue(component);
                     if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType))
                     {
-                        // Serialized data is never null once loaded: empty strings, lists, arrays
-                        // and events.
                         if (value == null)
                         {
                             field.SetValue(component, Deserialized(fieldType));
                         }
-                        continue;
                     }
-
-                    if ((value as UnityEngine.Object) != null)
+                    else if ((value as UnityEngine.Object) != null)
                     {
                         continue;
                     }
-
-                    if (fieldType == typeof(GameObject))
+                    else if (fieldType == typeof(GameObject))
                     {
                         field.SetValue(component, Child(component, field.Name));
                     }
@@ -168,7 +158,7 @@ namespace TorvaRa.Tests
                     {
                         field.SetValue(component, Child(component, field.Name).transform);
                     }
-                    else if (typeof(Component).IsAssignableFrom(fieldType) && Wireable(fieldType) && fieldType != typeof(Camera))
+                    else if (typeof(Component).IsAssignableFrom(fieldType) && Wireable(fieldType))
                     {
                         Component child = Child(component, field.Name).AddComponent(fieldType);
                         field.SetValue(component, child);
@@ -196,24 +186,13 @@ namespace TorvaRa.Tests
             {
                 return Array.CreateInstance(type.GetElementType(), 0);
             }
-            if (type.IsClass && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null
-                && (type.IsGenericType || type.IsSerializable || typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(type)))
-            {
-                return Activator.CreateInstance(type);
-            }
-            return null;
+            bool serializable = type.IsGenericType || type.IsDefined(typeof(SerializableAttribute), false) || typeof(UnityEngine.Events.UnityEventBase).IsAssignableFrom(type);
+            return type.IsClass && !type.IsAbstract && serializable && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
         }
 
-        static GameObject Child(Component parent, string name)
+        static CameraNode Node(Transform parent, CameraNode.CameraNodeTypes type, Vector3 position)
         {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
-
-        static CameraNode Node(Transform parent, string name, CameraNode.CameraNodeTypes type, Vector3 position)
-        {
-            GameObject go = new GameObject(name);
+            GameObject go = new GameObject(type + "Node");
             go.transform.SetParent(parent, false);
             go.transform.position = position;
             CameraNode node = go.AddComponent<CameraNode>();
@@ -221,65 +200,69 @@ namespace TorvaRa.Tests
             node.cameraPosition = go.transform;
             return node;
         }
+
+        // Every field of type T gets its own asset or prefab.
+        static void FillAll<T>(object target, Func<string, T> make)
+        {
+            foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (field.FieldType == typeof(T))
+                {
+                    field.SetValue(target, make(field.Name));
+                }
+            }
+        }
         #endregion
 
         #region Scene
         /// <summary>
-        /// Managers that most house code reads: debug menu, tuning data, the player's currency,
-        /// level and cats, story moments, lockdown and the panels.
+        /// The managers most house code reads: debug menu, tuning data, the player's currency,
+        /// level, cats and inventory, story moments, lockdown, purchases and reward particles.
         /// </summary>
-        public HouseScene Core(List<PlayerLevel.LevelData> levels = null)
+        public HouseScene Core()
         {
-            GameObject uiCamera = new GameObject("UICamera");
-            uiCamera.AddComponent<Camera>();
+            new GameObject("UICamera").AddComponent<Camera>();
 
-            GameObject canvas = Inactive("Canvas");
+            GameObject canvas = new GameObject("Canvas");
             canvas.AddComponent<Canvas>();
-            GameObject debugGo = new GameObject("DebugMenu");
-            debugGo.transform.SetParent(canvas.transform, false);
-            DebugMenu debugMenu = Wire(debugGo.AddComponent<DebugMenu>());
+            DebugMenu debugMenu = Child(canvas.transform, "DebugMenu").AddComponent<DebugMenu>();
             Set(debugMenu, "buttonTemplate", Template<KittyTextButton>("ButtonTemplate"));
             Set(debugMenu, "toggleTemplate", Template<KittyToggleButton>("ToggleTemplate"));
             Wire(debugMenu);
-            canvas.SetActive(true);
 
             GameObject data = Inactive("PlayerDataManager");
             PlayerDataManager tuning = data.AddComponent<PlayerDataManager>();
             tuning.Furniture.DecayXP = new[] { 1f, 0.5f };
-            tuning.Furniture.ResetXPDuration = 60;
             tuning.Hardware.GemsCost = 5;
             data.SetActive(true);
 
             new GameObject("Lockdown").AddComponent<LockdownManager>();
             new GameObject("PassiveRewardsManager").AddComponent<PassiveRewardsManager>();
-            GameObject story = Inactive("StoryMomentManager");
-            Wire(story.AddComponent<StoryMomentManager>()).enabled = false;
+            Manager<TreatsManager>().SetActive(true);
+            GameObject story = Manager<StoryMomentManager>();
+            story.GetComponent<StoryMomentManager>().enabled = false;
             story.SetActive(true);
 
             GameObject storms = Inactive("ParticleStorms");
             ParticleStorms particleStorms = storms.AddComponent<ParticleStorms>();
-            foreach (FieldInfo field in typeof(ParticleStorms).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
-            {
-                if (field.FieldType == typeof(ParticleStorm))
-                {
-                    field.SetValue(particleStorms, Template<ParticleStorm>(field.Name));
-                }
-            }
+            FillAll(particleStorms, name => Template<ParticleStorm>(name));
             Wire(particleStorms);
             Set(particleStorms, "hardwareTarget", Wire(new GameObject("HardwareTarget").AddComponent<KittyButton>()).transform);
             storms.SetActive(true);
 
             GameObject purchases = Inactive("PurchaseManager");
-            purchases.AddComponent<PurchaseManager>().xpDoubler = Asset<IAPItem>("{\"friendlyID\":\"xp_doubler\"}");
+            FillAll(purchases.AddComponent<PurchaseManager>(), name => Asset<IAPItem>("{\"friendlyID\":\"" + name + "\"}"));
             purchases.SetActive(true);
 
             GameObject player = Inactive("PlayerManager");
             Currency = player.AddComponent<PlayerCurrency>();
             Level = player.AddComponent<PlayerLevel>();
-            Set(Level, "levelData", levels ?? new List<PlayerLevel.LevelData>
+            // Level 2 opens the bedroom and pays 50 coins and 5 gems.
+            Set(Level, "levelData", new List<PlayerLevel.LevelData>
             {
-                new PlayerLevel.LevelData { level = 1, pointsNeeded = 100, roomUnlock = LivingRoom },
-                new PlayerLevel.LevelData { level = 2, pointsNeeded = 200 },
+                new PlayerLevel.LevelData { level = 1, pointsNeeded = 0, roomUnlock = LivingRoom },
+                new PlayerLevel.LevelData { level = 2, pointsNeeded = 200, roomUnlock = Bedroom, coinReward = 50, gemReward = 5 },
+                new PlayerLevel.LevelData { level = 3, pointsNeeded = 400 },
             });
             player.AddComponent<PlayerKitties>();
             player.AddComponent<PlayerInventory>();
@@ -287,9 +270,13 @@ namespace TorvaRa.Tests
             return this;
         }
 
-        /// <summary>
-        /// The catalogue and the hardware store.
-        /// </summary>
+        static GameObject Manager<T>() where T : MonoBehaviour
+        {
+            GameObject go = Inactive(typeof(T).Name);
+            Wire(go.AddComponent<T>());
+            return go;
+        }
+
         public HouseScene Managers(IEnumerable<ShopItem> shopItems, IEnumerable<MaterialItem> hardware = null)
         {
             GameObject itemGo = Inactive("ItemManager");
@@ -299,10 +286,7 @@ namespace TorvaRa.Tests
 
             GameObject hardwareGo = Inactive("HardwareManager");
             Hardware = hardwareGo.AddComponent<HardwareManager>();
-            if (hardware != null)
-            {
-                Hardware.AllHardware.AddRange(hardware);
-            }
+            Hardware.AllHardware.AddRange(hardware ?? new MaterialItem[0]);
             hardwareGo.SetActive(true);
 
             new GameObject("RoomFurnitureLoader").AddComponent<RoomFurnitureLoader>();
@@ -310,124 +294,91 @@ namespace TorvaRa.Tests
         }
 
         /// <summary>
-        /// The panels under the panel manager; the HUD keeps to its buttons and popups (its own
-        /// start-up is not part of the house jobs).
+        /// The panels under the panel manager. The HUD keeps to its buttons and popups: its own
+        /// start-up (level bar, ads, Kitty Adventures) is not part of the house jobs.
         /// </summary>
         public HouseScene Ui(params Panel[] panels)
         {
             GameObject managerGo = Inactive("PanelManager");
             Panels = managerGo.AddComponent<PanelManager>();
 
-            GameObject hudGo = Inactive("HUDPanel", managerGo.transform);
-            Hud = hudGo.AddComponent<HUDPanel>();
+            Hud = Child(managerGo.transform, "HUDPanel").AddComponent<HUDPanel>();
             Hud.enabled = false;
-            Set(Hud, "buttons", new List<KittyButton>());
-            Set(Hud, "mainButtons", new List<KittyButton>());
             Wire(Hud, 2);
-            hudGo.SetActive(true);
+            ((Transform)Get(Hud, "mainButtonPanel")).gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
 
             foreach (Panel panel in panels)
             {
                 panel.transform.SetParent(managerGo.transform, false);
             }
-
             managerGo.SetActive(true);
             return this;
         }
 
-        public static T MakePanel<T>(Transform prefabs = null) where T : Panel
+        public static T MakePanel<T>() where T : Panel
         {
-            GameObject go = Inactive(typeof(T).Name);
-            T panel = go.AddComponent<T>();
-            Wire(panel, 2);
-            return panel;
+            return Wire(Inactive(typeof(T).Name).AddComponent<T>(), 2);
         }
 
-        /// <summary>
-        /// An inventory or store panel with its category containers, one category button each.
-        /// </summary>
-        public T ShopPanel<T>(params InventoryShopPanelCategoryContainer[] containers) where T : InventoryShopBasePanel
+        // An inventory or store panel with one category container and its category button.
+        T ShopPanel<T, TContainer, TCell>(string title) where T : InventoryShopBasePanel where TContainer : InventoryShopPanelCategoryContainer where TCell : InventoryShopPanelCell
         {
             T panel = MakePanel<T>();
-            Set(panel, "containers", new List<InventoryShopPanelCategoryContainer>(containers));
-            List<InventoryShopPanelCategoryButton> categoryButtons = new List<InventoryShopPanelCategoryButton>();
-            foreach (InventoryShopPanelCategoryContainer container in containers)
-            {
-                GameObject button = new GameObject(container.name + "Button");
-                button.transform.SetParent(panel.transform, false);
-                categoryButtons.Add(Wire(button.AddComponent<InventoryShopPanelCategoryButton>()));
-            }
-            Set(panel, "categoryButtons", categoryButtons);
+            TContainer container = ScriptableObject.CreateInstance<TContainer>();
+            Set(container, "containerTitle", title);
+            Set(container, "cellPrefab", Template<TCell>(title + "Cell").gameObject);
+            Set(panel, "containers", new List<InventoryShopPanelCategoryContainer> { container });
+            Set(panel, "categoryButtons", new List<InventoryShopPanelCategoryButton> { Wire(Child(panel, title).AddComponent<InventoryShopPanelCategoryButton>()) });
             Set(panel, "subCategoryButtonPrefab", Template<InventoryShopPanelSubCategoryButton>("SubCategoryButton").gameObject);
             return panel;
         }
 
-        public TContainer Container<TContainer, TCell>(string title) where TContainer : InventoryShopPanelCategoryContainer where TCell : InventoryShopPanelCell
-        {
-            TContainer container = ScriptableObject.CreateInstance<TContainer>();
-            container.name = title;
-            Set(container, "containerTitle", title);
-            Set(container, "cellPrefab", Template<TCell>(title + "Cell").gameObject);
-            return container;
-        }
-
         public StorePanel Store()
         {
-            StorePanel store = ShopPanel<StorePanel>(Container<StorePanelFurnitureContainer, StoreFurnitureCell>("Furniture"));
-            Set(store, "panelPreviewCell", Wire(new GameObject("Preview").AddComponent<StorePreviewCell>()));
-            store.PanelPreviewCell.transform.SetParent(store.transform, false);
-            GameObject ribbonBar = Inactive("RibbonBar", store.transform);
-            Set(store, "ribbonBar", ribbonBar.AddComponent<RibbonBar>());
+            StorePanel store = ShopPanel<StorePanel, StorePanelFurnitureContainer, StoreFurnitureCell>("Furniture");
+            Set(store, "panelPreviewCell", Wire(Child(store, "Preview").AddComponent<StorePreviewCell>()));
+            Set(store, "ribbonBar", Inactive("RibbonBar", store.transform).AddComponent<RibbonBar>());
             return store;
         }
 
         public InventoryPanel Inventory()
         {
-            InventoryPanel inventory = ShopPanel<InventoryPanel>(Container<InventoryPanelFurnitureContainer, InventoryFurnitureCell>("Storage"));
-            Set(inventory, "panelPreviewCell", Wire(new GameObject("Preview").AddComponent<InventoryPreviewCell>()));
-            inventory.PanelPreviewCell.transform.SetParent(inventory.transform, false);
+            InventoryPanel inventory = ShopPanel<InventoryPanel, InventoryPanelFurnitureContainer, InventoryFurnitureCell>("Storage");
+            Set(inventory, "panelPreviewCell", Wire(Child(inventory, "Preview").AddComponent<InventoryPreviewCell>()));
+            ((WatchVideoCamera)Get(inventory, "watchAdButton")).gameObject.AddComponent<KittyButton>();
             return inventory;
         }
 
-        /// <summary>
-        /// The house with a living room and a bedroom, the camera and the furniture editor.
-        /// </summary>
+        // The house with a living room and a bedroom, the camera and the furniture editor.
         public HouseScene HouseWithRooms(int bedroomUnlockSeconds = 3600, List<RoomUnlock.RequiredMaterial> bedroomMaterials = null, int bedroomCost = 0)
         {
             GameObject camGo = Inactive("MasterCamera");
             Cam = camGo.AddComponent<MasterCamera>();
             Set(Cam, "camFollowObject", new GameObject("CamFollow").transform);
-            Set(Cam, "panCameraNode", Node(camGo.transform, "PanNode", CameraNode.CameraNodeTypes.Pan, new Vector3(0, 20, -20)));
+            Set(Cam, "mainCam", new GameObject("MainCamera").AddComponent<Camera>());
+            Set(Cam, "panCameraNode", Node(camGo.transform, CameraNode.CameraNodeTypes.Pan, new Vector3(0, 20, -20)));
             camGo.SetActive(true);
 
             GameObject selection = Inactive("RoomSelectionManager");
-            RoomSelectionManager roomSelection = selection.AddComponent<RoomSelectionManager>();
-            Set(roomSelection, "validMaterial", Resources.Load<Material>("Materials/Valid"));
-            Set(roomSelection, "invalidMaterial", Resources.Load<Material>("Materials/Invalid"));
-            Set(roomSelection, "lockedMaterial", Resources.Load<Material>("Materials/Locked"));
+            FillAll(selection.AddComponent<RoomSelectionManager>(), name => Resources.Load<Material>("Materials/" + name));
             selection.SetActive(true);
 
             GameObject houseGo = Inactive("HouseController");
             House = houseGo.AddComponent<HouseController>();
             // The load sequence of the whole house is not part of these jobs.
             House.enabled = false;
-            Transform rooms = new GameObject("Rooms").transform;
-            rooms.SetParent(houseGo.transform, false);
+            Transform rooms = Child(House, "Rooms").transform;
             Set(House, "roomTransform", rooms);
             Set(House, "roomsRenovated", new List<RoomManager>());
-
-            GameObject renovateInfoPrefab = Template<RenovateInfo>("RenovateInfo").gameObject;
-
-            LivingRoomManager = Room(rooms, LivingRoom, new Vector3(10, 0, 10), renovateInfoPrefab, 0, null, 0);
-            BedroomManager = Room(rooms, Bedroom, new Vector3(30, 0, 10), renovateInfoPrefab, bedroomUnlockSeconds, bedroomMaterials, bedroomCost);
-
             Set(House, "pendingManager", new GameObject("PendingManager").AddComponent<PendingManager>());
 
-            GameObject placementGo = Inactive("ItemPlacement", houseGo.transform);
-            Placement = placementGo.AddComponent<ItemPlacement>();
+            GameObject renovateInfo = Template<RenovateInfo>("RenovateInfo").gameObject;
+            LivingRoomManager = Room(rooms, LivingRoom, new Vector3(10, 0, 10), renovateInfo, 0, null, 0);
+            BedroomManager = Room(rooms, Bedroom, new Vector3(30, 0, 10), renovateInfo, bedroomUnlockSeconds, bedroomMaterials, bedroomCost);
+
+            Placement = Child(House, "ItemPlacement").AddComponent<ItemPlacement>();
             Set(Placement, "placementGuidePrefab", GuidePrefab());
             Set(House, "itemPlacement", Placement);
-            placementGo.SetActive(true);
 
             houseGo.SetActive(true);
             // As the house's load does: each room shows whether it is locked, open or renovated.
@@ -435,38 +386,30 @@ namespace TorvaRa.Tests
             return this;
         }
 
-        RoomManager Room(Transform parent, string number, Vector3 position, GameObject renovateInfoPrefab, int unlockSeconds, List<RoomUnlock.RequiredMaterial> materials, int cost)
+        RoomManager Room(Transform parent, string number, Vector3 position, GameObject renovateInfo, int unlockSeconds, List<RoomUnlock.RequiredMaterial> materials, int cost)
         {
             GameObject roomGo = Inactive(number, parent);
             roomGo.transform.position = position;
             RoomManager room = roomGo.AddComponent<RoomManager>();
             Set(room, "roomNumber", number);
             Set(room, "roomSize", new Vector2(10, 10));
-            Set(room, "roomCameraNode", Node(roomGo.transform, "RoomNode", CameraNode.CameraNodeTypes.Room, position + new Vector3(-5, 10, -10)));
-            Set(room, "roomFurniturePlacementNode", Node(roomGo.transform, "PlacementNode", CameraNode.CameraNodeTypes.Placement, position + new Vector3(-5, 8, -8)));
-            Set(room, "renovateInfoPrefab", renovateInfoPrefab);
+            Set(room, "roomCameraNode", Node(roomGo.transform, CameraNode.CameraNodeTypes.Room, position + new Vector3(-5, 10, -10)));
+            Set(room, "roomFurniturePlacementNode", Node(roomGo.transform, CameraNode.CameraNodeTypes.Placement, position + new Vector3(-5, 8, -8)));
+            Set(room, "renovateInfoPrefab", renovateInfo);
             Set(room, "catLevelUnlock", new List<RoomManager.CatLevelUnlock>());
-            GameObject overlay = new GameObject("Overlay");
-            overlay.transform.SetParent(roomGo.transform, false);
+            GameObject overlay = Child(room, "Overlay");
             overlay.AddComponent<Renderer>();
             Set(room, "roomSelectionOverlay", overlay.AddComponent<RoomSelectionOverlay>());
             // The floor grid the furniture is kept on.
-            GameObject grid = new GameObject("Grid");
-            grid.transform.SetParent(roomGo.transform, false);
+            GameObject grid = Child(room, "Grid");
             grid.transform.position = position - new Vector3(5, 0, 5);
             grid.AddComponent<BoxCollider>().size = new Vector3(10, 0.2f, 10);
             Set(room, "grid", grid);
-            GameObject ground = new GameObject("Ground");
-            ground.transform.SetParent(roomGo.transform, false);
-            Set(room, "groundMesh", ground.transform);
-
-            GameObject reveal = Inactive("RevealPopup", roomGo.transform);
-            Set(room, "revealPopupPrefab", Wire(reveal.AddComponent<RevealPopup>()));
+            Set(room, "groundMesh", Child(room, "Ground").transform);
+            Set(room, "revealPopupPrefab", Wire(Inactive("RevealPopup", roomGo.transform).AddComponent<RevealPopup>()));
             // The room's world-space info panel stays hidden: its cat and treat counts are not
             // part of these jobs.
-            GameObject infoHolder = Inactive("InfoPanelHolder", roomGo.transform);
-            GameObject info = new GameObject("RoomInfoPanel");
-            info.transform.SetParent(infoHolder.transform, false);
+            GameObject info = Child(Inactive("InfoPanelHolder", roomGo.transform).transform, "RoomInfoPanel");
             info.AddComponent<Canvas>();
             room.RoomInfoPanel = info.AddComponent<RoomInfoPanel>();
 
@@ -476,7 +419,6 @@ namespace TorvaRa.Tests
             Set(unlock, "requiredMaterials", materials ?? new List<RoomUnlock.RequiredMaterial>());
             Set(unlock, "roomDebris", new List<Transform>());
             Set(roomGo.GetComponent<RoomKitties>(), "totalNumberOfCats", 3);
-
             roomGo.SetActive(true);
             return room;
         }
@@ -485,38 +427,27 @@ namespace TorvaRa.Tests
         {
             GameObject guideGo = new GameObject("PlacementGuide");
             guideGo.transform.SetParent(Prefabs, false);
-            guideGo.AddComponent<BoxCollider>().size = Vector3.one;
-            guideGo.AddComponent<Renderer>();
+            guideGo.AddComponent<BoxCollider>();
+            guideGo.AddComponent<Renderer>().material = Resources.Load<Material>("Materials/PlacementGuide");
             ItemPlacementGuide guide = guideGo.AddComponent<ItemPlacementGuide>();
-            GameObject canvasGo = new GameObject("FurniturePlacementCanvas");
-            canvasGo.transform.SetParent(guideGo.transform, false);
-            FurniturePlacementCanvas canvas = canvasGo.AddComponent<FurniturePlacementCanvas>();
+            FurniturePlacementCanvas canvas = Child(guide, "FurniturePlacementCanvas").AddComponent<FurniturePlacementCanvas>();
             Set(canvas, "itemPlacementGuide", guide);
-            Wire(canvas);
-            Set(guide, "furniturePlacementCanvas", canvas);
+            Set(guide, "furniturePlacementCanvas", Wire(canvas));
             return guideGo;
         }
         #endregion
 
         #region Assets
-        public FurnitureItem FurniturePrefab(string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(Prefabs, false);
-            BoxCollider buffer = go.AddComponent<BoxCollider>();
-            buffer.size = new Vector3(2, 1, 2);
-            FurnitureItem item = go.AddComponent<FurnitureItem>();
-            Set(item, "furnitureBuffer", buffer);
-            return item;
-        }
-
-        public ShopFurnitureItem Furniture(string id, int cost, ItemManager.FurnitureSubCategories subCategory, int quantity = 5, int minimumLevel = 0, ShopItemCost.CostTypes costType = ShopItemCost.CostTypes.Coin)
+        public ShopFurnitureItem Furniture(string id, int cost, ItemManager.FurnitureSubCategories subCategory, int minimumLevel = 0)
         {
             ShopFurnitureItem item = Asset<ShopFurnitureItem>(string.Format(
-                "{{\"itemId\":\"{0}\",\"itemName\":\"{0}\",\"itemCost\":{{\"costType\":{1},\"costAmount\":{2}}},\"quantity\":{3},\"minimumLevel\":{4},\"subCategory\":{5}}}",
-                id, (int)costType, cost, quantity, minimumLevel, (int)subCategory));
-            item.name = id;
-            Set(item, "furniturePrefab", FurniturePrefab(id + "Prefab"));
+                "{{\"itemId\":\"{0}\",\"itemCost\":{{\"costAmount\":{1}}},\"quantity\":5,\"minimumLevel\":{2},\"subCategory\":{3}}}",
+                id, cost, minimumLevel, (int)subCategory));
+            GameObject prefab = new GameObject(id);
+            prefab.transform.SetParent(Prefabs, false);
+            BoxCollider buffer = prefab.AddComponent<BoxCollider>();
+            buffer.size = new Vector3(2, 1, 2);
+            Set(item, "furniturePrefab", Set(prefab.AddComponent<FurnitureItem>(), "furnitureBuffer", buffer));
             return item;
         }
 
@@ -528,7 +459,7 @@ namespace TorvaRa.Tests
         }
         #endregion
 
-        public void Frames(int count = 1)
+        public void Frames(int count)
         {
             for (int i = 0; i < count; i++)
             {

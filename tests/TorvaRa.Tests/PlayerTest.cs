@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using TorvaRa.Networking;
+using TorvaRa.Networking.UserData;
 using UnityEngine;
 using Xunit;
 
@@ -22,6 +23,8 @@ namespace TorvaRa.Tests
         {
             StandInPlayer.Reset();
             StandInPlayer.Start(typeof(MKNet).Assembly);
+            // MKUserData keeps its keys in memory across a reset of the player, as a running game would.
+            MKUserData.DeleteAll(true);
         }
 
         public void Dispose()

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -222,5 +221,83 @@ namespace TorvaRa.Tests
             go.SetActive(true);
             return component;
         }
+    }
+
+    /// <summary>
+    /// The house scene the reward jobs run in: panels, tuning data, currency, level and the house
+    /// with its state machine and pending rewards. The house is awake but disabled (its Start
+    /// loads rooms and cats); the test drives its state machine.
+    /// </summary>
+    internal sealed class RewardHouse
+    {
+        public readonly HouseController House;
+        public readonly PlayerDataManager Data;
+        public readonly PanelManager Panels;
+        public readonly PendingManager Pending;
+
+        public RewardHouse()
+        {
+            new GameObject("UICamera").AddComponent<Camera>();
+            new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            RewardScene.Add<MasterCamera>();
+            Canvas canvas = RewardScene.Add<Canvas>("Canvas");
+            RewardScene.Add<DebugMenu>("DebugMenu", canvas.transform);
+            Panels = RewardScene.Add<PanelManager>("Panels", canvas.transform);
+            Data = RewardScene.Add<PlayerDataManager>();
+            RewardScene.Add<PlayerCurrency>();
+            RewardScene.Add<PlayerLevel>();
+            RewardScene.Add<ParticleStorms>();
+            RewardScene.Add<Notifications>();
+            Pending = RewardScene.Add<PendingManager>();
+            RewardScene.Add<LockdownManager>();
+
+            GameObject houseObject = new GameObject("House");
+            houseObject.SetActive(false);
+            House = houseObject.AddComponent<HouseController>();
+            House.enabled = false;
+            RewardScene.Set(House, "pendingManager", Pending);
+            RewardScene.Set(House, "roomsRenovated", new List<RoomManager>());
+            GameObject rooms = new GameObject("Rooms");
+            rooms.transform.SetParent(houseObject.transform, false);
+            RewardScene.Set(House, "roomTransform", rooms.transform);
+            houseObject.SetActive(true);
+            // The special offers that follow the reward steps are another job's.
+            House.ShowSpecialDealPanel = House.ShowEventDealPanel = House.ShowSpecialKolaDealPanel = false;
+        }
+
+        /// <summary>
+        /// A renovated room, asleep: only its place in the renovated list is read.
+        /// </summary>
+        public RoomManager AddRenovatedRoom(string name)
+        {
+            GameObject room = new GameObject(name);
+            room.SetActive(false);
+            RoomManager roomManager = room.AddComponent<RoomManager>();
+            House.RoomsRenovated.Add(roomManager);
+            return roomManager;
+        }
+
+        /// <summary>
+        /// Runs the house's state machine, as its Update does, until the state is of the type.
+        /// </summary>
+        public bool RunStatesUntil(Type state, float seconds = 5)
+        {
+            return StandInPlayer.RunUntil(() =>
+            {
+                House.StateMachine.Update();
+                return House.StateMachine.IsState(state);
+            }, seconds);
+        }
+
+        public T AddPanel<T>() where T : Panel
+        {
+            T panel = RewardScene.Add<T>(typeof(T).Name, Panels.transform);
+            panel.gameObject.SetActive(false);
+            return panel;
+        }
+
+        public static int Coins => PlayerCurrency.Instance.Coins.Value;
+
+        public static int Gems => PlayerCurrency.Instance.Gems.Value;
     }
 }

@@ -237,6 +237,49 @@ namespace TorvaRa.Tests
         }
 
         [Fact]
+        public void KeepsakeFoundInItsSuitcaseIsAddedToTheInventory()
+        {
+            PurchaseScene.DebugMenu();
+            PurchaseScene.Add<PlayerInventory>("PlayerInventory");
+            // The house and the quests only need to exist: their own loading is not under test.
+            PurchaseScene.Add<KittyQuestManager>("KittyQuestManager").enabled = false;
+            HouseController house = PurchaseScene.Add<HouseController>("House");
+            house.enabled = false;
+            OpenPanels();
+            CollectableInfoPanel found = PurchaseScene.Panel<CollectableInfoPanel>(panels);
+            panels.gameObject.SetActive(true);
+
+            KeepsakeItem locket = ScriptableObject.CreateInstance<KeepsakeItem>();
+            JsonUtility.FromJsonOverwrite("{\"id\":\"locket\"}", locket);
+            KeepsakesManager keepsakes = PurchaseScene.Add<KeepsakesManager>("KeepsakesManager", null, false);
+            PurchaseScene.Set(keepsakes, "items", new System.Collections.Generic.List<CollectableItem> { locket });
+            PurchaseScene.Set(keepsakes, "openSuitcasePrefab", PurchaseScene.Add<Suitcase>("OpenSuitcase", null, false));
+            PurchaseScene.Set(keepsakes, "closedSuitcasePrefab", PurchaseScene.Add<Suitcase>("ClosedSuitcase", null, false));
+            keepsakes.gameObject.SetActive(true);
+
+            GameObject roomObject = new GameObject("R01");
+            roomObject.SetActive(false);
+            RoomFurniture furniture = roomObject.AddComponent<RoomFurniture>();
+            roomObject.AddComponent<RoomKitties>();
+            roomObject.AddComponent<RoomUnlock>();
+            RoomManager room = roomObject.AddComponent<RoomManager>();
+            PurchaseScene.Set(room, "roomNumber", "R01");
+            PurchaseScene.Set(room, "keepsakeAnchor", new GameObject("KeepsakeAnchor").transform);
+            roomObject.SetActive(true);
+            furniture.enabled = false;
+            house.CurrentRoom = room;
+
+            Suitcase suitcase = room.AddKeepsakeSuitcase(false, locket);
+            Assert.False(locket.Unlocked);
+            suitcase.SuitcaseTapped();
+            Wait(() => KeepsakeInventory.Instance.ContainsItem("locket"));
+
+            Assert.True(locket.Unlocked);
+            Assert.Contains("locket", JsonHelper.FromMKNetJson<string>("PlayerInventory_Keepsakes"));
+            Assert.Equal(PanelManager.PanelState.ON, found.PanelState);
+        }
+
+        [Fact]
         public void DebugMenuButtonCallsItsFunction()
         {
             DebugMenu menu = PurchaseScene.DebugMenu();
@@ -247,6 +290,30 @@ namespace TorvaRa.Tests
             PurchaseScene.Tap(addCoins);
 
             Assert.Equal(1000000, PlayerCurrency.Instance.Coins.Value);
+        }
+
+        [Fact]
+        public void DebugToggleSeesItsNewStateAndUnlocksEveryKeepsake()
+        {
+            DebugMenu menu = PurchaseScene.DebugMenu();
+            PurchaseScene.Add<PlayerInventory>("PlayerInventory");
+            KeepsakeItem locket = ScriptableObject.CreateInstance<KeepsakeItem>();
+            JsonUtility.FromJsonOverwrite("{\"id\":\"locket\"}", locket);
+            PurchaseScene.Add<KeepsakesManager>("KeepsakesManager");
+
+            DebugMenu.Instance.Show();
+            DebugMenu.Instance.ShowToggles();
+            KittyToggleButton unlockAll = menu.GetComponentsInChildren<KittyToggleButton>().Single(t => t.ButtonText == "Unlock All Keepsakes");
+            PurchaseScene.Tap(unlockAll);
+
+            Assert.True(unlockAll.IsChecked);
+            Assert.True(KeepsakesManager.Instance.DebugUnlockAll);
+            Assert.True(locket.Unlocked);
+            Assert.Empty(KeepsakeInventory.Instance.GetItems());
+
+            PurchaseScene.Tap(unlockAll);
+
+            Assert.False(locket.Unlocked);
         }
     }
 }

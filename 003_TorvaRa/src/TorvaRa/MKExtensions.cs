@@ -98,19 +98,6 @@ namespace TorvaRa
         }
 
         /// <summary>
-        /// A random element; the default value when there is none.
-        /// </summary>
-        public static T RandomItem<T>(this IList<T> items)
-        {
-            if (items == null || items.Count == 0)
-            {
-                return default(T);
-            }
-
-            return items[Random.Range(0, items.Count)];
-        }
-
-        /// <summary>
         /// Copies the other dictionary's entries in; an existing key is replaced only with overwrite.
         /// </summary>
         public static void AddCollection(this Dictionary<string, string> dictionary, Dictionary<string, string> collection, bool overwrite)
