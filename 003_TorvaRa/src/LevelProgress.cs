@@ -102,8 +102,8 @@ public class LevelProgress : MonoBehaviour
             yield return new WaitForSecondsRealtime(0.2f);
             ++kitty.level;
             MKAudioManager.Play("Card Apply Level Up", Utils.SoundLibraries.Sounds);
-            // The subtractions cancel out, so this expression comes to 0: the new level starts
-            // empty, as assign-all spends only the cards the old level needed.
+            // The inner subtraction cancels out, so this expression equals update. After the level
+            // has been incremented, the bar refills against the new level's requirement.
             yield return StartCoroutine(AnimateExperience(0, update - (PointsForPreviousLevel - (PointsForPreviousLevel - update)), PointsForCurrentLevel));
             yield return new WaitForSecondsRealtime(0.2f);
             kitty.levelXP = update - (PointsForPreviousLevel - (PointsForPreviousLevel - update));

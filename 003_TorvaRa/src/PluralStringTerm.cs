@@ -36,8 +36,7 @@ public class PluralStringTerm : PluralString
 
     public override string GetString(int count)
     {
-        // Overload resolution picks this same one-argument method again, so this call recurses.
-        return GetString(count);
+        return GetString(count, "");
     }
 
     public string GetString(int count, string termFormat = "", params object[] parameters)
