@@ -195,6 +195,7 @@ namespace GameServer
         {
             try
             {
+                context.Response.KeepAlive = false;
                 context.Response.StatusCode = status;
                 context.Response.ContentType = contentType;
                 context.Response.ContentLength64 = reply.Length;

@@ -25,11 +25,15 @@ namespace TorvaRa.Tests
             StandInPlayer.Start(typeof(MKNet).Assembly);
             // MKUserData keeps its keys in memory across a reset of the player, as a running game would.
             MKUserData.DeleteAll(true);
+            // A save or conflict that an earlier test left open is closed, as a restart of the game would.
+            MKUserData.CancelCurrentConflict();
         }
 
         public void Dispose()
         {
+            // Killed requests report back on the next frame, so the library leaves its waiting states.
             MKNet.KillAllRequests();
+            StandInPlayer.Frame();
             StandInPlayer.Reset();
         }
 

@@ -74,8 +74,9 @@ namespace TorvaRa.Tests
             bool? donated = null, collected = null;
 
             MKTeams.GetDonationRequests(requests => open = requests);
+            Wait(() => open != null);
             MKTeams.RequestTeamDonation("salmon", 3, null, (ok, request) => mine = request);
-            Wait(() => open != null && mine != null);
+            Wait(() => mine != null);
             MKTeams.DonateToTeammate(Assert.Single(open).id, 2, (ok, request) => donated = ok);
             mate.Send("teamdonation", new MKRequestMakeDonation { donationRequestId = mine.id, donationCount = 3 });
             List<MKDonatedItem> items = null;
