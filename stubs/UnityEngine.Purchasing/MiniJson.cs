@@ -1,66 +1,11 @@
-// Stand-in for UnityEngine.Purchasing.MiniJson (Unity IAP), handed on to Newtonsoft.Json, written from the game's calls.
-using System.Collections.Generic;
-using System.IO;
-using System.Numerics;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-
+// Stand-in for UnityEngine.Purchasing.MiniJson (Unity IAP): the same MiniJSON reader as the Facebook SDK's, handed on to its stand-in.
 namespace UnityEngine.Purchasing
 {
     public static class MiniJson
     {
         public static object JsonDecode(string json)
         {
-            if (json == null)
-            {
-                return null;
-            }
-            try
-            {
-                using (JsonTextReader reader = new JsonTextReader(new StringReader(json)))
-                {
-                    reader.DateParseHandling = DateParseHandling.None;
-                    reader.FloatParseHandling = FloatParseHandling.Double;
-                    JToken token = JToken.ReadFrom(reader);
-                    return ToPlain(token);
-                }
-            }
-            catch (JsonException)
-            {
-                return null;
-            }
-        }
-
-        private static object ToPlain(JToken token)
-        {
-            switch (token.Type)
-            {
-                case JTokenType.Object:
-                    Dictionary<string, object> dict = new Dictionary<string, object>();
-                    foreach (JProperty property in ((JObject)token).Properties())
-                    {
-                        dict[property.Name] = ToPlain(property.Value);
-                    }
-                    return dict;
-                case JTokenType.Array:
-                    List<object> list = new List<object>();
-                    foreach (JToken item in (JArray)token)
-                    {
-                        list.Add(ToPlain(item));
-                    }
-                    return list;
-                case JTokenType.Integer:
-                    object integer = ((JValue)token).Value;
-                    return integer is BigInteger ? (object)(double)(BigInteger)integer : System.Convert.ToInt64(integer);
-                case JTokenType.Float:
-                    return System.Convert.ToDouble(((JValue)token).Value);
-                case JTokenType.Boolean:
-                    return (bool)((JValue)token).Value;
-                case JTokenType.String:
-                    return (string)((JValue)token).Value;
-                default:
-                    return null;
-            }
+            return Facebook.MiniJSON.Json.Deserialize(json);
         }
     }
 }
