@@ -1,4 +1,4 @@
-// Stand-in for third-party namespaces the game names only in using lines (Pixelplacement, DarkTonic.MasterAudio, Parse, TouchScript, MKGlowUI, Ralleno.Framework20).
+// Stand-in for third-party namespaces the game names only in using lines (Pixelplacement, DarkTonic.MasterAudio, Parse, TouchScript, Ralleno.Framework20).
 namespace Pixelplacement
 {
     internal static class NamespacePlaceholder
@@ -21,13 +21,6 @@ namespace Parse
 }
 
 namespace TouchScript.Gestures.TransformGestures
-{
-    internal static class NamespacePlaceholder
-    {
-    }
-}
-
-namespace MKGlowUI
 {
     internal static class NamespacePlaceholder
     {
