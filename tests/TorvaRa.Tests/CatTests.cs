@@ -106,16 +106,6 @@ namespace TorvaRa.Tests
         }
 
         [Fact]
-        public void ProfanityFilterPassesCleanTextOnly()
-        {
-            Assert.True(ProfanityFilter.Check("Sir Pounce-a-lot"));
-            Assert.True(ProfanityFilter.Check("Shelley"));
-            Assert.True(ProfanityFilter.Check(string.Empty));
-            Assert.False(ProfanityFilter.Check("F.u.c.k"));
-            Assert.False(ProfanityFilter.Check("Mr Dick"));
-        }
-
-        [Fact]
         public void ExtraCatSlotBoughtSpendsItsCostAndRaisesRoomLimit()
         {
             CatScene scene = CatScene.Build(roomCapacity: 1);

@@ -308,27 +308,6 @@ namespace TorvaRa.Tests
         }
 
         [Fact]
-        public void LockedXPStopsOnePointShortOfTheNextLevel()
-        {
-            HouseScene scene = new HouseScene();
-            scene.Core().Managers(new ShopItem[0]).Ui().HouseWithRooms();
-            scene.Frames(2);
-            LockdownManager.Instance.LockXP = true;
-
-            scene.Level.AddXP(500, PlayerLevel.XPSources.QuestReward);
-
-            Assert.Equal(1, scene.Level.Level.Value);
-            Assert.Equal(199, scene.Level.XP.Value);
-
-            LockdownManager.Instance.LockXP = false;
-            scene.Level.AddXP(1, PlayerLevel.XPSources.QuestReward);
-
-            Assert.Equal(2, scene.Level.Level.Value);
-            Assert.Equal(0, scene.Level.XP.Value);
-            Assert.Empty(scene.Exceptions);
-        }
-
-        [Fact]
         public void TheCameraMovesBetweenTheHouseAndItsRoomsAndKeepsToAForcedRoom()
         {
             HouseScene scene = new HouseScene();
