@@ -95,5 +95,35 @@ namespace TorvaRa.Tests
             Assert.Equal(99, remoteSeen.GetInt("Conflict_Fish", 0));
             Assert.Equal(6L, record.data.integers["Conflict_Fish"]);
         }
+
+        [Fact]
+        public void ASaveOfDeletesAloneIsSent()
+        {
+            ResolveWith(ConflictResolutionType.Local);
+            UserRecord record = Backend.FindUser(LogIn().userId);
+            MKUserData.SetInt("Ball", 1);
+            Assert.True(SaveAndWait());
+
+            MKUserData.DeleteKey("Ball");
+
+            Assert.True(SaveAndWait());
+            Assert.False(record.data.integers.ContainsKey("Ball"));
+            Assert.Equal(0, MKUserData.PendingChangesCount);
+        }
+
+        [Fact]
+        public void DeleteAllKeepsTheDeletesQueuedBefore()
+        {
+            ResolveWith(ConflictResolutionType.Local);
+            UserRecord record = Backend.FindUser(LogIn().userId);
+            MKUserData.SetInt("KeepA", 1);
+            Assert.True(SaveAndWait());
+
+            MKUserData.DeleteKey("KeepA");
+            MKUserData.DeleteAll();
+
+            Assert.True(SaveAndWait());
+            Assert.False(record.data.integers.ContainsKey("KeepA"));
+        }
     }
 }

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using TorvaRa.Networking.UserFiles;
 using TorvaRa.Networking.UserIdentification;
+using UnityEngine;
 using Xunit;
 
 namespace TorvaRa.Tests
@@ -37,6 +39,25 @@ namespace TorvaRa.Tests
             Assert.Equal(picture, downloaded);
             Assert.True(deleted.Value);
             Assert.Empty(Backend.Files);
+        }
+
+        [Fact]
+        public void ClearingTheCacheOfAnIdentifierDropsTheFilesListedByIt()
+        {
+            LogIn();
+            List<MKUserFileItem> files = null;
+            byte[] downloaded = null;
+            Assert.True(Upload(Encoding.UTF8.GetBytes("a cat in a box")));
+            MKUserFiles.GetUserFiles(MKUserID.DeviceIdentifier, found => files = found);
+            Wait(() => files != null);
+            MKUserFiles.DownloadData(Assert.Single(files), data => downloaded = data);
+            Wait(() => downloaded != null);
+            string cached = Path.Combine(Application.persistentDataPath, "MKNetCache", MKUserID.DeviceIdentifier.id + "_avatar");
+            Assert.True(File.Exists(cached));
+
+            MKUserFiles.Cache.ClearCache(MKUserID.DeviceIdentifier);
+
+            Assert.False(File.Exists(cached));
         }
     }
 }

@@ -525,7 +525,7 @@ namespace TorvaRa.Networking.UserData
 		{
 			// remove all pending changes before we delete everything, we have to flag that any changes requested will be a replace of entire set
 			// when server comes back with delete call, local changes weren't cleared since no automerge, so cleare all manually here
-			pendingChanges.deleteKeys = new List<string>(trackedKeys.Keys);
+			pendingChanges.deleteKeys.AddRange(trackedKeys.Keys);
 			pendingChanges.changes.integers.Clear();
 			pendingChanges.changes.floats.Clear();
 			pendingChanges.changes.strings.Clear();
@@ -796,8 +796,8 @@ namespace TorvaRa.Networking.UserData
 				return;
 			}
 
-			// Without a full replace, an empty change set is not sent.
-			if ((pendingChanges.changes.TotalPrefs == 0) && !fullReplace)
+			// Without a full replace, an empty change set (no changes, no deletes) is not sent.
+			if ((PendingChangesCount == 0) && !fullReplace)
 			{
 				MKNetLog.Warning("SaveToServer aborted, no pending changes to save, and request is not a full replace.", MKNetLogSettings.Instance.UserData);
 				return;

@@ -49,7 +49,7 @@ namespace TorvaRa.Networking.UserFiles
             {
                 // Keys are built as owner id, underscore, name, so this prefix test matches every
                 // key that starts with the given id.
-                if (key.StartsWith(filesForUser.userId))
+                if (key.StartsWith(filesForUser.id))
                 {
                     expiredKeys.Add(key);
 
