@@ -78,6 +78,7 @@ public class CatLevelUpPanel : Panel
         if (playerKitty != null)
         {
             playerKitty.roomNumber = returnTo == null ? HouseController.Instance.LivingRoomR01Identifier : returnTo.RoomNumber;
+            BetterSingleton<PlayerKitties>.Instance.SaveCats();
         }
         
         //lockcamera
@@ -272,6 +273,7 @@ public class CatLevelUpPanel : Panel
         if (playerKitty != null)
         {
             playerKitty.roomNumber = newCatRoom.RoomNumber;
+            BetterSingleton<PlayerKitties>.Instance.SaveCats();
         }
 
         HouseController.Instance.RemoveCat(newCat, false);

@@ -102,11 +102,11 @@ public class LevelProgress : MonoBehaviour
             yield return new WaitForSecondsRealtime(0.2f);
             ++kitty.level;
             MKAudioManager.Play("Card Apply Level Up", Utils.SoundLibraries.Sounds);
-            // The inner subtraction cancels out, so this expression equals update. After the level
+            // The XP past the old level's requirement carries over. After the level
             // has been incremented, the bar refills against the new level's requirement.
-            yield return StartCoroutine(AnimateExperience(0, update - (PointsForPreviousLevel - (PointsForPreviousLevel - update)), PointsForCurrentLevel));
+            yield return StartCoroutine(AnimateExperience(0, update - PointsForPreviousLevel, PointsForCurrentLevel));
             yield return new WaitForSecondsRealtime(0.2f);
-            kitty.levelXP = update - (PointsForPreviousLevel - (PointsForPreviousLevel - update));
+            kitty.levelXP = update - PointsForPreviousLevel;
         }
         else
         {

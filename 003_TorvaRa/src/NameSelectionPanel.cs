@@ -1,5 +1,6 @@
 using TMPro;
 using TorvaRa;
+using TorvaRa.Networking.UserIdentification;
 using UnityEngine;
 
 /// <summary>
@@ -53,6 +54,11 @@ public class NameSelectionPanel : Panel
         }
 
         MKPlayerPrefs.SetString(playerNamePrefsKey, name);
+        if (MKUserID.CurrentUser != null)
+        {
+            MKUserID.CurrentUser.name = name;
+            MKUserID.SaveUserChanges();
+        }
         Hide();
         return true;
     }

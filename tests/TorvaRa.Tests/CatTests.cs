@@ -292,12 +292,12 @@ namespace TorvaRa.Tests
             LevelProgress progress = CatScene.Make<LevelProgress>("LevelProgress", null, bar => CatScene.Wire(bar));
             bool levelledUp = false;
             progress.Configure(ref attributes, () => levelledUp = true);
-            progress.Animate(attributes.levelXP, threshold);
+            progress.Animate(attributes.levelXP, threshold + 3);
             Assert.True(StandInPlayer.RunUntil(() => levelledUp, 30f));
 
             CustomKittyAttributes saved = CatScene.SavedCats().Single(cat => cat.catId == attributes.catId);
             Assert.Equal(2, saved.level);
-            Assert.Equal(0, saved.levelXP);
+            Assert.Equal(3, saved.levelXP);
             Assert.Same(bed, scene.Levels.GetUnlocksForLevel(saved.level).unlockTiers[0].unlockItem);
             Assert.Contains(attributes, scene.Levels.CatsAtOrAboveLevel(2));
             Assert.Equal(11, scene.Levels.GetAdjustedBonus(saved.level, 10));
@@ -318,6 +318,36 @@ namespace TorvaRa.Tests
 
             Assert.False(levelledUp);
             Assert.Equal(1, CatScene.SavedCats().Single(cat => cat.catId == attributes.catId).level);
+        }
+
+        [Fact]
+        public void LevelledUpCatIsSavedBackInItsRoomByTheLevelUpPanel()
+        {
+            CatScene scene = CatScene.Build();
+            RoomManager newCatRoomManager = CatScene.Make<RoomManager>("NewCatRoom", null, room =>
+            {
+                CatScene.Set(room, "roomNumber", "NewCatRoom");
+                CatScene.Set(room, "groundMesh", CatScene.Child("Ground", room.transform).transform);
+            });
+            NewCatRoom newCatRoom = CatScene.Make<NewCatRoom>("NewCatRoomStage", null, stage => CatScene.Set(stage, "newCatRoomManager", newCatRoomManager));
+            CatScene.Set(scene.House, "newCatRoom", newCatRoom);
+            CameraNode roomNode = CatScene.Child("RoomNode", scene.Room.transform).AddComponent<CameraNode>();
+            roomNode.cameraPosition = roomNode.transform;
+            CatScene.Set(scene.Room, "roomCameraNode", roomNode);
+            CatLevelUpPanel panel = CatScene.AddPanel<CatLevelUpPanel>(scene.Panels.transform);
+            CatScene.Set(MasterCamera.Instance, "worldSpaceUICam", CatScene.Make<Camera>("WorldSpaceUICam"));
+            CatScene.Make<KittyCardManager>("KittyCardManager");
+            Transform prefabs = CatScene.Get<GameObject>(scene, "prefabs").transform;
+            CatScene.ShipPrefab("Prefabs/KittyCelebration", CatScene.Child("KittyCelebration", prefabs).AddComponent<KittyCelebration>().gameObject);
+            CatScene.ShipPrefab("Prefabs/FurnitureCelebrationCollider", CatScene.Child("FurnitureCelebrationCollider", prefabs).AddComponent<FurnitureCelebrationCollider>().gameObject);
+            CustomKittyAttributes attributes = scene.AddCatToRoom("Tom").Attributes;
+
+            newCatRoom.ConfigureRoom(attributes, true);
+            panel.ShowWithKitty(attributes, scene.Room);
+            Assert.True(StandInPlayer.RunUntil(() => panel.gameObject.activeSelf, 10f));
+            panel.OnDone();
+
+            Assert.Equal(CatScene.RoomNumber, CatScene.SavedCats().Single(cat => cat.catId == attributes.catId).roomNumber);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 using TorvaRa.Networking;
 using TorvaRa.Networking.ContentCodes;
 using TorvaRa.Networking.Events;
@@ -41,7 +42,9 @@ namespace TorvaRa.Tests
             MKUser me = LogIn();
 
             Assert.Null(Redeem("welcomeKitty", out MKContentCode content));
-            Assert.Equal("{\"coins\":100}", content.json);
+            PlayerReward reward = Assert.Single(JsonConvert.DeserializeObject<ContentCodePanel.KittyKeeperContent>(content.json).rewards);
+            Assert.Equal(PlayerReward.Reward.Coins, reward.type);
+            Assert.Equal(100, reward.amount);
             Assert.Contains(me.userId, Backend.ContentCodes.Single(c => c.code == "WELCOMEKITTY").redeemedBy);
         }
 

@@ -1,7 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
 using Facebook.Unity;
 using GameServer;
 using TMPro;
+using TorvaRa.Networking;
+using TorvaRa.Networking.Leaderboard;
 using TorvaRa.Networking.UserIdentification;
 using UnityEngine;
 using UnityEngine.UI;
@@ -97,7 +100,6 @@ namespace TorvaRa.Tests
         public void ContentCodeGrantsItsCurrencyAndRefusalsShowTheirText()
         {
             LogIn();
-            Backend.ContentCodes.Add(new ContentCodeDefinition { code = "KITTYGEMS", json = "{\"rewards\":[{\"type\":\"Coins\",\"amount\":300},{\"type\":\"Gems\",\"amount\":40}]}" });
             PurchaseScene.DebugMenu();
             PurchaseScene.Add<PlayerCurrency>("PlayerCurrency");
             OpenPanels();
@@ -108,10 +110,12 @@ namespace TorvaRa.Tests
             panels.gameObject.SetActive(true);
             codes.Show();
 
-            code.text = "kittygems";
+            code.text = "firstcat";
             codes.ButtonEvent_RedeemCode();
-            Wait(() => PlayerCurrency.Instance.Gems.Value == 40);
-            Assert.Equal(300, PlayerCurrency.Instance.Coins.Value);
+            Wait(() => PlayerCurrency.Instance.Gems.Value == 5);
+            code.text = "welcomekitty";
+            codes.ButtonEvent_RedeemCode();
+            Wait(() => PlayerCurrency.Instance.Coins.Value == 100);
 
             codes.ButtonEvent_RedeemCode();
             Wait(() => Showing("You have already redeemed this code."));
@@ -119,7 +123,7 @@ namespace TorvaRa.Tests
             code.text = "nosuchcode";
             codes.ButtonEvent_RedeemCode();
             Wait(() => Showing("Code is invalid, please check code and try again."));
-            Assert.Equal(40, PlayerCurrency.Instance.Gems.Value);
+            Assert.Equal(5, PlayerCurrency.Instance.Gems.Value);
         }
 
         [Fact]
@@ -314,6 +318,32 @@ namespace TorvaRa.Tests
             PurchaseScene.Tap(unlockAll);
 
             Assert.False(locket.Unlocked);
+        }
+
+        [Fact]
+        public void AConfirmedNameReachesTheServerAndItsLeaderboardRows()
+        {
+            MKUser me = LogIn();
+            string before = MKUserID.CurrentUser.name;
+            bool submitted = false;
+            MKLeaderboards.SubmitLeaderboardScore(1, 7, -1, ok => submitted = ok);
+            Wait(() => submitted);
+            OpenPanels();
+            NameSelectionPanel naming = PurchaseScene.Panel<NameSelectionPanel>(panels);
+            TMP_InputField name = Input(naming, "nameInput");
+            panels.gameObject.SetActive(true);
+
+            name.text = " ";
+            Assert.False(naming.OnConfirmPressed());
+            Assert.Equal(before, MKUserID.CurrentUser.name);
+            name.text = "Whiskers";
+            Assert.True(naming.OnConfirmPressed());
+            Wait(() => Backend.FindUser(me.userId).name == "Whiskers");
+
+            List<MKLeaderboardRow> rows = null;
+            MKLeaderboards.GetLeaderboard(1, found => rows = found);
+            Wait(() => rows != null);
+            Assert.Equal("Whiskers", rows.Single(row => row.user.userId == me.userId).user.name);
         }
     }
 }

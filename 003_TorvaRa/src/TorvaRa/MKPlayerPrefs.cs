@@ -21,7 +21,7 @@ namespace TorvaRa
 
         public static bool HasKey(string key)
         {
-            return MKUserData.HasKey(key);
+            return MKUserData.HasKey(key) || UnityEngine.PlayerPrefs.HasKey(key);
         }
 
         public static int GetInt(string key, int defaultValue = 0)
