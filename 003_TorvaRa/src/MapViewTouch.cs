@@ -6,4 +6,12 @@ using UnityEngine;
 public class MapViewTouch : MonoBehaviour
 {
     public bool LockGestures { get; set; }
+
+    private void Update()
+    {
+        if (!LockGestures && Input.touchCount == 1 && Input.GetTouch(0).phase == TouchPhase.Moved)
+        {
+            transform.localPosition += (Vector3)Input.GetTouch(0).deltaPosition;
+        }
+    }
 }

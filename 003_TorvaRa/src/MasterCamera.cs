@@ -35,6 +35,7 @@ public class MasterCamera : MonoBehaviour
     private bool lockRotate;
     private float zoom;
     private float yRotation;
+    private TKTapRecognizer tapRecognizer;
 
     public Camera MainCam => mainCam;
     public Camera UiCam => uiCam;
@@ -60,10 +61,12 @@ public class MasterCamera : MonoBehaviour
     {
         Instance = this;
         CameraNode = panCameraNode;
+        ConfigureTap();
     }
 
     private void OnDestroy()
     {
+        TouchKit.removeGestureRecognizer(tapRecognizer);
         if (Instance == this)
         {
             Instance = null;
@@ -310,6 +313,77 @@ public class MasterCamera : MonoBehaviour
         if (camFollowObject != null)
         {
             camFollowObject.position = position;
+        }
+    }
+    #endregion
+
+    #region Gestures
+    /// <summary>
+    /// A tap on a cat shows its cat menu; a tap on a keepsake suitcase opens it.
+    /// </summary>
+    private void ConfigureTap()
+    {
+        tapRecognizer = new TKTapRecognizer();
+        tapRecognizer.gestureRecognizedEvent += (TKTapRecognizer r) =>
+        {
+            RaycastHit hit;
+            Ray ray = Camera.main.ScreenPointToRay(tapRecognizer.touchLocation());
+            if (!Physics.Raycast(ray, out hit, float.PositiveInfinity, 1 << LayerMask.NameToLayer(Utils.LayerMasks.Kitty) | 1 << LayerMask.NameToLayer(Utils.LayerMasks.FloatCollider)))
+            {
+                return;
+            }
+
+            KittyController kitty = hit.collider.GetComponentInParent<KittyController>();
+            Suitcase suitcase = hit.collider.GetComponentInParent<Suitcase>();
+            if (kitty != null && !lockTap && !LockKittyTap)
+            {
+                // A story moment may swallow the next menu, once.
+                if (!IgnoreNextShowCatMenu)
+                {
+                    kitty.ShowCatMenu();
+                }
+                IgnoreNextShowCatMenu = false;
+            }
+            if (suitcase != null && !LockSuitcaseTouch)
+            {
+                suitcase.SuitcaseTapped();
+            }
+        };
+        TouchKit.addGestureRecognizer(tapRecognizer);
+    }
+
+    /// <summary>
+    /// One finger pans the follow object within the node's bounds (not while a cat is dragged);
+    /// two fingers zoom and turn the view within the node's limits.
+    /// </summary>
+    private void LateUpdate()
+    {
+        Touch[] touches = InputHelper.touches;
+        bool gestures = !LockCamera && !PauseGestures && CameraNode != null;
+        PanningActive = gestures && !lockPan && touches.Length == 1 && DragKitty.ActiveDrag == null
+            && (PanningActive || touches[0].phase == TouchPhase.Moved);
+        if (PanningActive)
+        {
+            Vector2 delta = Vector2.Scale(touches[0].deltaPosition, CameraNode.panSpeed);
+            MoveRoomPlacementCam(Quaternion.Euler(0.0f, yRotation, 0.0f) * new Vector3(-delta.x, 0.0f, -delta.y));
+        }
+
+        if (!gestures || touches.Length != 2)
+        {
+            return;
+        }
+
+        Vector2 before = (touches[1].position - touches[1].deltaPosition) - (touches[0].position - touches[0].deltaPosition);
+        Vector2 after = touches[1].position - touches[0].position;
+        if (!lockPinch)
+        {
+            zoom = Mathf.Clamp(zoom + (before.magnitude - after.magnitude) * CameraNode.zoomSpeed, CameraNode.zoomMin, CameraNode.zoomMax);
+            mainCam.fieldOfView = zoom;
+        }
+        if (!lockRotate)
+        {
+            ForceCameraYRotation(Mathf.Clamp(yRotation + Vector2.SignedAngle(before, after) * CameraNode.rotationSpeed,
+                CameraNode.initialRotation - CameraNode.rotationLimit, CameraNode.initialRotation + CameraNode.rotationLimit));
         }
     }
     #endregion

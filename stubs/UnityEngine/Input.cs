@@ -3,18 +3,23 @@ using System;
 
 namespace UnityEngine
 {
-    // There is no input device: no touches, no buttons held, the mouse at the origin.
+    // There is no input device: only the touches a test puts down with InputTestHook; the mouse
+    // follows the first touch, as Unity's mouse simulation does.
     public static class Input
     {
-        public static int touchCount => 0;
+        public static int touchCount => InputTestHook.Touches.Count;
 
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition => touchCount > 0 ? (Vector3)GetTouch(0).position : Vector3.zero;
 
-        public static bool GetMouseButton(int button) => false;
+        public static bool GetMouseButton(int button) => button == 0 && touchCount > 0;
 
         public static Touch GetTouch(int index)
         {
-            throw new ArgumentException("Index out of bounds.");
+            if (index < 0 || index >= touchCount)
+            {
+                throw new ArgumentException("Index out of bounds.");
+            }
+            return InputTestHook.Touches[index];
         }
     }
 }

@@ -185,6 +185,7 @@ namespace UnityEngine
             SceneManager.ResetAll();
             Resources.ResetAll();
             Caching.ResetAll();
+            InputTestHook.Clear();
             PlayerPrefs.ResetAll();
             Time.ResetAll();
             running = false;

@@ -167,9 +167,10 @@ namespace TorvaRa.Tests
             CatScene scene = CatScene.Build();
             KittyController kitty = scene.AddCatToRoom("Tom");
             FurnitureItem sofa = scene.AddFurniture("F0001", "Sofa");
+            sofa.transform.position = new Vector3(3, 0, 0);
 
-            // The player drops the cat on the sofa; the sofa animation then ends.
-            kitty.DropProp(sofa);
+            // The player drags the cat onto the sofa; the sofa animation then ends.
+            Drag(Camera.main.WorldToScreenPoint(kitty.transform.position), Camera.main.WorldToScreenPoint(sofa.transform.position));
             kitty.PropAnimComplete();
 
             int xp = scene.Levels.GetAdjustedBonus(1, scene.Data.Furniture.BaseXP);
@@ -178,6 +179,23 @@ namespace TorvaRa.Tests
             Assert.Equal(coins, PlayerCurrency.Instance.Coins.Value);
             Assert.True(CatScene.Get<bool>(kitty, "furnitureOnCoolDown"));
             Assert.Equal("F0001", PlayerKitties.Instance.GetKitty(kitty.Attributes.catId).lastUsedItemId);
+        }
+
+        [Fact]
+        public void TappingACatOpensItsCatMenuUnlessCatTapsAreLocked()
+        {
+            CatScene scene = CatScene.Build();
+            KittyController kitty = scene.AddCatToRoom("Tom");
+            Vector2 onTom = Camera.main.WorldToScreenPoint(kitty.transform.position);
+
+            // A story moment keeps the player's taps off the cats.
+            MasterCamera.Instance.LockKittyTap = true;
+            Tap(onTom);
+            Assert.Null(kitty.GetComponentInChildren<CatMenu>());
+
+            MasterCamera.Instance.LockKittyTap = false;
+            Tap(onTom);
+            Assert.NotNull(kitty.GetComponentInChildren<CatMenu>());
         }
 
         [Fact]

@@ -358,6 +358,7 @@ namespace TorvaRa.Tests
                     });
                     Set(manager, "mapLocations", new List<MapLocation> { parkPin, islandPin });
                     Set(manager, "zoomedLocation", zoomed);
+                    Set(manager, "mapTouch", Make<MapViewTouch>(manager.transform));
                 }));
                 Set(map, "visitCatCell", Make<MapVisitCatCell>(map.transform));
             }, false);
@@ -651,6 +652,24 @@ namespace TorvaRa.Tests
             // The two bonus islands stay shut until their chest slots are bought.
             Assert.Equal(new[] { "Treasure Trail", "Mount Meow" }, LocationManager.Instance.LockedLocations);
             Assert.InRange((chests.GatherDate.Value - DateTime.Now).TotalHours, 23.9, 24);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void DraggingPansTheMapUnlessItsGesturesAreLocked()
+        {
+            BuildHome();
+            BuildMap();
+            mapPanel.gameObject.SetActive(true);
+            MapViewTouch map = MapManager.Instance.MapTouch;
+
+            Drag(new Vector2(900, 500), new Vector2(1000, 450));
+            Assert.Equal(new Vector3(100, -50, 0), map.transform.localPosition);
+
+            // As while a location is zoomed in.
+            map.LockGestures = true;
+            Drag(new Vector2(900, 500), new Vector2(1000, 450));
+            Assert.Equal(new Vector3(100, -50, 0), map.transform.localPosition);
             NoExceptions();
         }
     }

@@ -355,7 +355,7 @@ namespace TorvaRa.Tests
             GameObject camGo = Inactive("MasterCamera");
             Cam = camGo.AddComponent<MasterCamera>();
             Set(Cam, "camFollowObject", new GameObject("CamFollow").transform);
-            Set(Cam, "mainCam", new GameObject("MainCamera").AddComponent<Camera>());
+            Set(Cam, "mainCam", new GameObject("MainCamera") { tag = "MainCamera" }.AddComponent<Camera>());
             Set(Cam, "panCameraNode", Node(camGo.transform, CameraNode.CameraNodeTypes.Pan, new Vector3(0, 20, -20)));
             camGo.SetActive(true);
 

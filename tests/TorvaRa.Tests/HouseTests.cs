@@ -354,5 +354,62 @@ namespace TorvaRa.Tests
                 MasterCamera.zoomedToRoomDelegate -= onZoomed;
             }
         }
+
+        [Fact]
+        public void DraggingPansTheHouseCameraUnlessTheCameraIsLocked()
+        {
+            HouseScene scene = new HouseScene();
+            scene.Core().Managers(new ShopItem[0]).Ui().HouseWithRooms();
+            scene.Frames(2);
+            scene.Cam.CameraNode.panSpeed = new Vector2(0.1f, 0.1f);
+            Vector3 start = scene.Cam.CamFollowObject.position;
+
+            // A level-up panel holds the camera still.
+            scene.Cam.LockCamera = true;
+            Drag(new Vector2(900, 500), new Vector2(1000, 500));
+            Assert.Equal(start, scene.Cam.CamFollowObject.position);
+
+            scene.Cam.LockCamera = false;
+            Drag(new Vector2(900, 500), new Vector2(1000, 500));
+            Assert.Equal(start.x - 10, scene.Cam.CamFollowObject.position.x, 3);
+            Assert.Equal(start.z, scene.Cam.CamFollowObject.position.z, 3);
+            Assert.Empty(scene.Exceptions);
+        }
+
+        [Fact]
+        public void TappingTheSuitcaseInTheRoomGivesItsKeepsakeUnlessSuitcaseTouchIsLocked()
+        {
+            HouseScene scene = new HouseScene();
+            scene.Core().Managers(new ShopItem[0]).Ui().HouseWithRooms();
+            new GameObject("KittyQuestManager").AddComponent<KittyQuestManager>().enabled = false;
+            // The suitcase prefab: its box on the layer the house's taps hit.
+            GameObject suitcasePrefab = new GameObject("Suitcase");
+            suitcasePrefab.transform.SetParent(scene.Prefabs, false);
+            suitcasePrefab.AddComponent<BoxCollider>();
+            suitcasePrefab.layer = LayerMask.NameToLayer(Utils.LayerMasks.FloatCollider);
+            Suitcase prefab = suitcasePrefab.AddComponent<Suitcase>();
+            KeepsakesManager keepsakes = HouseScene.Inactive("KeepsakesManager").AddComponent<KeepsakesManager>();
+            HouseScene.Set(keepsakes, "openSuitcasePrefab", prefab);
+            HouseScene.Set(keepsakes, "closedSuitcasePrefab", prefab);
+            keepsakes.gameObject.SetActive(true);
+            Transform anchor = new GameObject("KeepsakeAnchor").transform;
+            anchor.position = new Vector3(0, 0, 10);
+            HouseScene.Set(scene.LivingRoomManager, "keepsakeAnchor", anchor);
+            scene.Frames(2);
+            scene.Cam.EnterRoomCam(scene.LivingRoomManager);
+            Suitcase suitcase = scene.LivingRoomManager.AddKeepsakeSuitcase(false, HouseScene.Asset<KeepsakeItem>("{\"id\":\"locket\"}"));
+            Vector2 onSuitcase = Camera.main.WorldToScreenPoint(suitcase.transform.position);
+
+            // A story moment keeps the player's taps off the suitcase.
+            scene.Cam.LockSuitcaseTouch = true;
+            Tap(onSuitcase);
+            StandInPlayer.RunFor(0.5f);
+            Assert.False(KeepsakeInventory.Instance.ContainsItem("locket"));
+
+            scene.Cam.LockSuitcaseTouch = false;
+            Tap(onSuitcase);
+            Assert.True(StandInPlayer.RunUntil(() => KeepsakeInventory.Instance.ContainsItem("locket"), 5));
+            Assert.Empty(scene.Exceptions);
+        }
     }
 }

@@ -38,6 +38,31 @@ namespace TorvaRa.Tests
         }
 
         /// <summary>
+        /// A finger put down on the screen and lifted there, a frame for each.
+        /// </summary>
+        protected static void Tap(Vector2 at)
+        {
+            InputTestHook.Touch(at);
+            StandInPlayer.Frame();
+            InputTestHook.Lift();
+            StandInPlayer.Frame();
+        }
+
+        /// <summary>
+        /// A finger put down, moved and lifted, a frame for each and one for what follows the lift.
+        /// </summary>
+        protected static void Drag(Vector2 from, Vector2 to)
+        {
+            InputTestHook.Touch(from);
+            StandInPlayer.Frame();
+            InputTestHook.Touch(to);
+            StandInPlayer.Frame();
+            InputTestHook.Lift();
+            StandInPlayer.Frame();
+            StandInPlayer.Frame();
+        }
+
+        /// <summary>
         /// Points MKNet at another server, as the settings asset would.
         /// </summary>
         protected static void UseServer(string url)
