@@ -321,6 +321,7 @@ public class FacebookManager : PersistentSingleton<FacebookManager>
 		// panels, and these only open once a name and a picture meet their checks.
 		FB.API("/me?fields=first_name", HttpMethod.GET, SetFirstName);
 		FB.API("/me/picture?type=square&height=128&width=128", HttpMethod.GET, SetProfilePic);
+		FB.API("/me/friends", HttpMethod.GET, GetFriends);
 	}
 	#endregion
 

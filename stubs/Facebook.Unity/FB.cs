@@ -1,4 +1,4 @@
-// Stand-in for Facebook.Unity.FB (Facebook SDK for Unity): initialises, signs in only an account a test approved, written from the game's calls.
+// Stand-in for Facebook.Unity.FB (Facebook SDK for Unity): initialises, signs in only an account a test approved and answers the graph with what that test named, written from the game's calls.
 using System.Collections.Generic;
 
 namespace Facebook.Unity
@@ -49,8 +49,30 @@ namespace Facebook.Unity
         {
             if (callback != null)
             {
-                callback(ResultStandIn.ErrorResult(NotLoggedInError));
+                IDictionary<string, object> answer = IsLoggedIn ? GraphAnswer(AccessToken.CurrentAccessToken.UserId, query.Split('?')[0]) : null;
+                callback(answer != null ? ResultStandIn.GraphResult(answer) : ResultStandIn.ErrorResult(NotLoggedInError));
             }
+        }
+
+        // Only what a test named for the signed-in account: its first name, its friends, and no
+        // picture for any profile.
+        private static IDictionary<string, object> GraphAnswer(string userId, string path)
+        {
+            string firstName = FacebookTestHook.FirstNameOf(userId);
+            List<object> friends = FacebookTestHook.FriendsOf(userId);
+            if (firstName == null && friends == null)
+            {
+                return null;
+            }
+            if (path == "/me" && firstName != null)
+            {
+                return new Dictionary<string, object> { { "id", userId }, { "first_name", firstName } };
+            }
+            if (path == "/me/friends" && friends != null)
+            {
+                return new Dictionary<string, object> { { "data", friends } };
+            }
+            return path.EndsWith("/picture") ? new Dictionary<string, object>() : null;
         }
 
         public static void AppRequest(string message, IEnumerable<string> to = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)

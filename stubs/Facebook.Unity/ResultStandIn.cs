@@ -1,4 +1,4 @@
-// Stand-in for the Facebook.Unity result objects (Facebook SDK for Unity): every answer but an approved login is cancelled or an error, written from the game's calls.
+// Stand-in for the Facebook.Unity result objects (Facebook SDK for Unity): every answer but an approved login and the graph answers a test named is cancelled or an error, written from the game's calls.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -54,6 +54,11 @@ namespace Facebook.Unity
                 { "access_token", token.TokenString },
                 { "granted_permissions", new List<string>(token.Permissions) }
             });
+        }
+
+        internal static ResultStandIn GraphResult(IDictionary<string, object> answer)
+        {
+            return new ResultStandIn(answer);
         }
 
         internal static ResultStandIn ErrorResult(string error)

@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using System.Linq;
 using Facebook.Unity;
 using GameServer;
 using TMPro;
 using TorvaRa.Networking.UserIdentification;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -56,6 +58,48 @@ namespace TorvaRa.Tests
             Wait(() => Utils.Connectivity.HasInternetAccess());
         }
 
+        /// <summary>
+        /// The friend's house scene: the house with its rooms, what makes the friend's cats and
+        /// furniture (a sofa in the catalog) with their prefabs, and the story state the cats read.
+        /// HouseController is there for the rooms the furniture counts its copies in, with the debug
+        /// menu it registers with; it does not load the player's own house.
+        /// </summary>
+        private static void BuildFriendHouse()
+        {
+            Transform prefabs = HouseScene.Inactive("Prefabs").transform;
+            GameObject kitty = new GameObject("Kitty");
+            kitty.transform.SetParent(prefabs);
+            HouseScene.Set(PurchaseScene.Add<KittyNodePosition>("KittyNode", kitty.transform), "followTarget", kitty.transform);
+            kitty.AddComponent<Animator>();
+            kitty.AddComponent<KittyController>();
+            HouseScene.Set(PurchaseScene.Add<KittyGenerator>("KittyGenerator"), "kittyPrefab", kitty);
+            HouseScene.Set(PurchaseScene.Add<StoryMomentManager>("StoryMomentManager", null, false), "storyMomentGroups", new List<StoryMomentGroup>()).gameObject.SetActive(true);
+            PurchaseScene.DebugMenu();
+
+            ShopFurnitureItem sofa = HouseScene.Asset<ShopFurnitureItem>("{\"itemId\":\"sofa\"}");
+            HouseScene.Set(sofa, "furniturePrefab", PurchaseScene.Add<FurnitureItem>("Sofa", prefabs));
+            PurchaseScene.Add<ItemManager>("ItemManager").ShopItems.Add(sofa);
+            PurchaseScene.Add<RoomFurnitureLoader>("RoomFurnitureLoader");
+
+            GameObject houseObject = HouseScene.Inactive("House");
+            Transform rooms = PurchaseScene.Add<Transform>("Rooms", houseObject.transform);
+            foreach (string number in new[] { "R01", "R02" })
+            {
+                RoomManager room = PurchaseScene.Add<RoomManager>(number, rooms, false);
+                HouseScene.Set(room, "roomNumber", number);
+                HouseScene.Set(room, "roomSize", new Vector2(10, 10));
+                HouseScene.Set(room.GetComponent<RoomUnlock>(), "roomDebris", new List<Transform>());
+                room.gameObject.SetActive(true);
+            }
+            HouseController house = houseObject.AddComponent<HouseController>();
+            house.enabled = false;
+            HouseScene.Set(house, "roomTransform", rooms);
+            FriendHouseController friendHouse = houseObject.AddComponent<FriendHouseController>();
+            HouseScene.Set(friendHouse, "roomTransform", rooms);
+            HouseScene.Set(friendHouse, "roomsRenovated", new List<RoomManager>());
+            houseObject.SetActive(true);
+        }
+
         [Fact]
         public void FacebookLoginFromTheSettingsLinksTheUserOnTheServer()
         {
@@ -91,6 +135,50 @@ namespace TorvaRa.Tests
             Assert.False(facebook.IsLoggedIn);
             Assert.False(facebook.DeviceFacebookLoginOptIn);
             Assert.False(connect.IsChecked);
+        }
+
+        [Fact]
+        public void FacebookFriendsAreListedAndVisitingOneOpensTheirHouse()
+        {
+            // The game's build order: the friend's house is build index 2.
+            StandInPlayer.RegisterScene(Utils.Scenes.LoaderScene);
+            StandInPlayer.RegisterScene(Utils.Scenes.Home);
+            StandInPlayer.RegisterScene("FriendHouse", BuildFriendHouse);
+            PurchaseScene.DebugMenu();
+            // The player's cats, kept across scenes as PlayerManager keeps them.
+            Object.DontDestroyOnLoad(PurchaseScene.Add<PlayerKitties>("PlayerManager").gameObject);
+            FacebookManager facebook = PurchaseScene.Add<FacebookManager>("FacebookManager");
+            FriendHouseLoader loader = PurchaseScene.Add<FriendHouseLoader>("FriendHouseLoader");
+            PurchaseScene.Set(loader, "friendRoomsTest", new TextAsset("{\"Rooms\":[{\"roomId\":\"R01\",\"Items\":[{\"itemId\":\"sofa\"}]}]}"));
+            PurchaseScene.Set(loader, "friendCatTest", new TextAsset("{\"Items\":[{\"catId\":\"C1\",\"owned\":true,\"placed\":true,\"roomNumber\":\"R01\"}]}"));
+            OpenPanels();
+            FriendsPanel friends = PurchaseScene.Panel<FriendsPanel>(panels);
+            PurchaseScene.Set(friends, "totalFriends", PurchaseScene.Text(friends.transform));
+            FacebookFriendCell cellPrefab = PurchaseScene.Add<FacebookFriendCell>("FriendCell", HouseScene.Inactive("Prefabs").transform);
+            PurchaseScene.Set(cellPrefab, "friendName", PurchaseScene.Text(cellPrefab.transform));
+            PurchaseScene.Set(friends, "friendCellPrefab", cellPrefab);
+            Transform cells = PurchaseScene.Add<RectTransform>("Content", friends.transform);
+            PurchaseScene.Set(friends, "scrollContent", cells);
+            PurchaseScene.Set(friends, "tabs", new List<FriendsTabButton> { PurchaseScene.Add<FriendsTabButton>("FriendsTab", friends.transform) });
+            PurchaseScene.Set(friends, "friendsParent", new GameObject("Friends"));
+            PurchaseScene.Set(friends, "inviteParent", new GameObject("Invite"));
+            panels.gameObject.SetActive(true);
+
+            FacebookTestHook.ApproveNextLogin("10001", "token-10001", "Mochi", new Dictionary<string, string> { { "20001", "Suki" }, { "20002", "Taro" } });
+            facebook.UserLogin();
+            friends.Configure();
+
+            Assert.Equal(new[] { "Suki", "Taro" }, facebook.FriendsList.Select(f => f.name));
+            Assert.Equal(new[] { "Suki", "Taro" }, cells.GetComponentsInChildren<TextMeshProUGUI>().Select(t => t.text));
+
+            cells.GetComponentsInChildren<FacebookFriendCell>()[1].VisitButtonPressed();
+            Wait(() => SceneManager.GetActiveScene().buildIndex == 2 && FriendHouseController.Instance != null);
+            StandInPlayer.Frame();
+
+            RoomManager room = Assert.Single(FriendHouseController.Instance.RoomsRenovated);
+            Assert.Equal("R01", room.RoomNumber);
+            Assert.Equal("C1", Assert.Single(room.RoomKitties.KittiesInRoom).Attributes.catId);
+            Assert.Equal("sofa", Assert.Single(room.GetLoadedFurniture()).Data.ItemId);
         }
 
         [Fact]
