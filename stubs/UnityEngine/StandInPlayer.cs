@@ -23,6 +23,9 @@ namespace UnityEngine
 
         public static bool IsRunning => running;
 
+        // True while a web request is sent and its answer (or abort) has not reached the player.
+        public static bool RequestsInFlight => UnityWebRequest.AnyInFlight;
+
         // Runs the [RuntimeInitializeOnLoadMethod] methods of the game's assemblies in Unity's
         // order; the AfterSceneLoad ones wait for the start of the first frame.
         public static void Start(params Assembly[] gameAssemblies)

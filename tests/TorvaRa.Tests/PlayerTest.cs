@@ -27,12 +27,18 @@ namespace TorvaRa.Tests
             MKUserData.DeleteAll(true);
             // A save or conflict that an earlier test left open is closed, as a restart of the game would.
             MKUserData.CancelCurrentConflict();
+            // A config answer that lacked the window (an earlier test's server stopped) leaves it at -1; a fresh game trusts a day.
+            MKNetTime.SetTrustWorthyWindow(TimeSpan.FromDays(1));
         }
 
         public void Dispose()
         {
-            // Killed requests report back on the next frame, so the library leaves its waiting states.
-            MKNet.KillAllRequests();
+            // Killed requests report back once their abort reaches the player, so the library leaves its waiting states.
+            StandInPlayer.RunUntil(() =>
+            {
+                MKNet.KillAllRequests();
+                return !StandInPlayer.RequestsInFlight;
+            }, 5f);
             StandInPlayer.Frame();
             StandInPlayer.Reset();
         }

@@ -205,6 +205,17 @@ namespace UnityEngine.Networking
             uploadHandler?.Dispose();
         }
 
+        internal static bool AnyInFlight
+        {
+            get
+            {
+                lock (inFlight)
+                {
+                    return inFlight.Count > 0;
+                }
+            }
+        }
+
         // Used by StandInPlayer.Reset: nothing sent before it reaches the player afterwards.
         internal static void AbortAll()
         {
