@@ -349,9 +349,7 @@ namespace TorvaRa.Tests
             });
             NewCatRoom newCatRoom = CatScene.Make<NewCatRoom>("NewCatRoomStage", null, stage => CatScene.Set(stage, "newCatRoomManager", newCatRoomManager));
             CatScene.Set(scene.House, "newCatRoom", newCatRoom);
-            CameraNode roomNode = CatScene.Child("RoomNode", scene.Room.transform).AddComponent<CameraNode>();
-            roomNode.cameraPosition = roomNode.transform;
-            CatScene.Set(scene.Room, "roomCameraNode", roomNode);
+            CatScene.Set(scene.Room, "roomCameraNode", HouseScene.Node(scene.Room.transform, CameraNode.CameraNodeTypes.Room, Vector3.zero));
             CatLevelUpPanel panel = CatScene.AddPanel<CatLevelUpPanel>(scene.Panels.transform);
             CatScene.Set(MasterCamera.Instance, "worldSpaceUICam", CatScene.Make<Camera>("WorldSpaceUICam"));
             CatScene.Make<KittyCardManager>("KittyCardManager");

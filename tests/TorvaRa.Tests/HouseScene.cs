@@ -190,7 +190,7 @@ namespace TorvaRa.Tests
             return type.IsClass && !type.IsAbstract && serializable && type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
         }
 
-        static CameraNode Node(Transform parent, CameraNode.CameraNodeTypes type, Vector3 position)
+        public static CameraNode Node(Transform parent, CameraNode.CameraNodeTypes type, Vector3 position)
         {
             GameObject go = new GameObject(type + "Node");
             go.transform.SetParent(parent, false);
