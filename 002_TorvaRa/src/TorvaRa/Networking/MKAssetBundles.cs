@@ -36,7 +36,8 @@ namespace TorvaRa.Networking
 			if (currentState == State.Uninitialized || forceReinit)
 			{
 				currentState = State.Initializing;
-				loadedBundles = new Dictionary<string, AssetBundle>();
+				if (loadedBundles == null)
+					loadedBundles = new Dictionary<string, AssetBundle>();
 
 				// The cached manifest is loaded before the request so CompleteInitialization can
 				// succeed from cache if the request fails.
@@ -64,7 +65,7 @@ namespace TorvaRa.Networking
 					}
 				);
 			}
-			else
+			else if (currentState != State.Initializing)
 			{
 				CompleteInitialization();
 			}
