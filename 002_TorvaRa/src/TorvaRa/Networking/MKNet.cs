@@ -440,7 +440,15 @@ namespace TorvaRa.Networking
                         }
                         else
                         {
-                            MKResponseData json = JsonConvert.DeserializeObject<MKResponseData>(TryExtractStringResponse(webRequest) ?? string.Empty, responseJsonSettings);
+                            MKResponseData json = null;
+                            try
+                            {
+                                json = JsonConvert.DeserializeObject<MKResponseData>(TryExtractStringResponse(webRequest) ?? string.Empty, responseJsonSettings);
+                            }
+                            catch
+                            {
+                                json = null;
+                            }
                             if (json != null)
                             {
                                 // A missing or zero server timestamp leaves the stored offset
