@@ -91,7 +91,7 @@ namespace TorvaRa.Networking
             {
                 // Writes go to PlayerPrefs only when the value changes, and are not saved to disk
                 // here.
-                if(offsetFromServerMilliseconds != value)
+                if(OffsetFromServerMilliseconds != value)
                 {
                     offsetFromServerMilliseconds = value;
                     PlayerPrefs.SetString(OFFSET_PREFS_KEY, value.ToString());
@@ -127,9 +127,8 @@ namespace TorvaRa.Networking
 
         public static long GetServerUTCNowTimestamp()
         {
-            // Reads the field directly, not OffsetFromServerMilliseconds, so the cached offset is
-            // not applied until something has read that property.
-            return GetLocalUTCNowTimestamp() + offsetFromServerMilliseconds;
+            // Reads OffsetFromServerMilliseconds so the cached offset is loaded and applied.
+            return GetLocalUTCNowTimestamp() + OffsetFromServerMilliseconds;
         }
 
         public static DateTime GetServerUTCNow()
