@@ -94,6 +94,10 @@ namespace TorvaRa.Networking.Realtime
         /// Holds decoded text not yet parsed, including any unfinished trailing message.
         /// </summary>
         private string incomingMessages = string.Empty;
+        /// <summary>
+        /// Keeps partial UTF-8 sequences between reads so characters split across reads decode correctly.
+        /// </summary>
+        private readonly System.Text.Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
         private bool closed;
 
         public MKNetTcpClient(string host, int port, IRateLimiter rateLimiter = null)
@@ -155,6 +159,7 @@ namespace TorvaRa.Networking.Realtime
                                 networkStream = tcpClient.GetStream();
                                 streamWriter = new StreamWriter(tcpClient.GetStream());
                                 buffer = new byte[BUFFER_SIZE];
+                                decoder.Reset();
                                 // The read loop starts before the handshake is sent so the reply
                                 // is not missed.
                                 networkStream.BeginRead(buffer, 0, BUFFER_SIZE, ReadAsyncCallback, null);
@@ -249,9 +254,12 @@ namespace TorvaRa.Networking.Realtime
             }
 
             // Sends queued messages in order while tokens last; the rest wait for a later Update.
-            while(messageQueue.Count > 0 && rateLimiter.HasTokens())
+            lock (padlock)
             {
-                SendRawMessage(messageQueue.Dequeue(), true);
+                while(messageQueue.Count > 0 && rateLimiter.HasTokens())
+                {
+                    SendRawMessage(messageQueue.Dequeue(), true);
+                }
             }
 
             TryParseMessages();
@@ -260,40 +268,43 @@ namespace TorvaRa.Networking.Realtime
         // Send the message, \r\n will be appended as needed
         public bool SendRawMessage(string message, bool flushOnSend = true)
         {
-            // When not connected, the message is dropped, not queued.
-            if(!Connected)
+            lock (padlock)
             {
+                // When not connected, the message is dropped, not queued.
+                if(!Connected)
+                {
+                    return false;
+                }
+
+                if(rateLimiter.HasTokens())
+                {
+                    // Appends the terminator only once. A raw message that contains "\r\n" inside is
+                    // split into several messages at the far end.
+                    if(!message.EndsWith("\r\n"))
+                    {
+                        message += "\r\n";
+                    }
+
+                    // Each message costs one token, whatever its length.
+                    rateLimiter.ConsumeTokens(1);
+                    streamWriter.Write(message);
+
+                    if(flushOnSend)
+                    {
+                        streamWriter.Flush();
+                    }
+
+                    return true;
+                }
+                else
+                {
+                    // With no tokens left, the message is queued and false is returned; Update sends
+                    // it later.
+                    messageQueue.Enqueue(message);
+                }
+
                 return false;
             }
-
-            if(rateLimiter.HasTokens())
-            {
-                // Appends the terminator only once. A raw message that contains "\r\n" inside is
-                // split into several messages at the far end.
-                if(!message.EndsWith("\r\n"))
-                {
-                    message += "\r\n";
-                }
-
-                // Each message costs one token, whatever its length.
-                rateLimiter.ConsumeTokens(1);
-                streamWriter.Write(message);
-
-                if(flushOnSend)
-                {
-                    streamWriter.Flush();
-                }
-
-                return true;
-            }
-            else
-            {
-                // With no tokens left, the message is queued and false is returned; Update sends
-                // it later.
-                messageQueue.Enqueue(message);
-            }
-
-            return false;
         }
 
         // Send the messages, \r\n will be appependd as needed
@@ -317,7 +328,10 @@ namespace TorvaRa.Networking.Realtime
             
             if(didSend)
             {
-                streamWriter.Flush();
+                lock (padlock)
+                {
+                    streamWriter.Flush();
+                }
             }
         }
 
@@ -357,9 +371,17 @@ namespace TorvaRa.Networking.Realtime
                 try
                 {
                     int length = networkStream.EndRead(result);
+                    if (length == 0)
+                    {
+                        // The server closed its end; stop reading and close the connection.
+                        Close();
+                        return;
+                    }
                     if (length > 0)
                     {
-                        incomingMessages += System.Text.Encoding.UTF8.GetString(buffer, 0, length);
+                        char[] chars = new char[decoder.GetCharCount(buffer, 0, length)];
+                        decoder.GetChars(buffer, 0, length, chars, 0);
+                        incomingMessages += new string(chars);
                     }
                     if (Connected)
                     {
