@@ -171,9 +171,9 @@ namespace TorvaRa.Networking.UserData
 
 			// make a list of keys in remote set that don't exist locally
 			List<string> newKeys = new List<string>();
-			// This list gathers every remote key once, across all three types, to report to
-			// listeners.
-			foreach (string key in remoteData.integers.Keys)
+			// This list starts with every locally tracked key, so keys removed by the replace are
+			// also reported to listeners.
+			foreach (string key in trackedKeys.Keys)
 			{
 				newKeys.Add(key);
 			}
@@ -734,6 +734,7 @@ namespace TorvaRa.Networking.UserData
 						MKNetLog.Info("Conflict detected, processing via conflictResolver.", MKNetLogSettings.Instance.UserData);
 						ProcessConflict(HarvestLocalData(), dataResponse.serverData, dataResponse.serverVersion, conflictResolver, (resolutionType) =>
 						{
+							ConflictVersion = int.MinValue;
 							if (onServerLoadComplete != null)
 							{
 								onServerLoadComplete(true);
