@@ -224,6 +224,18 @@ namespace TorvaRa.Networking.UserIdentification
                 return;
             }
 
+            if (CurrentUser == null)
+            {
+                MKNetLog.Error("Cannot authenticate without a current user.", MKNetLogSettings.Instance.UserID);
+
+                if (onComplete != null)
+                {
+                    onComplete(false);
+                }
+
+                return;
+            }
+
             MKNetLog.Info(string.Format("AuthenticationCallback: Requesting existing user for platform - {0}   with ID: {1}", platform.ToString(), id), MKNetLogSettings.Instance.UserID);
             
             var requestBody = new MKRequestUser()
