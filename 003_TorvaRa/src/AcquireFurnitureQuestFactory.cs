@@ -257,7 +257,8 @@ public class AcquireFurnitureQuestFactory : KittyQuestFactory
             {
                 //get the name of the furniture
                 var shopItem = ItemManager.Instance.ShopItems.SingleOrDefault(x => x.ItemId == furnitureID);
-                ReplaceRequirementStringTag("{furniture}", shopItem.ItemName);
+                if (shopItem != null)
+                    ReplaceRequirementStringTag("{furniture}", shopItem.ItemName);
             }
         }
 
