@@ -134,8 +134,6 @@ public class CatSelectionPanel : Panel
         {
             closeButton.Interactable = false;
             selectButton.Interactable = false;
-            //so we have to enable them.
-            selectButton.Interactable = true;
             //tutoralHand
             tutorialHand = PawManager.Instance.PlayTapHandOnUI((RectTransform)cells[0].transform);
             tutorialHand.LoopDelay = 1.5f;
