@@ -24,8 +24,8 @@ public class EasterEventBadge : MonoBehaviour
             specialEvent = SpecialEventManager.CurrentSpecialEvent;
         }
 
-        // Needs a current event; a null event here throws once the timer passes 10 seconds.
-        if (canAnimate && timer >= 10f)
+        // Needs a current event; nothing animates while none is set.
+        if (canAnimate && timer >= 10f && specialEvent != null)
         {
             if (specialEvent.EventCategory == SpecialEventManager.EventCategory.Easter)
             {
