@@ -32,7 +32,7 @@ public class EventBadge : MonoBehaviour
 
         if (canAnimate)
         {
-            if (specialEvent.EventCategory == SpecialEventManager.EventCategory.Halloween)
+            if (specialEvent != null && specialEvent.EventCategory == SpecialEventManager.EventCategory.Halloween)
             {
                 ToggleGlow();
             }
