@@ -80,6 +80,7 @@ public class EventEndedPanel : Panel
 
     private void PopulateSpecialEventRewards()
     {
+        Rewards.Clear();
         if (specialEvent == null)
         {
             return;
@@ -183,6 +184,7 @@ public class EventEndedPanel : Panel
     #region Buttons
     public void OnClose()
     {
+        finishedReveal = false;
         Hide();
     }
 
