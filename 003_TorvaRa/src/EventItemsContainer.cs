@@ -59,7 +59,7 @@ public class EventItemsContainer : MonoBehaviour {
 
                 var isAlreadyUnlocked = ItemManager.Instance.GetItemOwned(shopItem);
                 cellInstance.Configure(ManagedSprite.GetParameterWrapper(shopItem, true, SpriteManager.TransparentSprite),
-                   false);
+                   isAlreadyUnlocked);
                 continue;
             }
 
