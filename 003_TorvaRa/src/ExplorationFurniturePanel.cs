@@ -52,7 +52,11 @@ public class ExplorationFurniturePanel : Panel
     {
         base.OnHide();
 
-        Singleton<PanelManager>.Instance.GetPanel<RoomSelectorPanel>().RestoreQuestCellsOnClose = true;
+        RoomSelectorPanel rsp = Singleton<PanelManager>.Instance.GetPanel<RoomSelectorPanel>();
+        if (rsp != null)
+        {
+            rsp.RestoreQuestCellsOnClose = true;
+        }
 
         ItemPlacement.Instance.LockFurnitureAdd = false;
 
