@@ -334,6 +334,7 @@ public class ExplorationQuestFactory : KittyQuestFactory
             if(trackedCats != null && IsCatTracked(kitty.catId))
             {
                 completingCat = kitty.catId;
+                trackedCats.Remove(kitty.catId);
                 exploreCount++;
                 DataChanged();
             }
