@@ -8,6 +8,7 @@ using TorvaRa;
 public class FTUMysteryIslandState : State {
 
 	RoomManager ftuRoom;
+	bool isTriggerPending;
 
 	public FTUMysteryIslandState() { }
 
@@ -30,18 +31,21 @@ public class FTUMysteryIslandState : State {
         yield return new WaitForSecondsRealtime(delay);
         StoryMomentManager.Instance.TriggerGroup(StoryMomentManager.MomentGroupTriggers.MysteryIsland, true);
         StoryMomentManager.Instance.TriggerMomentOnCurrentGroup(StoryMomentManager.MomentTriggers.MI1_Introduction, true);
+        isTriggerPending = false;
     }
     #endregion
 
     #region Public methods
     public void TryIntroducingMysteryIsland() {
-        if (StoryMomentManager.Instance.IsFreePlayMomentOrCompletedFTU() &&
+        if (!isTriggerPending &&
+            StoryMomentManager.Instance.IsFreePlayMomentOrCompletedFTU() &&
             BetterSingleton<PlayerLevel>.Instance.LevelUpPanelShown &&
             IsStoryMomentAvailable &&
             BetterSingleton<PlayerLevel>.Instance.Level >= PlayerDataManager.Instance.FTU.LevelToShowMysteryIslandStoryMoment &&
             !StoryMomentManager.Instance.ContinueCurrentGroup(true)) {
 
             //Add delay so that the island icon appears before the HUD moment content
+            isTriggerPending = true;
             house.StartCoroutine(TriggerMysteryIslandGroup(0.5f));
         }
     }
