@@ -253,6 +253,8 @@ public class FacebookManager : PersistentSingleton<FacebookManager>
 		if (DeviceFacebookLoginOptIn && FB.IsLoggedIn) {
 			MKLog.Log("Device logged in to facebook. Running API Calls..");
 			isLoggedIn = true;
+			FacebookId.Value = AccessToken.CurrentAccessToken.UserId;
+			facebookAccessToken = AccessToken.CurrentAccessToken.TokenString;
 			APICalls();
 		} else {
 			isLoggedIn = false;
@@ -436,7 +438,6 @@ public class FacebookManager : PersistentSingleton<FacebookManager>
 		ClearPlayerProfilePicture();
 		
 		if (texture != null) {
-			ResourceTextureCounter.IncreaseTextureCount(texture);
 			playersFacebookProfilePicture = new FacebookProfilePicture(texture, Vector2.zero);
 		}
 	}
@@ -502,6 +503,7 @@ public class FacebookManager : PersistentSingleton<FacebookManager>
 	#region Friends List
 
 	List<Friend> friendsList = null;
+	static readonly List<FacebookProfilePicture> pendingFriendPictureClears = new List<FacebookProfilePicture>();
 	public List<Friend> FriendsList
 	{
 		get
@@ -587,11 +589,15 @@ public class FacebookManager : PersistentSingleton<FacebookManager>
 		}
 
 		/// <summary>
-		/// Releases the texture reference if the Friend is collected without being cleared.
+		/// Queues the texture reference for release on the main thread if the Friend is collected without being cleared.
 		/// </summary>
 		~Friend()
 		{
-			ClearFacebookProfilePicture();
+			if (facebookProfilePicture != null) {
+				lock (pendingFriendPictureClears) {
+					pendingFriendPictureClears.Add(facebookProfilePicture);
+				}
+			}
 		}
 
 		void CreatePlayerProfilePicture(Texture2D texture)
@@ -599,9 +605,6 @@ public class FacebookManager : PersistentSingleton<FacebookManager>
 			ClearFacebookProfilePicture();
 
 			if (texture != null) {
-				if (BetterSingleton<FacebookManager>.Instance != null) {
-					BetterSingleton<FacebookManager>.Instance.ResourceTextureCounter.IncreaseTextureCount(texture);
-				}
 				facebookProfilePicture = new FacebookProfilePicture(texture, new Vector2(0.5f, 0.5f), 100);
 			}
 		}
@@ -713,6 +716,12 @@ public class FacebookManager : PersistentSingleton<FacebookManager>
 
 	void Update()
 	{
+		lock (pendingFriendPictureClears) {
+			for (int i = 0; i < pendingFriendPictureClears.Count; i++) {
+				pendingFriendPictureClears[i].ClearTexture();
+			}
+			pendingFriendPictureClears.Clear();
+		}
 		// This polls every frame. The tryConnect flag makes it attempt the server link at most
 		// once per reset.
 		ConnectFacebookToMKNet();
