@@ -70,6 +70,7 @@ public class FullScreenImagePanel : Panel
     protected override void OnHide()
     {
         base.OnHide();
+        pictureImage.rectTransform.DOKill();
         pictureImage.SetSpriteAsTransparent();
     }
 
