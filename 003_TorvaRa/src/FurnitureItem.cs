@@ -743,9 +743,9 @@ public class FurnitureItem : MonoBehaviour, IDragHandler
     public void TweenToTransparent(Renderer renderer, int materialIndex)
     {
         renderer.materials[materialIndex].DOComplete();
-        // Copying the material keeps the shader swap and fade from changing the shared material
-        // asset.
-        Material mat = new Material(renderer.materials[materialIndex]);
+        // Using the renderer's own material instance keeps the shader swap and fade from changing
+        // the shared material asset.
+        Material mat = renderer.materials[materialIndex];
         renderer.materials[materialIndex] = mat;
         renderer.materials[materialIndex].shader = Shader.Find("KittyKeeper/Colour Change + Specular Transparent");
         renderer.materials[materialIndex].SetFloat("_Transparency", 1);
@@ -754,7 +754,7 @@ public class FurnitureItem : MonoBehaviour, IDragHandler
 
     public void TweenToTransparentFurniturePlacement(Renderer renderer, int materialIndex)
     {
-        Material mat = new Material(renderer.materials[materialIndex]);
+        Material mat = renderer.materials[materialIndex];
         renderer.materials[materialIndex] = mat;
         renderer.materials[materialIndex].shader = Shader.Find("KittyKeeper/Colour Change + Specular Transparent");
         renderer.materials[materialIndex].SetFloat("_Transparency", 1);
@@ -772,7 +772,7 @@ public class FurnitureItem : MonoBehaviour, IDragHandler
         // the transparent shader is still active while transparency rises to 1.
         renderer.materials[materialIndex].DOFloat(1, "_Transparency", 0.2f).OnComplete(() =>
         {
-            Material mat = new Material(renderer.materials[materialIndex]);
+            Material mat = renderer.materials[materialIndex];
             renderer.materials[materialIndex] = mat;
             renderer.materials[materialIndex].shader = Shader.Find("KittyKeeper/Colour Change + Specular Outline");
             renderer.materials[materialIndex].renderQueue = 3000;
