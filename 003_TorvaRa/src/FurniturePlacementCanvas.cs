@@ -272,6 +272,16 @@ public class FurniturePlacementCanvas : MonoBehaviour
             settingsPanelActive = false;
             ChangeCanvasSortingOrder();
         }
+        else if (PanelManager.Instance.GetActivePanel() != PanelManager.Instance.GetPanel<ShopCurrencyPanel>() && shopCurrencyPanelActive)
+        {
+            shopCurrencyPanelActive = false;
+            ChangeCanvasSortingOrder();
+        }
+        else if (PanelManager.Instance.GetActivePanel() != PanelManager.Instance.GetPanel<StorePanel>() && shopPanelActive)
+        {
+            shopPanelActive = false;
+            ChangeCanvasSortingOrder();
+        }
 
         if (!canvasRect.gameObject.activeSelf)
 			canvasRect.gameObject.SetActive(true);
