@@ -65,9 +65,8 @@ public class FurniturePurchasePopup : MonoBehaviour
 
         ShopItem = shopItem;
 
-        PlayerCurrency.Instance.onCoinChange += (int c) => { 
-            this.SetBuyButtonStatus(true);
-        };
+        PlayerCurrency.Instance.onCoinChange -= OnCoinChange;
+        PlayerCurrency.Instance.onCoinChange += OnCoinChange;
 
         // The list is emptied on every call, including a null item, so entries from an earlier
         // edit session are not kept.
@@ -93,6 +92,19 @@ public class FurniturePurchasePopup : MonoBehaviour
         }
 
         CalculateFurnitureCost();
+    }
+
+    private void OnCoinChange(int c)
+    {
+        this.SetBuyButtonStatus(true);
+    }
+
+    private void OnDestroy()
+    {
+        if (PlayerCurrency.Instance != null)
+        {
+            PlayerCurrency.Instance.onCoinChange -= OnCoinChange;
+        }
     }
 
     public void ClearFurnitureImage()
