@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TorvaRa;
 using TMPro;
 using UI;
@@ -226,9 +227,10 @@ public class GiftBoxRevealPanel : Panel
 
         if (giftBox.HasHats)
         {
-            // The listed hat is the first one the player owns, while the hat granted on claim is a
-            // random one, so they may differ.
-            lastCell = InstantiateCell(new HatReward(new PlayerReward(PlayerReward.Reward.Hat, 1), HatManager.Instance.AllOwnedHats()[0], true));
+            // The listed hat is the first one the player owns (or a random one when none is owned),
+            // while the hat granted on claim is a random one, so they may differ.
+            var ownedHats = HatManager.Instance.AllOwnedHats();
+            lastCell = InstantiateCell(new HatReward(new PlayerReward(PlayerReward.Reward.Hat, 1), ownedHats.Any() ? ownedHats.First() : HatManager.Instance.GetRandomHat(), true));
         }
     }
 
