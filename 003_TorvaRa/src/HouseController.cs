@@ -669,7 +669,7 @@ public class HouseController : MonoBehaviour
 			// capacity plus its additional capacity. The count is read again after each removal.
 			// Entries that are null or not in the collection are skipped without changing the
 			// count, so the index keeps going down past them.
-			for (int i = room.RoomKitties.KittiesInRoom.Count - 1; displayCount > room.RoomKitties.TotalNumberOfCats + room.RoomKitties.AdditionalNumberOfCats; i--)
+			for (int i = room.RoomKitties.KittiesInRoom.Count - 1; i >= 0 && displayCount > room.RoomKitties.TotalNumberOfCats + room.RoomKitties.AdditionalNumberOfCats; i--)
 			{
 				KittyController cat = room.RoomKitties.KittiesInRoom[i];
 
