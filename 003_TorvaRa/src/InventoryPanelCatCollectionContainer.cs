@@ -595,6 +595,10 @@ public class InventoryPanelCatCollectionContainer : InventoryShopPanelCategoryCo
 
         if (InventoryCatCollectionPanel.IsAssigningCards)
         {
+            if (!InventoryCatCollectionPanel.SelectedKittyCard.HasValue)
+            {
+                return new List<CustomKittyAttributes>();
+            }
             collection = Singleton<KittyCardManager>.Instance.FilteredList(InventoryCatCollectionPanel.SelectedKittyCard.Value, collection);
         }
 
