@@ -631,6 +631,7 @@ public class ItemPlacement : MonoBehaviour {
 		}
 
 		currentEditMode = EditModes.Editing;
+		lockVisitStatusBeforeEdit = LockdownManager.Instance.LockCatVisits;
         HouseController.Instance.StateMachine.ChangeState(new FurniturePlacementState());
 
 		HideNonEditModeUI();
