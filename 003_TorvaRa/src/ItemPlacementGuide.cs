@@ -719,7 +719,7 @@ public class ItemPlacementGuide : MonoBehaviour
 				continue;
 			
 			if (boxCollider.bounds.Intersects(guide.BoxCollider.bounds))
-				ProcessTriggerExit(guide.boxCollider);
+				guide.ProcessTriggerExit(boxCollider);
 		}
 	}
 }
