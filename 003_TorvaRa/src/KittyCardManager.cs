@@ -286,8 +286,21 @@ public class KittyCardManager : Singleton<KittyCardManager>
         foreach (KittyCard kittyCard in kittyCards)
         {
             CardCategory cardCategory = GetCardCategory(kittyCard);
-            // Only the kitty's interests are checked, whatever the card's category.
-            if (cardCategory.GetTraitsForType(kittyCard).Contains(kitty.interests))
+            // The kitty's trait that fits the card's category is checked; other categories use interests.
+            bool matches;
+            switch (kittyCard.category)
+            {
+                case KittyCardCategory.Personality:
+                    matches = cardCategory.GetTraitsForType(kittyCard).Contains(kitty.personalities);
+                    break;
+                case KittyCardCategory.Food:
+                    matches = cardCategory.GetTraitsForType(kittyCard).Contains(kitty.favouriteFoods);
+                    break;
+                default:
+                    matches = cardCategory.GetTraitsForType(kittyCard).Contains(kitty.interests);
+                    break;
+            }
+            if (matches)
             {
                 cardsThatMatch.Add(kittyCard);
             }
