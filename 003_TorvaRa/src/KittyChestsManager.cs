@@ -60,8 +60,8 @@ public class KittyChestsManager : Singleton<KittyChestsManager>
     public ObservablePrefInt foundIndex;
 
     /// <summary>
-    /// Reloads whenever the list is null or empty, so an empty saved list is read from prefs again
-    /// on every access.
+    /// Reloads whenever the list is null or empty; an empty saved list is replaced by the defaults
+    /// and saved on that load.
     /// </summary>
     public List<KittyChestsManager.KittyChestItem> FoundChests
     {
@@ -202,13 +202,13 @@ public class KittyChestsManager : Singleton<KittyChestsManager>
         if (TorvaRa.MKPlayerPrefs.HasKey(foundChestsPrefsKey))
         {
             KittyChestsManager.KittyChestItem[] chests = JsonHelper.FromMKNetJson<KittyChestsManager.KittyChestItem>(foundChestsPrefsKey);
-            // chests is replaced with an empty list when null, so foundChests can never be null
-            // when the check below runs.
+            // chests is replaced with an empty list when null, so an unparsable save also falls
+            // back to the defaults below.
             foundChests = chests == null ? new List<KittyChestItem>() : new List<KittyChestItem>(chests);
 
-            if (foundChests == null)
+            if (foundChests.Count == 0)
             {
-                foundChests = new List<KittyChestItem>();
+                foundChests = new List<KittyChestItem>(DefaultChestFoundStates);
                 ResetChests();
                 FoundIndex.Value = 0;
                 gatherDate.Value = DateTime.Now.AddHours(PlayerDataManager.Instance.KittyChests.CooldownDuration);
