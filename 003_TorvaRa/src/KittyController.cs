@@ -411,6 +411,14 @@ public class KittyController : MonoBehaviour
                     {
                         RunTreatAnim();
                     }
+                    else if (currentAction == CurrentActions.WalkToCelebate)
+                    {
+                        RunCelebrateAnim();
+                    }
+                    else if (currentAction == CurrentActions.WalkToAdoptionIntro)
+                    {
+                        RunAdoptionIntroAnim();
+                    }
                 }
                 
             }
