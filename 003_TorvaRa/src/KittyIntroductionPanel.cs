@@ -47,17 +47,20 @@ public class KittyIntroductionPanel : Panel
 
 	public void IntroduceKitty(CustomKittyAttributes kitty)
 	{
-		// The kitty is stored before the null check, and OnHide reads its catId.
+		// The kitty is stored before the checks and restored when it is rejected; OnHide reads its catId.
+		CustomKittyAttributes previousKitty = this.kitty;
 		this.kitty = kitty;
 
 		if (kitty == null)
 		{
+			this.kitty = previousKitty;
 			return;
 		}
 
 		// Each cat is introduced only once; the per-cat prefs key is written when the panel hides.
 		if (!CanIntroduceKitty())
 		{
+			this.kitty = previousKitty;
 			return;
 		}
 
@@ -73,11 +76,15 @@ public class KittyIntroductionPanel : Panel
 			{
 				if ((int)PlayerLevel.Instance.Level < requiredLevel.Value)
 				{
+					this.kitty = previousKitty;
+					UpdateLocationDetails();
 					return;
 				}
 			}
 			else
 			{
+				this.kitty = previousKitty;
+				UpdateLocationDetails();
 				return;
 			}
 		}
@@ -160,9 +167,12 @@ public class KittyIntroductionPanel : Panel
 
 	protected override void OnHide()
 	{
-		// The "seen" flag is set on every hide, so closing the panel counts as introduced and it
+		// The "seen" flag is set on every hide with a kitty, so closing the panel counts as introduced and it
 		// will not appear again.
-		MKPlayerPrefs.SetBool(PrefsKey + kitty.catId, true);
+		if (kitty != null)
+		{
+			MKPlayerPrefs.SetBool(PrefsKey + kitty.catId, true);
+		}
 		base.OnHide();
 	}
 
