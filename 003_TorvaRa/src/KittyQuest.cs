@@ -646,7 +646,10 @@ public abstract class KittyQuest : IQuest
                             availableItems.Add (cat);
                         }
                     }
-                    condition.Value = availableItems.RandomItem ().personalities;
+                    if (availableItems.Count > 0)
+                    {
+                        condition.Value = availableItems.RandomItem ().personalities;
+                    }
                 }
                 break;
             case KittyQuestCondition.ConditionType.CatInterests:
@@ -660,7 +663,10 @@ public abstract class KittyQuest : IQuest
                             availableItems.Add (cat);
                         }
                     }
-                    condition.Value = availableItems.RandomItem ().interests;
+                    if (availableItems.Count > 0)
+                    {
+                        condition.Value = availableItems.RandomItem ().interests;
+                    }
                 }
                 break;
 }
