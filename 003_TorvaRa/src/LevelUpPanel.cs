@@ -145,11 +145,13 @@ public class LevelUpPanel : Panel
         {
             AddCategoryRewardItem(roomReward, delay, () =>
             {
+                var unlockedRoom = room;
                 Hide();
                 MasterCamera.Instance.ReturnToPan();
                 // The room cell closes the panel first, so OnHide grants the rewards, then focuses
                 // the camera on the new room.
-                MasterCamera.Instance.SetPassiveCamPosition(room.RoomCameraNode.cameraPosition.position);
+                if (unlockedRoom != null)
+                    MasterCamera.Instance.SetPassiveCamPosition(unlockedRoom.RoomCameraNode.cameraPosition.position);
             });
         }
 
