@@ -394,6 +394,10 @@ public class LuckySpinPanel : Panel
             if (baseCollectedReward == null)
             {
                 Debug.Log("Unable to generate base reward");
+                spinButton.Interactable = LuckySpinManager.Instance.SpinCount < PlayerDataManager.Instance.LuckySpin.MaxSpinCount;
+                closeButton.Interactable = true;
+                UpdateSpinDetails();
+                SpinState = SpinStates.Ready;
                 return;
             }
 
