@@ -657,7 +657,7 @@ public class MapZoomedView : MonoBehaviour
         {
             // The hidden cat is skipped both here and in GetCatCount, so the found count and the
             // total leave it out in the same way.
-            if (KittyManager.Instance.HideStCatrick && CheckStCatrickAvailability(item.KittyItem))
+            if (KittyManager.Instance.HideStCatrick && item.KittyItem != null && CheckStCatrickAvailability(item.KittyItem))
             {
                 continue;
             }
