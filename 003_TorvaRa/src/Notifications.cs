@@ -350,6 +350,7 @@ public class Notifications : MonoBehaviour
         CancelAllNotifications();
 
         SetRetentionNotifications();
+        SetDailyNotifications();
         // These managers and panels must exist whenever this runs, including from pause and focus
         // loss, as their Instance values are used without null checks.
         ExplorationManager.Instance.SetExplorationNotification();
