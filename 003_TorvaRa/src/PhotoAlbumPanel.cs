@@ -104,7 +104,7 @@ public class PhotoAlbumPanel : Panel
                             var panel = Singleton<PanelManager>.Instance.GetPanel<PhotoViewerPanel>();
                             if (panel != null)
                             {
-                                panel.Configure(filepath, files, pos);
+                                panel.Configure(filepath, photoFiles, pos);
                             }
                         });
                     
