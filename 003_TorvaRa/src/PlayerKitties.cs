@@ -1268,6 +1268,7 @@ public class PlayerKitties : BetterSingleton<PlayerKitties>
 		}
 
 		CatCollection = filteredCollection;
+		collectionCount = filteredCollection.Count;
 	}
 
 	public void LoadFriendCats(List<CustomKittyAttributes> friendCatCollection)
@@ -1539,9 +1540,8 @@ public class PlayerKitties : BetterSingleton<PlayerKitties>
 		
 		var catsCatalog = KittyManager.Instance.GetAttributesFromRarity(rarity);
 
-		// The result is the catalog entries not matched among owned cats. Except compares with the
-		// default equality of the attribute objects, not by catId.
-		List<CustomKittyAttributes> unknownCatsOfRarity = catsCatalog.Except(knownCatsOfRarity).ToList();
+		// The result is the catalog entries not matched among owned cats, compared by catId.
+		List<CustomKittyAttributes> unknownCatsOfRarity = catsCatalog.Where(cat => !knownCatsOfRarity.Any(known => known.catId == cat.catId)).ToList();
 
 		return unknownCatsOfRarity.Count;
 	}
