@@ -47,9 +47,12 @@ public class ProcessPendingRewardsState : State {
 
         PendingItem pendingItem = house.PendingManager.PendingItems[0];
         if (pendingItem == null) {
+            Exit();
             return;
         }
-        ProcessReward(pendingItem);
+        if (!ProcessReward(pendingItem)) {
+            Exit();
+        }
     }
 
     bool ProcessReward(PendingItem pendingItem) {
