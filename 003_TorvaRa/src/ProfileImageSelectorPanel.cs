@@ -128,9 +128,12 @@ public class ProfileImageSelectorPanel : Panel
 
         if (cells.Count > 0)
         {
-            // Selecting the first cell makes the first stock cat the default picture each time the
-            // panel opens.
-            cells[0].OnSelect();
+            // A player with no picture yet starts on the first stock cat; an earlier choice is kept
+            // until a cell is tapped.
+            if (PlayerManager.Instance.ProfilePicture == null)
+            {
+                cells[0].OnSelect();
+            }
         }
     }
 
