@@ -566,9 +566,12 @@ public class PurchaseManager : MonoBehaviour, IPurchaseEventsListener
 
 				// Update UI stuff
 				MapPanel mapPanel = Singleton<PanelManager>.Instance.GetPanel<MapPanel>();
-				// Assumes MapPanel exists, unlike the null-checked panels elsewhere in this
-				// method.
-				mapPanel.UpdateChestCells();
+				// Null-checked like the other panels in this method, as MapPanel may not be
+				// loaded.
+				if( mapPanel != null )
+				{
+					mapPanel.UpdateChestCells();
+				}
 
 				KittyChestsManager.Instance.SaveKittyChests();
 
