@@ -551,10 +551,10 @@ public class QuestDetailsPopup : MonoBehaviour {
             instance.HideDetails();
         }
         if (shopItem != null) {
-            FindFurniture();
-            // The map is closed after FindFurniture, so a map it opened for a findable item is
-            // closed again straight away.
+            // The map is closed before FindFurniture, so a map it opens for a findable item stays
+            // open.
             CloseMapPanel();
+            FindFurniture();
         } else if (location != null) {
             ShowMap(location);
         } else if (hardware != null) {
