@@ -32,10 +32,10 @@ public class RoomInfoPanel : Panel
 
         int treatCount = UpdateTreatCount();
 
-        // Only ever turns the button off; nothing here turns it back on.
-        if (room.RoomKitties.KittiesInRoom.Count == 0 && treatCount == 0 && TreatButton != null)
+        // The button is enabled only while some cat in the room still has no treat.
+        if (TreatButton != null)
         {
-            TreatButton.Interactable = false;
+            TreatButton.Interactable = room.RoomKitties.KittiesInRoom.Count > 0 && treatCount > 0;
         }
 
         if (randomHatsButton != null)
