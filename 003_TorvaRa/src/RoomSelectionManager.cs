@@ -113,7 +113,7 @@ public class RoomSelectionManager : Singleton<RoomSelectionManager> {
             }
         }
 
-        // A new tap recognizer is created on every call, so each call adds one more to TouchKit.
+        // A new tap recognizer is added on every call; DisableRenderers removes it again.
         ConfigureTap();
     }
 
@@ -133,6 +133,11 @@ public class RoomSelectionManager : Singleton<RoomSelectionManager> {
 
         isSelectingRoom = false;
         forceSingleRoomId = string.Empty;
+
+        if (tapRecognizer != null) {
+            TouchKit.removeGestureRecognizer(tapRecognizer);
+            tapRecognizer = null;
+        }
 
         // Only exits the current state when it is the selection state, so another active state is
         // left alone.
