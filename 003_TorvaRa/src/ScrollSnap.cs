@@ -28,7 +28,7 @@ public class ScrollSnap : MonoBehaviour {
 		if (t > 1) t = 1;
 
 		// A fast fling re-arms snapping, so the target follows wherever the list is when it slows.
-		if(Mathf.Abs(scrollRect.velocity.x) > 800 && done == false) TouchUp();
+		if(Mathf.Abs(scrollRect.velocity.x) > 800) TouchUp();
 		if(!done)
 		{
 			if(Mathf.Abs(scrollRect.velocity.x) < 800)
