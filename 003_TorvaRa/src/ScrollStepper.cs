@@ -115,11 +115,11 @@ public class ScrollStepper : MonoBehaviour
         // Note that this is computing the "step" size from the perspective of the scroll. As in, these are
         // values that by incrementing to scroll will make it shift over 1 column. Because the row count doesn't
         // usually make up the full width of the scroll window, the math below accounts for that.
-        normalizedRowStep = 1.0f / (rows - this.VisibleRowCount); 
+        int visibleRows = this.VisibleRowCount;
+        normalizedRowStep = rows > visibleRows ? 1.0f / (rows - visibleRows) : 0f; 
         // Example: 5 columns with 3 visible gives a step of 0.5, so two steps cover the full 0..1
-        // range. When the content has no more columns than are visible, the divisor is zero or
-        // negative.
-        normalizedColumnStep = 1.0f / (columns - this.visibleColumnCount); 
+        // range. When the content has no more columns than are visible, the step is zero.
+        normalizedColumnStep = columns > this.visibleColumnCount ? 1.0f / (columns - this.visibleColumnCount) : 0f; 
     }
 
     private void ProcessGridLayout(GridLayoutGroup layoutGroup)
