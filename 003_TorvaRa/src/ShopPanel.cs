@@ -1180,7 +1180,7 @@ public class ShopPanel : Panel
     {
         if (selectedItemImage.sprite != null)
         {
-            SpriteLookup.ReleaseResourceSprite(selectedItemImage.sprite);
+            SpriteManager.ReleaseResourceSprite(selectedItemImage.sprite);
             if (!explore)
             {
                 selectedItemImage.sprite = null;

@@ -86,9 +86,9 @@ public class SpriteLookup : BetterSingleton<SpriteLookup>
             return;
         }
 
-        // An untracked texture returns -1, which still passes this check, so the texture is
-        // unloaded without being counted.
-        if (DecreaseTextureCounter(sprite.texture) <= 0)
+        // An untracked texture returns -1, which fails this check, so the texture is
+        // left loaded.
+        if (DecreaseTextureCounter(sprite.texture) == 0)
         {
             // Unloading the texture affects every sprite that uses it, which is why loads are
             // counted per texture rather than per sprite.
