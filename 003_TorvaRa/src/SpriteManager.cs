@@ -346,10 +346,10 @@ public class SpriteManager : PersistentSingleton<SpriteManager> {
             return false;
         }
 
-        // A return of -1 from a never-counted texture also falls below zero, so such a texture is
-        // unloaded too.
+        // A return of -1 from a never-counted texture leaves that texture loaded; only the release
+        // of the last counted load unloads it.
         int count = ResourceTextureCounter.DecreaseTextureCount(sprite.texture);
-        if (count <= 0) {
+        if (count == 0) {
             // Every sprite still using this texture loses its image once it is unloaded.
             Resources.UnloadAsset(sprite.texture);
         }
