@@ -111,8 +111,7 @@ public class StorePreviewCell : InventoryShopPanelPreviewCell
         // Hide any info panels
         bool first = true;
         // A location row appears when the item has a location or is findable. A findable item with
-        // no Location still gets the row, but its text and sprite are left from the previous
-        // configure.
+        // no Location still gets the row, with empty text and no icon.
         bool showLocation = item != null && (item.Location != null || item.IsFindable);
         {
             locationImage.gameObject.SetActive(showLocation);
@@ -152,6 +151,11 @@ public class StorePreviewCell : InventoryShopPanelPreviewCell
                 {
                     locationImage.SetSprite(ManagedSprite.GetParameterWrapper(item.Location, false, SpriteManager.TransparentSprite));
                     locationFound.text = string.Format(Translation.Get("Panels/ShopPanel/ItemFound/AtLocation/Text"), item.Location.NameText);
+                }
+                else
+                {
+                    locationImage.gameObject.SetActive(false);
+                    locationFound.text = string.Empty;
                 }
 
                 locationFound.alignment = TextAlignmentOptions.MidlineLeft;
