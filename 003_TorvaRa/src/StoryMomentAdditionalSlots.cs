@@ -19,12 +19,12 @@ public class StoryMomentAdditionalSlots : StoryMoment
 	}
 
 	/// <summary>
-	/// The parameter named prepared hides the inherited flag. Only the argument is tested, and it
+	/// The parameter named prepared hides the inherited flag. The inherited flag is tested, and the argument
 	/// defaults to false.
 	/// </summary>
 	public override void PrepareMoment (bool prepared = false)
 	{
-		if (prepared)
+		if (this.prepared)
 			return;
 
 		base.PrepareMoment ();
