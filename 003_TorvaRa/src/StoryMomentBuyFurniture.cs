@@ -300,6 +300,7 @@ public class StoryMomentBuyFurniture : StoryMoment
 
         storePanel.SubCategorySelectedDelegate = null;
         storePanel.ItemSelectedDelegate = null;
+        storePanel.onShowDelegate = null;
 
         HUDPanel hud = (HUDPanel)PanelManager.Instance.GetPanel(typeof(HUDPanel));
         hud.HighLightShop(false);
