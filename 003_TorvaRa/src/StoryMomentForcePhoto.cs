@@ -66,7 +66,8 @@ public class StoryMomentForcePhoto : StoryMoment
             }
             else
             {
-                worldTapTarget = HouseController.Instance.FindCatInRooms(catId).transform;
+                var cat = HouseController.Instance.FindCatInRooms(catId);
+                worldTapTarget = cat != null ? cat.transform : null;
             }
         }
 
@@ -147,8 +148,11 @@ public class StoryMomentForcePhoto : StoryMoment
             {
                 KillHand();
 
-                tutorialHand = PawManager.Instance.PlayTapHandInWorld(worldTapTarget, 0f, 1f);
-                tutorialHand.LoopDelay = 1.5f;
+                if (worldTapTarget != null)
+                {
+                    tutorialHand = PawManager.Instance.PlayTapHandInWorld(worldTapTarget, 0f, 1f);
+                    tutorialHand.LoopDelay = 1.5f;
+                }
             }
 
             prevCam = camType;
