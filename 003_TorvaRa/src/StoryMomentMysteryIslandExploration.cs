@@ -67,11 +67,13 @@ public class StoryMomentMysteryIslandExploration : StoryMoment
     }
 
     /// <summary>
-    /// Runs for any returning cat, at any location; the location parameter hides the serialized
-    /// field of the same name.
+    /// Called for any returning cat, but acts only on returns from this moment's location; the
+    /// location parameter hides the serialized field of the same name.
     /// </summary>
     private void OnCatReturn(CustomKittyAttributes kitty, LocationItem location)
     {
+        if (location == null || location.Id != this.location.Id) { return; }
+
         // Set Locked Chest as Found
         Singleton<KittyChestsManager>.Instance.UpdateChest(new KittyChestsManager.KittyChestItem(){ chestType = KittyChestsManager.KittyChestType.Small, foundState = KittyChestsManager.ChestFoundStates.Found });
 
