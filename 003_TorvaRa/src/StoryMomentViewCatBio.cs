@@ -61,9 +61,8 @@ public class StoryMomentViewCatBio : StoryMoment
 
         if (!string.IsNullOrEmpty(forceRoomSelectionRoom))
         {
-            // Uses targetRoom as it stands at this point, which is only set in the else branch
-            // below or by an earlier preparation.
-            HouseController.Instance.CurrentRoom = targetRoom;
+            // Looks up the room by roomId directly, as targetRoom is only set in the else branch below.
+            HouseController.Instance.CurrentRoom = HouseController.Instance.GetRoom(roomId);
             RoomSelectionManager.Instance.ForceSingleRoomID = forceRoomSelectionRoom;
         }
 
@@ -172,10 +171,10 @@ public class StoryMomentViewCatBio : StoryMoment
         {
             MKLog.Log("Name panel hidden, starting delay.", "magenta");
             PanelManager.Instance.onPanelHidden -= OnPanelHidden;
-            StoryMomentManager.Instance.StartCoroutine(DelayCompleteIE());
             HUDPanel hud = PanelManager.Instance.GetPanel<HUDPanel>();
             // Buttons are relocked for the delay window and unlocked again just before completion.
             hud.LockButtons(hud.AllButtons());
+            StoryMomentManager.Instance.StartCoroutine(DelayCompleteIE());
         }
     }
 
