@@ -160,7 +160,7 @@ public class TreatsManager : MonoBehaviour {
 
         // TreatObject is a value type, so the nullable return separates "not found" from a default
         // struct.
-        return treatObjects.FirstOrDefault(x => x.key == key);
+        return treatObjects.Select(x => (TreatObject?)x).FirstOrDefault(x => x.Value.key == key);
     }
 
 
@@ -295,7 +295,9 @@ public class TreatsManager : MonoBehaviour {
             }
 
             if (attr != null) {
-                filteredKitties.Add(HouseController.Instance.FindCatInRooms(attr.catId).GetComponent<KittyController>());
+                GameObject catObject = HouseController.Instance.FindCatInRooms(attr.catId);
+                if (catObject != null)
+                    filteredKitties.Add(catObject.GetComponent<KittyController>());
             }
         } else {
             // collect list of kitties that don't have treats
@@ -417,11 +419,12 @@ public class TreatsManager : MonoBehaviour {
 
         TreatObject? obj = GetTreatObjectWithKey(treat.TreatId);
         if (obj == null) {
+            givingTreat = false;
             return;
         }
 
         // select prefab treat randomly
-        treatIdx = UnityEngine.Random.Range(0, ((TreatObject)obj).items.Length-1);
+        treatIdx = UnityEngine.Random.Range(0, ((TreatObject)obj).items.Length);
         SetHUDButtonsVisible(false);
 
         // The camera level sets the step: pan asks for a room, room asks for a cat, and kitty
@@ -465,7 +468,7 @@ public class TreatsManager : MonoBehaviour {
         }
 
         // select prefab treat randomly
-        treatIdx = UnityEngine.Random.Range(0, ((TreatObject)obj).items.Length-1);
+        treatIdx = UnityEngine.Random.Range(0, ((TreatObject)obj).items.Length);
 
         // Stock has to exceed the room's buff value; otherwise the store opens on treats and no
         // treat is given.
