@@ -33,6 +33,7 @@ public class UIPoolManager
         public bool CleaningPool { get; set; }
 
         public List<Panel> RegisteredListeners { get; set; }
+        public List<UnityEngine.Events.UnityAction> ListenerCallbacks { get; set; }
 
         public UIPool(Func<RectTransform> objectCreator, Action<RectTransform> objectDestructor,
                       Action<RectTransform> objectActivator, Action<RectTransform> objectDeactivator,
@@ -42,6 +43,7 @@ public class UIPoolManager
             this.Scope = scope;
             this.PoolID = poolID;
             this.RegisteredListeners = new List<Panel>();
+            this.ListenerCallbacks = new List<UnityEngine.Events.UnityAction>();
         }
     }
 
@@ -225,8 +227,10 @@ public class UIPoolManager
         {
             // The listener captures poolID, so the panel event releases this pool even when called
             // long after SetScope.
-            panel.PoolScopeEvent.AddListener(() => { PoolOutOfScope(poolID); });
+            UnityEngine.Events.UnityAction callback = () => { PoolOutOfScope(poolID); };
+            panel.PoolScopeEvent.AddListener(callback);
             instance.pools[poolID].RegisteredListeners.Add(panel);
+            instance.pools[poolID].ListenerCallbacks.Add(callback);
         }
     }
     private static void PoolOutOfScope(int poolID)
@@ -244,16 +248,17 @@ public class UIPoolManager
         }
 
         UIPool pool = instance.pools[poolID];
-        // Objects are cleared first, then every panel's PoolScopeEvent is wiped, which also drops
-        // listeners belonging to other pools sharing that panel.
+        // Objects are cleared first, then this pool's own listener is removed from each panel's
+        // PoolScopeEvent, leaving listeners of other pools sharing that panel in place.
         pool.ClearPool();
 
-        foreach (Panel listener in pool.RegisteredListeners)
+        for (int i = 0; i < pool.RegisteredListeners.Count; i++)
         {
-            listener.PoolScopeEvent.RemoveAllListeners();
+            pool.RegisteredListeners[i].PoolScopeEvent.RemoveListener(pool.ListenerCallbacks[i]);
         }
 
         pool.RegisteredListeners.Clear();
+        pool.ListenerCallbacks.Clear();
         // After removal the same ID can be registered again as a fresh pool.
         instance.pools.Remove(poolID);
     }

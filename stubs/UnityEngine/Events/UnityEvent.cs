@@ -11,6 +11,11 @@ namespace UnityEngine.Events
             AddDelegate(call);
         }
 
+        public void RemoveListener(UnityAction call)
+        {
+            Listeners.Remove(call);
+        }
+
         public void Invoke()
         {
             InvokeAll(null);
