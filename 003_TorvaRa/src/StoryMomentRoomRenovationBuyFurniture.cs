@@ -313,6 +313,7 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
     this.StorePanelRef.SetCloseToNormal();
     this.StorePanelRef.SubCategorySelectedDelegate = (InventoryShopBasePanel.OnSubCategorySelectedDelegate) null;
     this.StorePanelRef.ItemSelectedDelegate = (InventoryShopBasePanel.OnCellSelected) null;
+    this.StorePanelRef.onShowDelegate = (InventoryShopBasePanel.OnShowDelegate) null;
     HUDPanelRef.HighLightShop(false);
     HUDPanelRef.ShowOverlay(false);
     if (this.tapCheckRoutine != null)
