@@ -183,9 +183,8 @@ public class TreatsPanel : Panel
 
         TreatObject? treatObj = TreatsManager.Instance.GetTreatObjectWithKey(treat.TreatId);
         // UnityEngine.Random.Range with ints excludes the upper bound, so with 4 items this yields
-        // 0, 1 or 2; a treat list with a single item makes the range (0, 0) and always picks index
-        // 0.
-        treatIdx = UnityEngine.Random.Range(0, treatObj.Value.items.Length - 1);
+        // 0, 1, 2 or 3; a treat list with a single item always picks index 0.
+        treatIdx = UnityEngine.Random.Range(0, treatObj.Value.items.Length);
 
         SetHUDButtonsVisible(false);
 
@@ -255,7 +254,9 @@ public class TreatsPanel : Panel
             {
                 // In tutorial mode the room argument is ignored; only the target cat is offered,
                 // and the list is empty when no matching cat exists.
-                kittiesWithoutTreats.Add(HouseController.Instance.FindCatInRooms(catToUse.catId).GetComponent<KittyController>());
+                GameObject catObject = HouseController.Instance.FindCatInRooms(catToUse.catId);
+                if (catObject != null)
+                    kittiesWithoutTreats.Add(catObject.GetComponent<KittyController>());
             }
         }
         else
