@@ -66,6 +66,18 @@ namespace TorvaRa.Tests
         }
 
         [Fact]
+        public void SuccessReplyThatIsNotJsonBecomesAnError()
+        {
+            using (var server = new RecordingServer { Reply = "<html>portal</html>" })
+            {
+                UseServer(server.Url);
+                var response = Send("connect");
+
+                Assert.True(response.IsError);
+            }
+        }
+
+        [Fact]
         public void RequestsGetRisingIdsAndCanBeKilledById()
         {
             using (var server = new RecordingServer())

@@ -46,5 +46,22 @@ namespace TorvaRa.Tests
 
             Wait(() => server.Realtime.Connections.Count == 0);
         }
+
+        [Fact]
+        public void ClientClosesWhenTheServerDropsTheConnection()
+        {
+            LogIn();
+            using (MKNetTcpClient tabby = new MKNetTcpClient("127.0.0.1", server.TcpPort))
+            {
+                Wait(() =>
+                {
+                    tabby.Update();
+                    return tabby.Ready;
+                });
+
+                server.Realtime.Dispose();
+                Wait(() => !tabby.Connected);
+            }
+        }
     }
 }
