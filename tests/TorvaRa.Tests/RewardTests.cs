@@ -140,6 +140,22 @@ namespace TorvaRa.Tests
             Assert.Empty(scene.Pending.PendingItems);
         }
 
+        // A pending prize that can no longer be made (its hardware was removed) is kept for later,
+        // and the start moves on past the pending rewards step.
+        [Fact]
+        public void APendingRewardThatCannotBeMadeDoesNotHoldUpTheStart()
+        {
+            RewardHouse scene = new RewardHouse();
+            RewardScene.Add<HardwareManager>();
+            scene.Pending.AddPendingItem("LuckySpin_1", "retired-hardware", 2, PendingManager.PendingType.LuckySpin, PlayerReward.Reward.Hardware);
+            MKPlayerPrefs.SetBool("ShopCurrencyPanel_HasShownXPDoublerOffer", true);
+
+            scene.House.StateMachine.ChangeState(new ProcessPendingRewardsState());
+
+            Assert.True(scene.RunStatesUntil(typeof(GameState)));
+            Assert.Single(scene.Pending.PendingItems);
+        }
+
         // Job: local notifications. For a player who opted in, the daily rewards calendar schedules
         // its "ready" reminder a day after the check, once however often it shows; switching
         // notifications off cancels what was scheduled.
@@ -198,6 +214,24 @@ namespace TorvaRa.Tests
             Assert.Equal(7600, RewardHouse.Coins);
         }
 
+        // Tapping a gift box with a hat lists the hat among its contents, also for a player who
+        // owns no hats yet.
+        [Fact]
+        public void TappingAGiftBoxListsItsHatForAPlayerWithoutHats()
+        {
+            RewardHouse scene = new RewardHouse();
+            GiftBoxRevealPanel panel = scene.AddPanel<GiftBoxRevealPanel>();
+            RewardScene.Set(panel, "presentSprites", new Sprite[4]);
+            RewardScene.Add<HatManager>(setup: hats => RewardScene.Set(hats, "hatItems", new List<ShopHatItem> { ScriptableObject.CreateInstance<ShopHatItem>() }));
+            KittyAdventuresGiftBox box = new KittyAdventuresGiftBox(0, 100, 0);
+            RewardScene.Set(box, "hats", true);
+
+            panel.ConfigureWithFacebookFirstLoginGiftbox(box, GiftBoxRevealPanel.GiftBoxType.Small);
+            panel.OnGiftTapped();
+
+            Assert.Equal(2, RewardScene.Get<Transform>(panel, "rewardsContainer").childCount);
+        }
+
         private static PlayerDataLuckySpin LuckySpinTuning()
         {
             return new PlayerDataLuckySpin
@@ -247,6 +281,30 @@ namespace TorvaRa.Tests
             PlayerCurrency.Instance.AddGems(15, PlayerCurrency.CurrencyTypes.Soft, "Test");
             panel.OnSpin();
             Assert.Equal(5, RewardHouse.Gems);
+            Assert.Equal(2, LuckySpinManager.Instance.SpinCount.Value);
+        }
+
+        // A slot whose prize cannot be made hands the wheel back: the panel can be closed, and the
+        // next spin is priced and can be taken.
+        [Fact]
+        public void ASpinOnAPrizeThatCannotBeMadeLeavesTheWheelReadyForTheNextSpin()
+        {
+            RewardHouse scene = new RewardHouse();
+            LuckySpinPanel panel = LuckySpinScene(scene);
+            RewardScene.Add<HardwareManager>();
+            scene.Panels.ShowPanel(typeof(LuckySpinPanel), false);
+            List<LuckySpinManager.LuckySpinReward> slots = LuckySpinManager.Instance.Rewards;
+            for (int i = 0; i < slots.Count; i++)
+            {
+                slots[i] = new LuckySpinManager.LuckySpinReward { type = LuckySpinManager.LuckySpinRewardType.Hardware, identifier = "retired-hardware", amount = 1 };
+            }
+
+            panel.OnSpin();
+            Assert.True(StandInPlayer.RunUntil(() => RewardScene.Get<KittyButton>(panel, "closeButton").Interactable, 8));
+            Assert.Equal("10", RewardScene.Get<TMPro.TextMeshProUGUI>(panel, "spinAmount").text);
+
+            PlayerCurrency.Instance.AddGems(10, PlayerCurrency.CurrencyTypes.Soft, "Test");
+            panel.OnSpin();
             Assert.Equal(2, LuckySpinManager.Instance.SpinCount.Value);
         }
 
