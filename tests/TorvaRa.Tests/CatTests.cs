@@ -106,6 +106,24 @@ namespace TorvaRa.Tests
         }
 
         [Fact]
+        public void CatsStoredTwiceAreLoadedOnceAndLaterChangesAreStillSaved()
+        {
+            CatScene scene = CatScene.Build();
+            KittyController kitty = scene.AddCatToRoom("Tom");
+            CustomKittyAttributes[] saved = CatScene.SavedCats();
+            JsonHelper.SaveMKNetJson("PlayerKitties_Collection", saved.Concat(saved).ToArray());
+            MKPlayerPrefs.SetInt("PlayerKitties_CollectionCount", saved.Length * 2);
+
+            PlayerKitties.Instance.LoadCats();
+            NamePanel namePanel = scene.Panels.GetPanel<NamePanel>();
+            namePanel.Configure(PlayerKitties.Instance.GetKitty(kitty.Attributes.catId));
+            CatScene.Get<TMPro.TMP_InputField>(namePanel, "nameInput").text = "Whiskers";
+            Assert.True(namePanel.OnConfirmPressed());
+
+            Assert.Equal("Whiskers", Assert.Single(CatScene.SavedCats(), cat => cat.catId == kitty.Attributes.catId).GeneratedOrUserDefinedName);
+        }
+
+        [Fact]
         public void ExtraCatSlotBoughtSpendsItsCostAndRaisesRoomLimit()
         {
             CatScene scene = CatScene.Build(roomCapacity: 1);

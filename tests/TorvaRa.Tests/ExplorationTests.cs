@@ -563,6 +563,29 @@ namespace TorvaRa.Tests
         }
 
         [Fact]
+        public void TheAssignCardPanelOpenedFromTheHudWithNoCardChosenListsNoCats()
+        {
+            BuildHome();
+            BuildMap();
+            InventoryCatCollectionPanel collection = Make<InventoryCatCollectionPanel>(PanelManager.Instance.transform, null, panel =>
+            {
+                InventoryPanelCatCollectionContainer cats = Asset<InventoryPanelCatCollectionContainer>("Cats", "{}");
+                Set(cats, "cellPrefab", Make<InventoryCatCollectionCell>(panel.transform, null, cell => cell.gameObject.AddComponent<RectTransform>(), false).gameObject);
+                Set(panel, "containers", new List<InventoryShopPanelCategoryContainer> { cats });
+                Set(panel, "categoryButtons", new List<InventoryShopPanelCategoryButton> { Make<InventoryShopPanelCategoryButton>(panel.transform) });
+                Set(panel, "subCategoryButtonPrefab", Make<InventoryShopPanelSubCategoryButton>(panel.transform, active: false).gameObject);
+                JsonUtility.FromJsonOverwrite("{\"cellsPerPage\":12}", panel.ScrollViewPagination);
+            }, false);
+
+            PanelManager.Instance.GetPanel<HUDPanel>().ShowInventoryCatCollectionAssignCardPanel();
+            StandInPlayer.RunFor(0.5f);
+
+            Assert.Equal(PanelManager.PanelState.ON, collection.PanelState);
+            Assert.Equal(0, collection.ScrollViewPagination.CollectionCount);
+            NoExceptions();
+        }
+
+        [Fact]
         public void AnExplorationAndItsLuresSurviveARestart()
         {
             BuildHome();
@@ -580,6 +603,19 @@ namespace TorvaRa.Tests
             // Opening the lures panel for the same place again starts from the lures used last.
             luresPanel.Configure(new[] { PlayerKitties.Instance.CatCollection.Single(cat => cat.catId == "cat-2") }, park);
             Assert.Equal(0.5f, luresPanel.SpecialRewardChance);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AHouseWithMoreCatsOutExploringThanItsRoomHoldsStillFinishesLoading()
+        {
+            // Seven of the living room's cats are out exploring; it has room for six.
+            JsonHelper.SaveMKNetJson("ExplorationManager_Collection", Enumerable.Range(0, 7).Select(i => new CustomKittyAttributes { catId = "away-" + i, roomNumber = "R01", exploring = true }).ToArray());
+            BuildHome();
+            StandInPlayer.RunFor(0.5f);
+
+            Assert.Empty(HouseController.Instance.RoomsRenovated[0].RoomKitties.KittiesInRoom);
+            Assert.False(HouseController.Instance.StateMachine.IsState(typeof(LoadingState)));
             NoExceptions();
         }
 

@@ -228,6 +228,26 @@ namespace TorvaRa.Tests
             Assert.Empty(scene.Exceptions);
         }
 
+        [Fact]
+        public void FinishingAFurnitureEditKeepsTheCatVisitLockItFound()
+        {
+            HouseScene scene = new HouseScene();
+            ShopFurnitureItem lamp = scene.Furniture("lamp", 100, ItemManager.FurnitureSubCategories.Seating);
+            JsonHelper.SaveMKNetJson("RoomFurniture_" + HouseScene.LivingRoom, new[] { new FurnitureAttributes { itemId = "lamp" } });
+            FurnitureSceneWith(scene, lamp);
+            scene.LivingRoomManager.RoomFurniture.LoadItemsForRoom();
+            scene.Frames(2);
+
+            // A story moment keeps the cats from visiting.
+            LockdownManager.Instance.LockCatVisits = true;
+            EditFurniture(scene, Assert.Single(scene.LivingRoomManager.RoomFurniture.LoadedItems));
+            scene.Hud.ConfirmFurniturePressed();
+            scene.Frames(3);
+
+            Assert.True(LockdownManager.Instance.LockCatVisits);
+            Assert.Empty(scene.Exceptions);
+        }
+
         private static List<string> StorageCells(InventoryPanel inventory)
         {
             List<string> items = new List<string>();
