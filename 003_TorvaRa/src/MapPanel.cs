@@ -117,9 +117,9 @@ public class MapPanel : Panel
 			return;
 		}
 		SpecialEvent currentSpecialEvent = SpecialEventManager.CurrentSpecialEvent;
-		bool flag = CanShowEventsPanel(currentSpecialEvent);
-		eventsPanel.gameObject.SetActive(flag);
-		if (flag)
+		bool showEventsPanel = CanShowEventsPanel(currentSpecialEvent);
+		eventsPanel.gameObject.SetActive(showEventsPanel);
+		if (showEventsPanel)
 		{
 			eventsPanel.ConfigureWithEvent(currentSpecialEvent, delegate
 			{
@@ -134,39 +134,39 @@ public class MapPanel : Panel
 		{
 			return false;
 		}
-		int num = 0;
-		int num2 = 0;
+		int lockedCount = 0;
+		int foundCount = 0;
 		foreach (KittyChestsManager.KittyChestItem foundChest in KittyChestsManager.Instance.FoundChests)
 		{
 			if (foundChest.foundState == KittyChestsManager.ChestFoundStates.Locked)
 			{
-				num++;
+				lockedCount++;
 			}
 			if (foundChest.foundState == KittyChestsManager.ChestFoundStates.Found)
 			{
-				num2++;
+				foundCount++;
 			}
 		}
 		// Every found chest is either Locked or Found, so the lights stay off; this assumes
 		// FoundChests holds only those two states plus a third one. Example: 5 chests, 1 Locked, 4
 		// Found, so 4 == 5 - 1 and the method returns false.
-		if (num2 == KittyChestsManager.Instance.FoundChests.Count - num)
+		if (foundCount == KittyChestsManager.Instance.FoundChests.Count - lockedCount)
 		{
 			return false;
 		}
-		int num3 = 0;
+		int singleKittyLocationCount = 0;
 		foreach (LocationItem item in LocationManager.Instance.IslandLocations)
 		{
 			MapLocation mapLocationFromLocationItem = global::MapManager.Instance.GetMapLocationFromLocationItem(item);
 			if (mapLocationFromLocationItem != null && mapLocationFromLocationItem.KittiesAtLocation.Count == 1)
 			{
-				num3++;
+				singleKittyLocationCount++;
 			}
 		}
 		// The remaining chests (Count minus Locked minus Found) are compared with the island
 		// locations holding exactly one kitty; when they match, the lights stay off. Example: 6
 		// chests, 1 Locked, 2 Found, 3 such locations gives 3 == 6 - 1 - 2.
-		if (num3 == KittyChestsManager.Instance.FoundChests.Count - num - num2)
+		if (singleKittyLocationCount == KittyChestsManager.Instance.FoundChests.Count - lockedCount - foundCount)
 		{
 			return false;
 		}
@@ -218,19 +218,19 @@ public class MapPanel : Panel
 
 	public void ShowMapExplorationCount()
 	{
-		int num = ExplorationManager.Instance.ExploringMysteryIslandCats.Count;
+		int exploringCount = ExplorationManager.Instance.ExploringMysteryIslandCats.Count;
 		// The count is cached, so the badge text is only rewritten when the number of exploring
 		// cats changes. lastExploring starts at 0, so the first pass with no cats exploring leaves
 		// the badge in its scene state.
-		if (num == lastExploring)
+		if (exploringCount == lastExploring)
 		{
 			return;
 		}
-		lastExploring = num;
-		mysteryIslandNotification.gameObject.SetActive((num > 0));
-		if (num > 0)
+		lastExploring = exploringCount;
+		mysteryIslandNotification.gameObject.SetActive((exploringCount > 0));
+		if (exploringCount > 0)
 		{
-			mysteryIslandNotificationCount.text = string.Format("{0}", num);
+			mysteryIslandNotificationCount.text = string.Format("{0}", exploringCount);
 		}
 	}
 	
@@ -309,11 +309,11 @@ public class MapPanel : Panel
 			}
 			// The amount is truncated to int before comparing, so changes smaller than 1 neither
 			// redraw the bar nor reach the cache.
-			int num = (int)CandyManager.Instance.CandyAmount;
-			if (num != lastCandy)
+			int candyAmount = (int)CandyManager.Instance.CandyAmount;
+			if (candyAmount != lastCandy)
 			{
-				lastCandy = num;
-				candyBar.CandyAmount.text = string.Format("{0}", num.ToString("n0"));
+				lastCandy = candyAmount;
+				candyBar.CandyAmount.text = string.Format("{0}", candyAmount.ToString("n0"));
 			}
 		}
 	}
@@ -550,7 +550,7 @@ public class MapPanel : Panel
 	public void ForceTapLocation(LocationItem location = null)
 	{
 		// Falls back to index 0 when location is null or not found among the cached MapLocations.
-		int num = 0;
+		int locationIndex = 0;
 		if (location != null)
 		{
 			if (locations == null)
@@ -561,7 +561,7 @@ public class MapPanel : Panel
 			{
 				if (locations[i].LocationItem == location)
 				{
-					num = i;
+					locationIndex = i;
 					break;
 				}
 			}
@@ -576,9 +576,9 @@ public class MapPanel : Panel
 		mapManager.LockLocations(true);
 		// All locations are locked first, then only the target is unlocked, so the tutorial tap
 		// can land only there.
-		mapManager.UnlockLocation(num);
-		mapManager.PulseLocation(num, true);
-		mapManager.ShowFTUTapAtLocation(num);
+		mapManager.UnlockLocation(locationIndex);
+		mapManager.PulseLocation(locationIndex, true);
+		mapManager.ShowFTUTapAtLocation(locationIndex);
 	}
 
 	public void ForceVisit()

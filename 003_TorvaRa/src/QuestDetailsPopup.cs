@@ -440,14 +440,14 @@ public class QuestDetailsPopup : MonoBehaviour {
         else {
             // If the cat is not placed in any room, the player is sent to the cat collection
             // instead.
-            GameObject cat1 = HouseController.Instance.FindCatInRooms(cat.catId);
-            if (cat1 != null) {
-                MasterCamera.Instance.EnterKittyCam(cat1.GetComponentInChildren<KittyController>(), false, false);
+            GameObject catObject = HouseController.Instance.FindCatInRooms(cat.catId);
+            if (catObject != null) {
+                MasterCamera.Instance.EnterKittyCam(catObject.GetComponentInChildren<KittyController>(), false, false);
             }
             else {
-                InventoryCatCollectionPanel instance = Singleton<PanelManager>.Instance.GetPanel<InventoryCatCollectionPanel>();
-                if (instance != null) {
-                    instance.ConfigureWithType(InventoryCatCollectionPanel.CollectionType.Collection);
+                InventoryCatCollectionPanel collectionPanel = Singleton<PanelManager>.Instance.GetPanel<InventoryCatCollectionPanel>();
+                if (collectionPanel != null) {
+                    collectionPanel.ConfigureWithType(InventoryCatCollectionPanel.CollectionType.Collection);
                 }
             }
         }
@@ -497,10 +497,10 @@ public class QuestDetailsPopup : MonoBehaviour {
     }
 
     public void OnFind() {
-        QuestPopupPanel instance = GetComponentInParent<QuestPopupPanel>();
+        QuestPopupPanel questPopupPanel = GetComponentInParent<QuestPopupPanel>();
 
-        if (instance != null) {
-            instance.HideDetails();
+        if (questPopupPanel != null) {
+            questPopupPanel.HideDetails();
         }
 
         // Closing the map first lets the cat or room view be seen rather than the map.
@@ -546,9 +546,9 @@ public class QuestDetailsPopup : MonoBehaviour {
     }
 
     public void OnFindFurniture() {
-        QuestPopupPanel instance = GetComponentInParent<QuestPopupPanel>();
-        if (instance != null) {
-            instance.HideDetails();
+        QuestPopupPanel questPopupPanel = GetComponentInParent<QuestPopupPanel>();
+        if (questPopupPanel != null) {
+            questPopupPanel.HideDetails();
         }
         if (shopItem != null) {
             // The map is closed before FindFurniture, so a map it opens for a findable item stays
@@ -568,10 +568,10 @@ public class QuestDetailsPopup : MonoBehaviour {
     }
 
     public void OnActionButton() {
-        QuestPopupPanel instance = GetComponentInParent<QuestPopupPanel>();
+        QuestPopupPanel questPopupPanel = GetComponentInParent<QuestPopupPanel>();
 
-        if (instance != null) {
-            instance.HideDetails();
+        if (questPopupPanel != null) {
+            questPopupPanel.HideDetails();
         }
     
         if (Quest == null)
@@ -593,13 +593,13 @@ public class QuestDetailsPopup : MonoBehaviour {
         } else if (shopItem != null) {
             FindFurniture();
         } else if (location != null) {
-            MapPanel instance2 = Singleton<PanelManager>.Instance.GetPanel<MapPanel>();
-            // instance2 is dereferenced here before the null check below.
-            if (instance2.gameObject.activeSelf) {
+            MapPanel mapPanel = Singleton<PanelManager>.Instance.GetPanel<MapPanel>();
+            // mapPanel is dereferenced here before the null check below.
+            if (mapPanel.gameObject.activeSelf) {
                 MapManager.Instance.ZoomToLocation(MapManager.Instance.GetMapLocationFromLocationItem(location), false);
             }
-            else if (instance2 != null) {
-                instance2.ShowWithLocation(location);
+            else if (mapPanel != null) {
+                mapPanel.ShowWithLocation(location);
             }
         } else if (Quest is KittyGiveawayQuestFactory.KittyGiveawayQuest) {
             CatSelectForGiveaway();

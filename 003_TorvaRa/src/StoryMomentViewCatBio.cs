@@ -70,9 +70,9 @@ public class StoryMomentViewCatBio : StoryMoment
         // and cat.
         if (firstMomentAfterRestart)
         {
-            VisitingPanel panel2 = (VisitingPanel)PanelManager.Instance.GetPanel(typeof(VisitingPanel));
-            panel2.PrepareForFTU();
-            panel2.Show();
+            VisitingPanel visitingPanel = (VisitingPanel)PanelManager.Instance.GetPanel(typeof(VisitingPanel));
+            visitingPanel.PrepareForFTU();
+            visitingPanel.Show();
         }
         else
         {
