@@ -78,8 +78,6 @@ public class ReturningCatsCell : MonoBehaviour {
 		updateTimer = 0;
 	}
 
-	private static ExploringKittyButton.ExplorationReturnDelegate brk;
-
 	private ExploringKittyButton CreateMapKittyIcon(int index, bool addKitty = true) {
 		if (exploringKittyPrefab == null) return null;
 		var mapKitty = Instantiate(exploringKittyPrefab, container);

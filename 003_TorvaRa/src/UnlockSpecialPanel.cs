@@ -57,8 +57,6 @@ public class UnlockSpecialPanel : Panel
         hatFtuMode = false;
     private string hatFtuText = "";
 
-    private static DialoguePanel.DialogueCompleteDelegate clt;
-
     public UnlockSpecialPanel()
     {
     }

@@ -14,7 +14,6 @@ public class WatchVideoCamera : MonoBehaviour
     private PlayDelegate playDelegate;
 
     private bool canShowAds;
-    private static System.Action<string> cpb;
     
     /// <summary>
     /// Starts at 0.3 so the very first Update already refreshes the buttons.

@@ -11,8 +11,6 @@ namespace TorvaRa.Networking.Analytics
 	[CreateAssetMenu (fileName = "MKNetModule", menuName = "TorvaRa/Analytics/MKNet")]
 	public class MKNetAnalyticsModule : MKAnalyticsModule
 	{
-        static TorvaRa.Networking.Analytics.MKNetAnalytics.ReportCallback ctv;
-
         public override void InitSession ()
 		{
 		}
