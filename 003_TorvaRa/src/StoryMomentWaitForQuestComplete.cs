@@ -28,12 +28,12 @@ public class StoryMomentWaitForQuestComplete : StoryMoment
 
         // Quest index 0 is the one awaited; if it is missing or not a KittyQuest the moment never
         // completes from here.
-        IQuest busterQuest1 = BetterSingleton<KittyQuestManager>.Instance.Quests.GetQuest(0);
-        if (busterQuest1 != null)
+        IQuest quest = BetterSingleton<KittyQuestManager>.Instance.Quests.GetQuest(0);
+        if (quest != null)
         {
-            KittyQuest busterKittyQuest1 = busterQuest1 as KittyQuest;
+            KittyQuest kittyQuest = quest as KittyQuest;
             // An incomplete quest leaves the moment open until it is triggered again.
-            if (busterKittyQuest1 != null && busterKittyQuest1.IsComplete)
+            if (kittyQuest != null && kittyQuest.IsComplete)
             {
                 TriggerComplete();
             }

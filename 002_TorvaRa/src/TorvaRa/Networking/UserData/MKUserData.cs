@@ -169,13 +169,12 @@ namespace TorvaRa.Networking.UserData
 			// replace finishes.
 			remoteReplaceInProgress = true;
 
-			// make a list of keys in remote set that don't exist locally
-			List<string> newKeys = new List<string>();
+			List<string> changedKeys = new List<string>();
 			// This list starts with every locally tracked key, so keys removed by the replace are
 			// also reported to listeners.
 			foreach (string key in trackedKeys.Keys)
 			{
-				newKeys.Add(key);
+				changedKeys.Add(key);
 			}
 
 			// clear data, including non-tracked keys since we use keys that may not be entirely tracked, i.e. those in the pending/unsaved data
@@ -185,27 +184,27 @@ namespace TorvaRa.Networking.UserData
 			foreach (string key in remoteData.integers.Keys)
 			{
 				SetInt(key, remoteData.integers[key]);
-				if (!newKeys.Contains(key))
+				if (!changedKeys.Contains(key))
 				{
-					newKeys.Add(key);
+					changedKeys.Add(key);
 				}
 			}
 
 			foreach (string key in remoteData.floats.Keys)
 			{
 				SetFloat(key, remoteData.floats[key]);
-				if (!newKeys.Contains(key))
+				if (!changedKeys.Contains(key))
 				{
-					newKeys.Add(key);
+					changedKeys.Add(key);
 				}
 			}
 
 			foreach (string key in remoteData.strings.Keys)
 			{
 				SetString(key, remoteData.strings[key]);
-				if (!newKeys.Contains(key))
+				if (!changedKeys.Contains(key))
 				{
-					newKeys.Add(key);
+					changedKeys.Add(key);
 				}
 			}
 
@@ -214,7 +213,7 @@ namespace TorvaRa.Networking.UserData
 			{
 				// Listeners run before the version and pending set are updated, so they see the
 				// new values but the old version.
-				keyChangeListeners(newKeys);
+				keyChangeListeners(changedKeys);
 			}
 
 			// The version is set before Save so that it is written to disk together with the
