@@ -322,8 +322,8 @@ public class ShopPanel : Panel
         {
             if (tabButtons.Count > 0)
             {
-                var sureHope = (int) previousTabCategory;
-                TabButtonSelected(tabButtons[sureHope]);
+                var tabIndex = (int) previousTabCategory;
+                TabButtonSelected(tabButtons[tabIndex]);
             }
         }
     }

@@ -139,13 +139,13 @@ namespace TorvaRa.Networking
             }
             else
             {
-                bool sbv = serverBase.EndsWith("/");
-                bool epv = endpoint.StartsWith("/");
+                bool baseEndsWithSlash = serverBase.EndsWith("/");
+                bool endpointStartsWithSlash = endpoint.StartsWith("/");
 
                 string format;
-                if(sbv == epv)
+                if(baseEndsWithSlash == endpointStartsWithSlash)
                 {
-                    if(sbv)
+                    if(baseEndsWithSlash)
                     {
                         endpoint = endpoint.Substring(1); //trim double forward slash
                         format = "{0}{1}";
