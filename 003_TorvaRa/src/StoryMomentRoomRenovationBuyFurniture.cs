@@ -93,7 +93,7 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
     this.StorePanelRef.onShowDelegate = new InventoryShopBasePanel.OnShowDelegate(this.PanelShown);
     // The store cannot be closed until TriggerComplete restores normal closing.
     this.StorePanelRef.LockClose();
-    if ((UnityEngine.Object) this.forceSelectedShopItem != (UnityEngine.Object) null)
+    if (this.forceSelectedShopItem != null)
     {
       // Manual mode starts at the tab hint; otherwise the item is preselected in PanelShown and
       // only the buy hint plays.
@@ -129,7 +129,7 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
   {
     if (cell.GetType() != typeof (StoreFurnitureCell))
       return;
-    if ((UnityEngine.Object) ((StoreFurnitureCell) cell).Item == (UnityEngine.Object) this.forceSelectedShopItem)
+    if (((StoreFurnitureCell) cell).Item == this.forceSelectedShopItem)
     {
       this.playingTapOnItem = false;
       this.playingTapOnBuy = true;
@@ -141,9 +141,9 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
     else
     {
       // A wrong item is ignored while an item is forced.
-      if (!((UnityEngine.Object) this.forceSelectedShopItem == (UnityEngine.Object) null))
+      if (!(this.forceSelectedShopItem == null))
         return;
-      this.playingTapOnBuy = ((UnityEngine.Component) this.StorePanelRef.MainButton).gameObject.activeInHierarchy && this.StorePanelRef.MainButton.Interactable;
+      this.playingTapOnBuy = this.StorePanelRef.MainButton.gameObject.activeInHierarchy && this.StorePanelRef.MainButton.Interactable;
     }
   }
 
@@ -184,7 +184,7 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
         if (this.StorePanelRef.CurrentInventoryCategoryContainer.GetType() == typeof (StorePanelFurnitureContainer))
         {
           KittyButton kittyButton = ((StorePanelFurnitureContainer) this.StorePanelRef.CurrentInventoryCategoryContainer).GetCellForItem(this.forceSelectedShopItem);
-          if ((UnityEngine.Object) kittyButton != (UnityEngine.Object) null)
+          if (kittyButton != null)
             kittyButton.Interactable = true;
         }
         if ((DateTime.Now - this.lastHandShownTime).TotalSeconds > 2.0)
@@ -203,7 +203,7 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
           this.PlayTapOnTab();
         }
       }
-      yield return (object) new WaitForEndOfFrame();
+      yield return new WaitForEndOfFrame();
     }
   }
 
@@ -219,7 +219,7 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
     if (this.StorePanelRef.CurrentInventoryCategoryContainer.GetType() != typeof (StorePanelFurnitureContainer))
       return;
     InventoryShopPanelCell cellForItem = ((StorePanelFurnitureContainer) this.StorePanelRef.CurrentInventoryCategoryContainer).GetCellForItem(this.forceSelectedShopItem);
-    if ((UnityEngine.Object) cellForItem == (UnityEngine.Object) null)
+    if (cellForItem == null)
       return;
     this.StorePanelRef.PlayTapOnCell(cellForItem);
   }
@@ -244,7 +244,7 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
   {
     HUDPanelRef.ShowOverlay(false);
     this.lastHandShownTime = DateTime.MinValue;
-    if ((UnityEngine.Object) this.forceSelectedShopItem != (UnityEngine.Object) null)
+    if (this.forceSelectedShopItem != null)
     {
       if (this.tutorialTabSelectAndFindManually)
       {
@@ -257,7 +257,7 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
         // 3 selects tab 2.
         this.StorePanelRef.ForceSubCategory((int) ((ShopFurnitureItem) this.forceSelectedShopItem).SubCategory - 1);
         InventoryShopPanelCell cellForItem = ((StorePanelFurnitureContainer) this.StorePanelRef.CurrentInventoryCategoryContainer).GetCellForItem(this.forceSelectedShopItem);
-        if ((UnityEngine.Object) cellForItem != (UnityEngine.Object) null)
+        if (cellForItem != null)
         {
           cellForItem.OnCellSelected();
           // Selecting again one frame later re-applies the selection after the panel has finished
@@ -268,12 +268,12 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
             {
               expression = DialoguePanel.Expressions.Happy,
               term = Translation.Get("StoryMoments/BuyFurnitureThirdRoom/DialogueComponent/Index0/Text", new object[0])
-            }, (DialoguePanel.DialogueCompleteDelegate) (() =>
+            }, () =>
             {
               // The coins and the saved flag are granted only when the dialogue completes.
               BetterSingleton<PlayerCurrency>.Instance.AddCoins(this.coinsForPurchase, PlayerCurrency.CurrencyTypes.Soft, "FTU_UnlockFY02", string.Empty);
               MKPlayerPrefs.SetBool("FTU_GiftCoinsForFY02", true);
-            }), true);
+            }, true);
         }
       }
     }
@@ -284,8 +284,8 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
 
   private IEnumerator UnlockCellIE(InventoryShopPanelCell cell)
   {
-    yield return (object) new WaitForEndOfFrame();
-    if ((UnityEngine.Object) cell != (UnityEngine.Object) null)
+    yield return new WaitForEndOfFrame();
+    if (cell != null)
     {
       cell.Interactable = true;
       cell.OnCellSelected();
@@ -294,10 +294,10 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
 
   private void KillHand()
   {
-    if ((UnityEngine.Object) this.buttonHand == (UnityEngine.Object) null)
+    if (this.buttonHand == null)
       return;
     PawManager.Instance.CleanupHand(this.buttonHand, true);
-    this.buttonHand = (TutorialHand) null;
+    this.buttonHand = null;
   }
 
   public override void TriggerMoment()
@@ -311,20 +311,20 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
     // step.
     ItemPlacement.Instance.onFurniturePlacement -= new ItemPlacement.FurniturePlacementDelegate(this.OnFurniturePlacement);
     this.StorePanelRef.SetCloseToNormal();
-    this.StorePanelRef.SubCategorySelectedDelegate = (InventoryShopBasePanel.OnSubCategorySelectedDelegate) null;
-    this.StorePanelRef.ItemSelectedDelegate = (InventoryShopBasePanel.OnCellSelected) null;
-    this.StorePanelRef.onShowDelegate = (InventoryShopBasePanel.OnShowDelegate) null;
+    this.StorePanelRef.SubCategorySelectedDelegate = null;
+    this.StorePanelRef.ItemSelectedDelegate = null;
+    this.StorePanelRef.onShowDelegate = null;
     HUDPanelRef.HighLightShop(false);
     HUDPanelRef.ShowOverlay(false);
     if (this.tapCheckRoutine != null)
     {
       StoryMomentManager.Instance.StopCoroutine(this.tapCheckRoutine);
-      this.tapCheckRoutine = (Coroutine) null;
+      this.tapCheckRoutine = null;
     }
     PanelManager.Instance.GetPanel<QuestPopupPanel>().UnlockCells();
     ItemPlacement.Instance.ForceBuyNextShow = false;
     ItemPlacement.Instance.ShowHandOnBuy = false;
-    StoryMomentManager.Instance.CompleteMomentOnCurrentGroup((StoryMoment) this, true);
+    StoryMomentManager.Instance.CompleteMomentOnCurrentGroup(this, true);
     base.TriggerComplete();
     // Casting this object to bool passes true only while the Unity object is alive.
     StoryMomentManager.Instance.TriggerMomentOnCurrentGroup(StoryMomentManager.MomentTriggers.RR10_PlaceFurniture, (bool) this);

@@ -19,7 +19,7 @@ public class StoryMomentRoomRenovationExploreLoop : StoryMoment
   {
     GameLoopPanel panel = PanelManager.Instance.GetPanel<GameLoopPanel>();
     // If the panel is missing, nothing is shown and the step waits for a hide event.
-    if ((UnityEngine.Object) panel == (UnityEngine.Object) null)
+    if (panel == null)
       return;
     panel.ShowWithGameLoop(this.loopToShow);
   }
@@ -51,7 +51,7 @@ public class StoryMomentRoomRenovationExploreLoop : StoryMoment
   {
     // Unsubscribes first so later hides of the game loop panel cannot complete the step twice.
     PanelManager.Instance.onPanelHidden -= new PanelManager.PanelDelegate(this.OnPanelHidden);
-    StoryMomentManager.Instance.CompleteMomentOnCurrentGroup((StoryMoment) this, true);
+    StoryMomentManager.Instance.CompleteMomentOnCurrentGroup(this, true);
     base.TriggerComplete();
     // Hands off to the renovation step.
     StoryMomentManager.Instance.TriggerMomentOnCurrentGroup(StoryMomentManager.MomentTriggers.RR7_Renovation, true);

@@ -47,7 +47,7 @@ public class StoryMomentRoomRenovationIntroduction : StoryMoment
       this.roomId = HouseController.Instance.TerracedGardenFY02Identifier;
     MasterCamera.Instance.ReturnToPan(false);
     RoomManager room = HouseController.Instance.GetRoom(this.roomId);
-    if ((UnityEngine.Object) room != (UnityEngine.Object) null)
+    if (room != null)
       MasterCamera.Instance.SetPassiveCamPosition(room.RoomCameraNode.cameraPosition.position, false);
     this.TryCoinGiftToUnlockRoom(room);
     // Runs on the manager, since this class is an asset and cannot run coroutines itself.
@@ -60,7 +60,7 @@ public class StoryMomentRoomRenovationIntroduction : StoryMoment
   /// </summary>
   private void TryCoinGiftToUnlockRoom(RoomManager room)
   {
-    if ((UnityEngine.Object) room == (UnityEngine.Object) null)
+    if (room == null)
       return;
     int coins = BetterSingleton<PlayerCurrency>.Instance.Coins.Value;
     int renovationCost = room.RoomUnlock.RenovationCost;
@@ -72,11 +72,11 @@ public class StoryMomentRoomRenovationIntroduction : StoryMoment
   private IEnumerator Introduction(float delay = 0.5f, bool overrideModal = false)
   {
     // Realtime wait, so it still runs when the game time scale is paused.
-    yield return (object) new WaitForSecondsRealtime(delay);
-    this.DialoguePanelRef.ShowDialogue(this.dialogueCharacter, this.dialogue, (DialoguePanel.DialogueCompleteDelegate) (() =>
+    yield return new WaitForSecondsRealtime(delay);
+    this.DialoguePanelRef.ShowDialogue(this.dialogueCharacter, this.dialogue, () =>
     {
       this.TriggerComplete();
-    }), overrideModal);
+    }, overrideModal);
   }
 
   public override void TriggerMoment()
@@ -86,7 +86,7 @@ public class StoryMomentRoomRenovationIntroduction : StoryMoment
 
   protected override void TriggerComplete()
   {
-    StoryMomentManager.Instance.CompleteMomentOnCurrentGroup((StoryMoment) this, true);
+    StoryMomentManager.Instance.CompleteMomentOnCurrentGroup(this, true);
     base.TriggerComplete();
     // Hands off to the room unlock step.
     StoryMomentManager.Instance.TriggerMomentOnCurrentGroup(StoryMomentManager.MomentTriggers.RR2_TryUnlockRoom, true);

@@ -42,7 +42,7 @@ public class StoryMomentRoomRenovationPlaceFurniture : StoryMoment
     if (MasterCamera.Instance.CurrentCamType != CameraNode.CameraNodeTypes.Placement)
     {
       RoomManager room = HouseController.Instance.GetRoom(this.roomId);
-      if ((UnityEngine.Object) room != (UnityEngine.Object) null)
+      if (room != null)
         MasterCamera.Instance.EnterRoomCam(room, true);
       HUDPanelRef.UnlockButtons(new List<HUDPanel.Buttons>()
       {
@@ -51,13 +51,13 @@ public class StoryMomentRoomRenovationPlaceFurniture : StoryMoment
       HUDPanelRef.HighLightShop(true);
       // Uses room without a null check, unlike the camera call above.
       FurnitureItem furnitureWithId = room.GetFurnitureWithId(this.forceSelectedShopItem.ItemId);
-      if ((UnityEngine.Object) furnitureWithId != (UnityEngine.Object) null)
+      if (furnitureWithId != null)
       {
         // A copy already in the room is cleared from saved placement, from the room and from the
         // scene, so only one copy exists.
         ItemManager.Instance.SetItemPlaced(furnitureWithId.Data, false);
         room.RoomFurniture.RemoveItemFromRoom(furnitureWithId, false);
-        UnityEngine.Object.Destroy((UnityEngine.Object) furnitureWithId.gameObject);
+        UnityEngine.Object.Destroy(furnitureWithId.gameObject);
       }
       MasterCamera.Instance.StartCoroutine(HouseController.Instance.PlaceFurnitureItem(room, this.forceSelectedShopItem as ShopFurnitureItem));
     }
@@ -70,7 +70,7 @@ public class StoryMomentRoomRenovationPlaceFurniture : StoryMoment
 
   private IEnumerator DelayStartHandIE(float delay = 5f)
   {
-    yield return (object) new WaitForSecondsRealtime(delay);
+    yield return new WaitForSecondsRealtime(delay);
     ItemPlacement.Instance.ShowHandOnBuy = true;
   }
 
@@ -107,7 +107,7 @@ public class StoryMomentRoomRenovationPlaceFurniture : StoryMoment
     ItemPlacement.Instance.ForceBuyNextShow = false;
     ItemPlacement.Instance.ShowHandOnBuy = false;
     ItemPlacement.Instance.ShowHandOnDone = false;
-    StoryMomentManager.Instance.CompleteMomentOnCurrentGroup((StoryMoment) this, true);
+    StoryMomentManager.Instance.CompleteMomentOnCurrentGroup(this, true);
     base.TriggerComplete();
   }
 }

@@ -25,7 +25,7 @@ public class StoryMomentRoomRenovationRenovation : StoryMoment
   {
     get
     {
-      if ((UnityEngine.Object) this.room == (UnityEngine.Object) null)
+      if (this.room == null)
         this.room = HouseController.Instance.GetRoom(this.roomID);
       return this.room;
     }
@@ -66,7 +66,7 @@ public class StoryMomentRoomRenovationRenovation : StoryMoment
       if (this.momentTrigger == StoryMomentManager.MomentTriggers.RoomRenovated && HouseController.Instance.IsRoomRenovated(this.roomID))
       {
         // Quest 0 is force-completed if it is a renovate-room quest.
-        IQuest quest = (IQuest) BetterSingleton<KittyQuestManager>.Instance.Quests.GetQuest(0L);
+        IQuest quest = BetterSingleton<KittyQuestManager>.Instance.Quests.GetQuest(0L);
         if (quest != null)
         {
           KittyQuest kittyQuest = quest as KittyQuest;
@@ -104,10 +104,10 @@ public class StoryMomentRoomRenovationRenovation : StoryMoment
   {
     this.SetReminderTick(true);
     // Scaled wait, so it stalls while the game time scale is zero.
-    yield return (object) new WaitForSeconds(delay);
+    yield return new WaitForSeconds(delay);
     if (this.dialogueRenovationStarted != null && this.dialogueRenovationStarted.Length > 0)
-      this.DialoguePanelRef.ShowDialogue(this.dialogueCharacter, this.dialogueRenovationStarted, (DialoguePanel.DialogueCompleteDelegate) null, true);
-    yield return (object) new WaitForSeconds(delay);
+      this.DialoguePanelRef.ShowDialogue(this.dialogueCharacter, this.dialogueRenovationStarted, null, true);
+    yield return new WaitForSeconds(delay);
     this.Room.RenovateInfo.PulseRush(true);
     this.SetReminderText(this.GetReminderText(0));
   }
@@ -120,7 +120,7 @@ public class StoryMomentRoomRenovationRenovation : StoryMoment
   protected override void TriggerComplete()
   {
     HouseController.Instance.onRoomRenovated -= new HouseController.RoomRenovatedDelegate(this.OnRoomRenovated);
-    StoryMomentManager.Instance.CompleteMomentOnCurrentGroup((StoryMoment) this, true);
+    StoryMomentManager.Instance.CompleteMomentOnCurrentGroup(this, true);
     base.TriggerComplete();
     PanelManager.Instance.GetPanel<RenovatePanel>().RenoStartedDelegate -= new RenovatePanel.RenovationStartedDelegate(this.RenovationStarted);
     StoryMomentManager.Instance.TriggerMomentOnCurrentGroup(StoryMomentManager.MomentTriggers.RR8_ZoomToRoom, true);

@@ -29,11 +29,11 @@ public class StoryMomentRoomRenovationRewards : StoryMoment
   private IEnumerator RewardsDialogue(float delay = 1f)
   {
     // Realtime wait, so it still runs while time is paused.
-    yield return (object) new WaitForSecondsRealtime(delay);
-    PanelManager.Instance.GetPanel<DialoguePanel>().ShowDialogue(this.dialogueCharacter, this.dialogue, (DialoguePanel.DialogueCompleteDelegate) (() =>
+    yield return new WaitForSecondsRealtime(delay);
+    PanelManager.Instance.GetPanel<DialoguePanel>().ShowDialogue(this.dialogueCharacter, this.dialogue, () =>
     {
       this.TriggerComplete();
-    }), false);
+    }, false);
   }
 
   public override void TriggerMoment()
@@ -43,7 +43,7 @@ public class StoryMomentRoomRenovationRewards : StoryMoment
 
   protected override void TriggerComplete()
   {
-    StoryMomentManager.Instance.CompleteMomentOnCurrentGroup((StoryMoment) this, true);
+    StoryMomentManager.Instance.CompleteMomentOnCurrentGroup(this, true);
     base.TriggerComplete();
     // Completes first, then triggers the explore loop step.
     StoryMomentManager.Instance.TriggerMomentOnCurrentGroup(StoryMomentManager.MomentTriggers.RR6_ExploreLoop, true);
