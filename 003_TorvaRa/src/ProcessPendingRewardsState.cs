@@ -90,28 +90,28 @@ public class ProcessPendingRewardsState : State {
             case PlayerReward.Reward.Coins:
                 // Each getter's result is cast to its concrete reward type, and null skips the
                 // reward.
-                CoinReward coinReward = (CoinReward)pendingItem.GetCoinReward();
+                CoinReward coinReward = pendingItem.GetCoinReward();
                 if (coinReward == null) {
                     return false;
                 }
                 coinReward.ApplyReward();
                 break;
             case PlayerReward.Reward.Gems:
-                GemReward gemReward = (GemReward)pendingItem.GetGemReward();
+                GemReward gemReward = pendingItem.GetGemReward();
                 if (gemReward == null) {
                     return false;
                 }
                 gemReward.ApplyReward();
                 break;
             case PlayerReward.Reward.XP:
-                XPReward xpReward = (XPReward)pendingItem.GetXPReward();
+                XPReward xpReward = pendingItem.GetXPReward();
                 if (xpReward == null) {
                     return false;
                 }
                 xpReward.ApplyReward();
                 break;
             case PlayerReward.Reward.Candy:
-                CandyReward candyReward = (CandyReward)pendingItem.GetCandyReward();
+                CandyReward candyReward = pendingItem.GetCandyReward();
                 if (candyReward == null) {
                     return false;
                 }
@@ -129,7 +129,7 @@ public class ProcessPendingRewardsState : State {
             return false;
         }
 
-        HardwareReward hardwareReward = (HardwareReward)pendingItem.GetHardwareReward();
+        HardwareReward hardwareReward = pendingItem.GetHardwareReward();
         if (hardwareReward == null) {
             return false;
         }
@@ -142,7 +142,7 @@ public class ProcessPendingRewardsState : State {
             return false;
         }
 
-        CatReward catReward = (CatReward)pendingItem.GetCatReward();
+        CatReward catReward = pendingItem.GetCatReward();
         if (catReward == null) {
             return false;
         }
@@ -156,7 +156,7 @@ public class ProcessPendingRewardsState : State {
             return false;
         }
 
-        FurnitureReward furnitureReward = (FurnitureReward)pendingItem.GetFurnitureReward();
+        FurnitureReward furnitureReward = pendingItem.GetFurnitureReward();
         if (furnitureReward == null) {
             return false;
         }
@@ -170,7 +170,7 @@ public class ProcessPendingRewardsState : State {
             return false;
         }
 
-        HatReward hatReward = (HatReward)pendingItem.GetHatReward();
+        HatReward hatReward = pendingItem.GetHatReward();
         if (hatReward == null) {
             return false;
         }
@@ -184,7 +184,7 @@ public class ProcessPendingRewardsState : State {
             return false;
         }
 
-        TreatReward treatReward = (TreatReward)pendingItem.GetTreatReward();
+        TreatReward treatReward = pendingItem.GetTreatReward();
         if (treatReward == null) {
             return false;
         }
