@@ -642,7 +642,7 @@ public class ShopPanel : Panel
         {
             // Query the KittyQueue for the instance of the running story quest with this findable ID.
             // If that instance exists, don't hide the button, otherwise hide it if it's not bought.
-            AcquireFurnitureQuestFactory.AcquireFurnitureQuest q = Singleton<KittyQuestManager>.Instance.GetFirstActiveQuestOfType<AcquireFurnitureQuestFactory.AcquireFurnitureQuest>() as AcquireFurnitureQuestFactory.AcquireFurnitureQuest;
+            AcquireFurnitureQuestFactory.AcquireFurnitureQuest q = Singleton<KittyQuestManager>.Instance.GetFirstActiveQuestOfType<AcquireFurnitureQuestFactory.AcquireFurnitureQuest>();
             // An active acquire-furniture quest for this exact item keeps the button visible.
             // Otherwise an unowned story findable hides it.
             if(q != null && q.FurnitureID == item.ItemId )

@@ -25,7 +25,7 @@ public class StorePanelTreatsContainer : InventoryShopPanelCategoryContainer
                 continue;
             }
 
-            InventoryShopPanelCell cell = rectTransform.GetComponent<InventoryShopPanelCell>() as InventoryShopPanelCell;
+            InventoryShopPanelCell cell = rectTransform.GetComponent<InventoryShopPanelCell>();
 
             if (cell == null)
             {

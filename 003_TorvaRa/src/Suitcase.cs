@@ -97,7 +97,7 @@ public class Suitcase : MonoBehaviour
         // Inventory is changed only after the delay; refresh PlayerInventory so the UI picks it
         // up.
         KeepsakeInventory.Instance.AddItem(keepsake.ID);
-        ((PlayerInventory)PlayerInventory.Instance).UpdateItems();
+        PlayerInventory.Instance.UpdateItems();
         var questCompleteInfo = new Dictionary<string, object>()
         { { "keepsake_name", keepsake.DisplayName } };
         MKAnalytics.ReportKittyEvent("keepsake_open", questCompleteInfo);
