@@ -19,8 +19,8 @@ public class ParticleStormPrefab : MonoBehaviour
     private void Awake()
     {
         // Screen centre in pixels; integer division drops the half pixel on odd sizes, and the
-        // cast leaves z at zero until SpawnStorm sets a depth.
-        Vector3 t = (Vector2)new Vector2(Screen.width / 2, Screen.height / 2);
+        // conversion from Vector2 leaves z at zero until SpawnStorm sets a depth.
+        Vector3 t = new Vector2(Screen.width / 2, Screen.height / 2);
         switch (stormType)
         {
             case StormTypes.Coin:

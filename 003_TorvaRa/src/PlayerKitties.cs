@@ -683,7 +683,7 @@ public class PlayerKitties : BetterSingleton<PlayerKitties>
 		if (showUnlockPanel) 
 		{
 
-			UnlockSpecialPanel unlockPanel = (UnlockSpecialPanel)Instantiate(Singleton<PanelManager>.Instance.GetPanel<UnlockSpecialPanel>(), Singleton<PanelManager>.Instance.ScalarParent);
+			UnlockSpecialPanel unlockPanel = Instantiate(Singleton<PanelManager>.Instance.GetPanel<UnlockSpecialPanel>(), Singleton<PanelManager>.Instance.ScalarParent);
 			if (unlockPanel != null) 
 			{
 				bool hasFinishedIntroTutorials = StoryMomentManager.Instance.AllTutorialGroupsCompleted();

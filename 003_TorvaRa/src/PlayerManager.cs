@@ -51,7 +51,7 @@ public class PlayerManager : PersistentSingleton<PlayerManager>
 
         // Registers the debug reset that clears saved data.
         DebugMenu.Instance.SetFunction("Reset", "Reset Data",
-            (DebugMenu.DebugFunction)RemoteDataReplace.ResetAndClearData);
+            RemoteDataReplace.ResetAndClearData);
     }
 
     #region Profile Kitty
