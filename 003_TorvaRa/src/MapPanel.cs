@@ -660,10 +660,9 @@ public class MapPanel : Panel
 		mapManager.LockLocations(false);
 		if (locations != null)
 		{
-			MapLocation[] array = locations;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < locations.Length; i++)
 			{
-				array[i].SoftRush(false);
+				locations[i].SoftRush(false);
 			}
 		}
 	}
