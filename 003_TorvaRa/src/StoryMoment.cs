@@ -246,7 +246,7 @@ public abstract class StoryMoment : ScriptableObject
     private bool QuestAlreadyActive(KittyQuestFactory factory) {
         // Only slot 0 is checked. When the quest there is not a KittyQuest, the cast passes null
         // to the factory.
-        var quest = KittyQuestManager.Instance.Quests.GetQuest(0);
+        var quest = KittyQuestManager.Instance.Quests.GetQuest(KittyQuestManager.QUICK_QUEST_SLOT);
         if (quest == null) return false;
         return factory.IsQuestFromFactory(quest as KittyQuest);
     }

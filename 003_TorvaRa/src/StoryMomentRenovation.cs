@@ -55,7 +55,7 @@ public class StoryMomentRenovation : StoryMomentDialogue
             {
                 // The renovation quest is expected in slot 0; it is force-completed so it does not
                 // stay open once the room is already renovated.
-                KittyQuest quest =  BetterSingleton<KittyQuestManager>.Instance.Quests.GetQuest(0) as KittyQuest;
+                KittyQuest quest =  BetterSingleton<KittyQuestManager>.Instance.Quests.GetQuest(KittyQuestManager.QUICK_QUEST_SLOT) as KittyQuest;
 
                 if (quest is RenovateRoomQuestFactory.RenovateRoomQuest)
                     (quest as RenovateRoomQuestFactory.RenovateRoomQuest).ForceComplete();

@@ -66,7 +66,7 @@ public class StoryMomentRoomRenovationRenovation : StoryMoment
       if (this.momentTrigger == StoryMomentManager.MomentTriggers.RoomRenovated && HouseController.Instance.IsRoomRenovated(this.roomID))
       {
         // Quest 0 is force-completed if it is a renovate-room quest.
-        IQuest quest = BetterSingleton<KittyQuestManager>.Instance.Quests.GetQuest(0L);
+        IQuest quest = BetterSingleton<KittyQuestManager>.Instance.Quests.GetQuest(KittyQuestManager.QUICK_QUEST_SLOT);
         if (quest != null)
         {
           KittyQuest kittyQuest = quest as KittyQuest;

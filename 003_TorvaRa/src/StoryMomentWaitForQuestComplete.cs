@@ -28,7 +28,7 @@ public class StoryMomentWaitForQuestComplete : StoryMoment
 
         // Quest index 0 is the one awaited; if it is missing or not a KittyQuest the moment never
         // completes from here.
-        IQuest quest = BetterSingleton<KittyQuestManager>.Instance.Quests.GetQuest(0);
+        IQuest quest = BetterSingleton<KittyQuestManager>.Instance.Quests.GetQuest(KittyQuestManager.QUICK_QUEST_SLOT);
         if (quest != null)
         {
             KittyQuest kittyQuest = quest as KittyQuest;
