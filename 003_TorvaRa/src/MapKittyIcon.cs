@@ -345,7 +345,7 @@ public class MapKittyIcon : MonoBehaviour
 
         if (BetterSingleton<StoryChainController>.Instance.StoryChainActive)
         {
-            IQuest quest = KittyQuestManager.Instance.Quests.GetQuest(1);
+            IQuest quest = KittyQuestManager.Instance.Quests.GetQuest(StoryChainController.QUEST_ID);
 
             if (quest != null)
             {
