@@ -234,7 +234,7 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
   /// </summary>
   private bool CanOfferCoinsForPurchase()
   {
-    return this.roomId == HouseController.Instance.TerracedGardenFY02Identifier && this.coinsForPurchase > 0 && !MKPlayerPrefs.HasKey("FTU_GiftCoinsForFY02");
+    return this.roomId == HouseController.Instance.TerracedGardenFY02Identifier && this.coinsForPurchase > 0 && !MKPlayerPrefs.HasKey(CoinsForPurchasePrefsKey);
   }
 
   /// <summary>
@@ -272,7 +272,7 @@ public class StoryMomentRoomRenovationBuyFurniture : StoryMoment
             {
               // The coins and the saved flag are granted only when the dialogue completes.
               BetterSingleton<PlayerCurrency>.Instance.AddCoins(this.coinsForPurchase, PlayerCurrency.CurrencyTypes.Soft, "FTU_UnlockFY02", string.Empty);
-              MKPlayerPrefs.SetBool("FTU_GiftCoinsForFY02", true);
+              MKPlayerPrefs.SetBool(CoinsForPurchasePrefsKey, true);
             }, true);
         }
       }

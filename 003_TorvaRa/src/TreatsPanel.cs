@@ -70,7 +70,7 @@ public class TreatsPanel : Panel
         }
 
         // t is dereferenced here even when GetTreat returned null above.
-        ParticleStorms.Instance.SpawnTreatsStorm(watchAdButton.GetScreenSpace(), 32, TreatsManager.Instance.GetTreatWithName(t.name));
+        ParticleStorms.Instance.SpawnTreatsStorm(watchAdButton.GetScreenSpace(), ParticleStorms.SmallCount, TreatsManager.Instance.GetTreatWithName(t.name));
 
         //Update treats cells
         foreach (TreatsCell c in cells)
