@@ -609,7 +609,7 @@ public class RoomManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Issue #5519 - bug - adding hero cats to their room conditions with keepsakes
+	/// Adds the room's hero cat (Boots, Custard or Taco) to the collection when it is not adopted yet.
 	/// </summary>
 	/// <param name="roomNumber">Room number.</param>
 	void AddHeroCat(string roomNumber)
@@ -648,7 +648,6 @@ public class RoomManager : MonoBehaviour
 		}
 	}
 
-	// #6188
 	void CheckKeepsakeStatus()
 	{
 		if (this.keepsake == null)
@@ -669,10 +668,9 @@ public class RoomManager : MonoBehaviour
 	/// </summary>
 	public void CheckRenovatedStatus()
 	{
-		// #5044 Check if this room is renovated, as this may have been set in update
+		// Check if this room is renovated, as this may have been set in update
 		if (this.IsRenovated)
 		{
-			// BUGFIX 4565
 			this.roomSelectionOverlay.Hide();
 			this.renovateInfo.Configure(this, RenovateInfo.RenovateStatus.Ready);
 			this.roomUnlock.RemoveDebris();
@@ -848,7 +846,7 @@ public class RoomManager : MonoBehaviour
         return roomFurniture.LoadedItems;
     }
 
-	#region #6757 Fix toy holes while reloading furniture "null checks"
+	#region Furniture lookup by id (null-safe while furniture reloads)
     /// <summary>
     /// Returns the FurnitureItem in the specified room by the furniture id, This has no ownership or availability checks
     /// </summary>
@@ -887,7 +885,7 @@ public class RoomManager : MonoBehaviour
 			revealPopupPrefab.OnClicked();
 			if (this.RoomInfoPanel != null)
 			{
-				// #6270 Re-enable the RoomInfo canvas hidden by ShowRevealPopup()
+				// Re-enable the RoomInfo canvas hidden by ShowRevealPopup()
 				this.RoomInfoPanel.gameObject.GetComponent<Canvas>().enabled = true;
 			}
 		}

@@ -149,7 +149,7 @@ public class RoomUnlock : MonoBehaviour
 
 	/// <summary>
 	/// Returns the profile level that unlocks this room - defaults to null if not found. Called from RoomSelect - Add on screen
-	/// BUGFIX: 5216 - using the levelHouseRooms instead of the RoomUnlock gameobjects as this is liable to change as we add more content.
+	/// Uses the levelHouseRooms rather than the RoomUnlock game objects, which change as content is added.
 	/// </summary>
 	public int? GetUnlockedLevel()
 	{
