@@ -41,8 +41,8 @@ public class ProcessPendingRewardsState : State {
         if (itemsToProcess == house.PendingManager.PendingItems.Count) {
             return;
         }
-        // Recorded before processing, so a reward that fails to apply is not retried until the
-        // count changes.
+        // Recorded before processing; a null item or a reward that fails to apply ends the state
+        // instead of waiting for the count to change.
         itemsToProcess = house.PendingManager.PendingItems.Count;
 
         PendingItem pendingItem = house.PendingManager.PendingItems[0];
