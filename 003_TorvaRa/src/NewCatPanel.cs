@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using TorvaRa.Managers;
 using System.Linq;
 using Hints;
-using TorvaRa;
 
 /// <summary>
 /// Start X and width of one curtain, captured when the panel shows so the reveal tween knows how
