@@ -144,9 +144,9 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 	/// </summary>
 	public void RefreshInteractable(KittyCard? card, CustomKittyAttributes kitty)
 	{
-		bool flag = card.HasValue && kitty != null && kitty.CanLevelUp();
-		AssignButton.Interactable = flag;
-		AssignAllButton.Interactable = flag;
+		bool canAssign = card.HasValue && kitty != null && kitty.CanLevelUp();
+		AssignButton.Interactable = canAssign;
+		AssignAllButton.Interactable = canAssign;
 	}
 
 	public ScrollViewPagination ScrollViewPagination
@@ -419,7 +419,7 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 	/// </summary>
 	public void OnAssignCard()
 	{
-		int num = 0;
+		int cardIndex = 0;
 		if (IsAssigningCards)
 		{
 			SelectFirstSubCategory();
@@ -430,10 +430,10 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 				// sound still plays.
 				if (kittyCard.Value.name == filteredCard.name)
 				{
-					ToggleCard(num);
+					ToggleCard(cardIndex);
 					break;
 				}
-				num++;
+				cardIndex++;
 			}
 			PlayToggle();
 		}
@@ -519,20 +519,20 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 		}
 		// The card category name is matched as a substring of a trait name, so only the first
 		// trait whose name contains it gets a profile row.
-		string text = (SelectedKittyCard.HasValue ? System.Enum.GetName(typeof(KittyCardManager.KittyCardCategory), SelectedKittyCard.Value.category) : null);
+		string categoryName = (SelectedKittyCard.HasValue ? System.Enum.GetName(typeof(KittyCardManager.KittyCardCategory), SelectedKittyCard.Value.category) : null);
 		if (IsAssigningCards && SelectedKittyCard.HasValue)
 		{
 			foreach (PlayerKitties.CatTraits kittyCardTrait in KittyCardTraits)
 			{
-				string text2 = System.Enum.GetName(typeof(PlayerKitties.CatTraits), kittyCardTrait);
-				if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(text2) || !text2.Contains(text))
+				string traitName = System.Enum.GetName(typeof(PlayerKitties.CatTraits), kittyCardTrait);
+				if (string.IsNullOrEmpty(categoryName) || string.IsNullOrEmpty(traitName) || !traitName.Contains(categoryName))
 				{
 					continue;
 				}
 				ProfileCell profileCell = Instantiate(profilePrefab, profileScrollParent);
 				if (!(profileCell == null))
 				{
-					profileCell.Configure(Translation.Get("Cats/Trait/{0}/Title", text2), PlayerKitties.Instance.GetBioDetails(kitty, kittyCardTrait));
+					profileCell.Configure(Translation.Get("Cats/Trait/{0}/Title", traitName), PlayerKitties.Instance.GetBioDetails(kitty, kittyCardTrait));
 					profileCells.Add(profileCell);
 					profileCell.HighlightCell(true);
 					if (profileSeparator != null)
@@ -562,10 +562,10 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 				panel.Hide();
 			}
 			Hide();
-			CatLevelUpPanel panel2 = PanelManager.Instance.GetPanel<CatLevelUpPanel>();
-			if (panel2 != null)
+			CatLevelUpPanel catLevelUpPanel = PanelManager.Instance.GetPanel<CatLevelUpPanel>();
+			if (catLevelUpPanel != null)
 			{
-				panel2.ShowWithKitty(localKitty, roomManager);
+				catLevelUpPanel.ShowWithKitty(localKitty, roomManager);
 			}
 		});
 	}
@@ -636,10 +636,10 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 
 	public int GetDailyRewardCatIndex(string identifier, int weekCount = 1)
 	{
-		int num = 7;
+		int daysPerWeek = 7;
 		// Week 1 reads day 0, week 2 reads day 7; the returned index is the last day of the
 		// matched week, e.g. week 2 returns 14.
-		int day = weekCount * num - num;
+		int day = weekCount * daysPerWeek - daysPerWeek;
 		// Recursion stops at week 7, so only weeks 1 to 6 are searched and a cat not offered there
 		// yields -1.
 		if (weekCount >= 7)
@@ -649,9 +649,9 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 		DailyReward[] rewardsForDay = PlayerDataManager.Instance.DailyRewards.GetRewardsForDay(day);
 		// Only the seventh reward of each week is compared, so the rewards array for that day must
 		// hold at least seven entries.
-		if (identifier == rewardsForDay[num - 1].identifier)
+		if (identifier == rewardsForDay[daysPerWeek - 1].identifier)
 		{
-			return num * weekCount;
+			return daysPerWeek * weekCount;
 		}
 		return GetDailyRewardCatIndex(identifier, weekCount + 1);
 	}
@@ -712,8 +712,8 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 		{
 			// Special rarity cats are placed for free; any other rarity must pay the full
 			// placement cost, and a failed spend leaves the picker with no effect.
-			bool flag = kitty.rarity == KittyController.Rarity.Special || PlayerCurrency.Instance.SpendCoins(Utils.Currency.AddCatToHouseCost(), PlayerCurrency.SpendTypes.PlaceCat, string.Empty, string.Empty);
-			if (flag)
+			bool paid = kitty.rarity == KittyController.Rarity.Special || PlayerCurrency.Instance.SpendCoins(Utils.Currency.AddCatToHouseCost(), PlayerCurrency.SpendTypes.PlaceCat, string.Empty, string.Empty);
+			if (paid)
 			{
 				if (room.HasAvailableRoom)
 				{
@@ -726,10 +726,10 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 					if (kitty.rarity == KittyController.Rarity.Common)
 					{
 						PanelManager.Instance.GetPanel<NamePanel>().Configure(kitty);
-						GameObject gameObject = HouseController.Instance.LoadKitty(kitty, room, false, true);
-						if (gameObject != null)
+						GameObject kittyObject = HouseController.Instance.LoadKitty(kitty, room, false, true);
+						if (kittyObject != null)
 						{
-							MasterCamera.Instance.StartCoroutine(SetCamNode(gameObject));
+							MasterCamera.Instance.StartCoroutine(SetCamNode(kittyObject));
 						}
 					}
 					else
@@ -769,10 +769,10 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 	{
 		// A cat already standing in a room is focused by the camera instead of being placed a
 		// second time.
-		GameObject gameObject = HouseController.Instance.FindCatInRooms(kitty.catId);
-		if (gameObject != null)
+		GameObject catObject = HouseController.Instance.FindCatInRooms(kitty.catId);
+		if (catObject != null)
 		{
-			MasterCamera.Instance.EnterKittyCam(gameObject.GetComponentInChildren<KittyController>());
+			MasterCamera.Instance.EnterKittyCam(catObject.GetComponentInChildren<KittyController>());
 			Hide();
 			return;
 		}
@@ -781,8 +781,8 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 		{
 			// Moving a cat the player already owns costs half the placement price; Special rarity
 			// cats skip payment entirely.
-			bool flag = kitty.rarity == KittyController.Rarity.Special || PlayerCurrency.Instance.SpendCoins(Utils.Currency.AddCatToHouseCost() / 2, PlayerCurrency.SpendTypes.PlaceCat, string.Empty, string.Empty);
-			if (flag)
+			bool paid = kitty.rarity == KittyController.Rarity.Special || PlayerCurrency.Instance.SpendCoins(Utils.Currency.AddCatToHouseCost() / 2, PlayerCurrency.SpendTypes.PlaceCat, string.Empty, string.Empty);
+			if (paid)
 			{
 				if (room.HasAvailableRoom)
 				{
@@ -792,10 +792,10 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 					if (kitty.rarity == KittyController.Rarity.Common)
 					{
 						PanelManager.Instance.GetPanel<NamePanel>().Configure(kitty);
-						GameObject gameObject2 = HouseController.Instance.LoadKitty(kitty, room, false, true);
-						if (gameObject2 != null)
+						GameObject kittyObject = HouseController.Instance.LoadKitty(kitty, room, false, true);
+						if (kittyObject != null)
 						{
-							MasterCamera.Instance.StartCoroutine(SetCamNode(gameObject2));
+							MasterCamera.Instance.StartCoroutine(SetCamNode(kittyObject));
 						}
 					}
 					else
@@ -814,21 +814,21 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 						}
 					}
 					MKLog.Log("Added existing cat to house");
-					int value = MKAnalytics.SessionManager.DaysPlayed - kitty.playerAgeOnCreation;
-					int value2 = MKAnalytics.SessionManager.SessionCount - kitty.playerSessionCountOnCreation;
-					Dictionary<string, object> dictionary = new Dictionary<string, object>
+					int ageInDays = MKAnalytics.SessionManager.DaysPlayed - kitty.playerAgeOnCreation;
+					int ageInSessions = MKAnalytics.SessionManager.SessionCount - kitty.playerSessionCountOnCreation;
+					Dictionary<string, object> props = new Dictionary<string, object>
 					{
-						{ "cat_age_days", value },
-						{ "cat_age_sessions", value2 }
+						{ "cat_age_days", ageInDays },
+						{ "cat_age_sessions", ageInSessions }
 					};
-					MKAnalytics.ReportKittyEvent("added_cat_to_room", dictionary);
+					MKAnalytics.ReportKittyEvent("added_cat_to_room", props);
 					Hide();
 				}
 				else
 				{
 					// Refunds the halved amount charged above, keeping charge and refund in step.
-					MessagePanel messagePanel2 = MessagePanel.ShowMessage(MessagePanel.MessageType.CatLimitReached);
-					messagePanel2.SetMessageDelegate(delegate
+					MessagePanel messagePanel = MessagePanel.ShowMessage(MessagePanel.MessageType.CatLimitReached);
+					messagePanel.SetMessageDelegate(delegate
 					{
 						PlayerCurrency.Instance.AddCoins(Utils.Currency.AddCatToHouseCost() / 2, PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund");
 					});
