@@ -876,12 +876,12 @@ public class HUDPanel : Panel
 
 	private XPProgress CalculateXP()
 	{
-		int xP = PlayerLevel.Instance.XP.Value;
-		int num = PlayerLevel.Instance.DataForLevel(PlayerLevel.Instance.Level).Value.pointsNeeded;
+		int currentXP = PlayerLevel.Instance.XP.Value;
+		int pointsNeeded = PlayerLevel.Instance.DataForLevel(PlayerLevel.Instance.Level).Value.pointsNeeded;
 		XPProgress result = new XPProgress
 		{
-			currentXP = xP,
-			totalXP = num
+			currentXP = currentXP,
+			totalXP = pointsNeeded
 		};
 		return result;
 	}
@@ -893,20 +893,20 @@ public class HUDPanel : Panel
 	/// </summary>
 	private XPProgress CalculateAccumulativeXP()
 	{
-		int num = 0;
-		int num2 = 0;
+		int accumulatedXP = 0;
+		int accumulatedTarget = 0;
 		for (int i = 1; i < PlayerLevel.Instance.Level.Value; i++)
 		{
-			PlayerLevel.LevelData value = PlayerLevel.Instance.DataForLevel(i).Value;
-			num += value.pointsNeeded;
+			PlayerLevel.LevelData levelData = PlayerLevel.Instance.DataForLevel(i).Value;
+			accumulatedXP += levelData.pointsNeeded;
 		}
-		num2 = num;
-		num += PlayerLevel.Instance.XP.Value;
-		num2 += PlayerLevel.Instance.DataForLevel(PlayerLevel.Instance.Level).Value.pointsNeeded;
+		accumulatedTarget = accumulatedXP;
+		accumulatedXP += PlayerLevel.Instance.XP.Value;
+		accumulatedTarget += PlayerLevel.Instance.DataForLevel(PlayerLevel.Instance.Level).Value.pointsNeeded;
 		return new XPProgress
 		{
-			currentXP = num,
-			totalXP = num2
+			currentXP = accumulatedXP,
+			totalXP = accumulatedTarget
 		};
 	}
 
