@@ -131,9 +131,9 @@ public class CandyStorePanel : InventoryShopBasePanel
         if (SpecialEventManager.CanShowGiftBoxProgressBar)
         {
             var mapPanel = Singleton<PanelManager>.Instance.GetPanel<MapPanel>();
-            var showMapPanelGiftBoxProgressBar = mapPanel.IslandMap.gameObject.activeInHierarchy || mapPanel.Location != null;
+            var hideMapPanelGiftBoxProgressBar = mapPanel.IslandMap.gameObject.activeInHierarchy || mapPanel.Location != null;
 
-            mapPanel.GiftBoxProgressBar.gameObject.SetActive(!showMapPanelGiftBoxProgressBar);
+            mapPanel.GiftBoxProgressBar.gameObject.SetActive(!hideMapPanelGiftBoxProgressBar);
         }
         base.OnHide();
     }

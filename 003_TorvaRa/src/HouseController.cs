@@ -74,18 +74,18 @@ public class HouseController : MonoBehaviour
 	public bool IsProcessingAction => Utils.General.IsProcessingAction();
 	public bool IsProcessing(bool omitAnytimeMomentCheck = false)
 	{
-		bool val = Utils.General.IsProcessingAction();
+		bool processing = Utils.General.IsProcessingAction();
 
 		if (!omitAnytimeMomentCheck)
 		{
 			// An AnyTime story group counts as processing only when its pref key exists and its
 			// value is not empty. Passing true skips this check.
-			val = val ||
+			processing = processing ||
 				(MKPlayerPrefs.HasKey("Story_Moment_Current_AnyTime_Group") &&
 				!string.IsNullOrEmpty(MKPlayerPrefs.GetString("Story_Moment_Current_AnyTime_Group", string.Empty)));
 		}
 
-		return val;
+		return processing;
 	}
 	public DateTime LastQuestPanelOpenedDate { get; set; }
 
