@@ -163,10 +163,6 @@ public class HUDPanel : Panel
 	[Header("Kitty Adventures")] 
 	[SerializeField] private KittyButton kittyAdventuresButton;
 
-	private static DebugMenu.DebugFunction cdo;
-
-	private static DebugMenu.DebugFunction cdp;
-
 	private float uiUpdateDelay = 0.3f;
 
 	public List<KittyButton> PrimaryHUDButtons => buttons;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Utils;
-using KC = DataController.KittyCatsSaveData;
 using TorvaRa;
 using Newtonsoft.Json;
 using static UnityEngine.MonoBehaviour;
