@@ -1,6 +1,5 @@
 using TorvaRa;
 using UnityEngine;
-using static GDPRPanel;
 
 /// <summary>
 /// Consent prompt: both buttons save the choice first and then call hideDelegate, which the owner

@@ -7,7 +7,6 @@ using UnityEngine;
 using Utils;
 using TorvaRa;
 using Newtonsoft.Json;
-using static UnityEngine.MonoBehaviour;
 
 public class HouseController : MonoBehaviour
 {
