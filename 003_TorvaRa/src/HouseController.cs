@@ -1182,7 +1182,7 @@ public class HouseController : MonoBehaviour
 			return null;
 		}
 
-		ParticleSystem ps = Instantiate(roomRenovationParticles, room.gameObject.transform) as ParticleSystem;
+		ParticleSystem ps = Instantiate(roomRenovationParticles, room.gameObject.transform);
 		if (ps != null)
 		{
 			// The effect is placed at a fixed height of 3 above the centre of the room's bounds.

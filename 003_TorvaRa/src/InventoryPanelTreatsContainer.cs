@@ -120,7 +120,7 @@ public class InventoryPanelTreatsContainer : InventoryShopPanelCategoryContainer
 		if (inventoryPanel.KittieCountText != null && MasterCamera.Instance.CurrentCamType == CameraNode.CameraNodeTypes.Room && TreatsManager.Instance.GivingAllTreats)
 		{
 			inventoryPanel.KittieCount.gameObject.SetActive(true);
-			inventoryPanel.KittieCountText.text = string.Format(CountFormat, currentRoom.RoomKitties.KittiesInRoom.Count, (currentRoom.RoomKitties.TotalNumberOfCats + (int) currentRoom.AdditionalNumberOfCats.Value));
+			inventoryPanel.KittieCountText.text = string.Format(CountFormat, currentRoom.RoomKitties.KittiesInRoom.Count, (currentRoom.RoomKitties.TotalNumberOfCats + currentRoom.AdditionalNumberOfCats.Value));
 		}
 	}
 

@@ -315,7 +315,7 @@ public class ItemManager : Singleton<ItemManager>
     {
         if (showUnlockPanel)
         {
-            UnlockSpecialPanel unlockPanel = (UnlockSpecialPanel)Instantiate(Singleton<PanelManager>.Instance.GetPanel<UnlockSpecialPanel>(), Singleton<PanelManager>.Instance.ScalarParent);
+            UnlockSpecialPanel unlockPanel = Instantiate(Singleton<PanelManager>.Instance.GetPanel<UnlockSpecialPanel>(), Singleton<PanelManager>.Instance.ScalarParent);
             if (unlockPanel != null)
             {
                 // The panel records the ownership itself.

@@ -618,7 +618,7 @@ public abstract class KittyQuest : IQuest
                             {
                                 foreach (var furnitureItem in room.RoomFurniture.LoadedItems)
                                 {
-                                    availableItems.Add((ShopItem)furnitureItem.Data);
+                                    availableItems.Add(furnitureItem.Data);
                                 }
                             }
                         }
