@@ -874,12 +874,11 @@ public class HUDPanel : Panel
 	{
 		int currentXP = PlayerLevel.Instance.XP.Value;
 		int pointsNeeded = PlayerLevel.Instance.DataForLevel(PlayerLevel.Instance.Level).Value.pointsNeeded;
-		XPProgress result = new XPProgress
+		return new XPProgress
 		{
 			currentXP = currentXP,
 			totalXP = pointsNeeded
 		};
-		return result;
 	}
 
 	/// <summary>

@@ -198,8 +198,7 @@ public class InventoryCatCollectionPanel : InventoryShopBasePanel
 	{
 		get
 		{
-			PlayerKitties instance = PlayerKitties.Instance;
-			return instance.GetCatTraits(new List<PlayerKitties.CatTraits> { PlayerKitties.CatTraits.Gender });
+			return PlayerKitties.Instance.GetCatTraits(new List<PlayerKitties.CatTraits> { PlayerKitties.CatTraits.Gender });
 		}
 	}
 
