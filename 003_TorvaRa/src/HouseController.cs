@@ -241,9 +241,7 @@ public class HouseController : MonoBehaviour
 			return;
 		}
 
-		string gift_box_progress = TorvaRa.MKPlayerPrefs.GetString(key, string.Empty);
-		// Only the first element of the stored array is used as the saved progress. The raw string
-		// read just above is not used in the comparison.
+		// Only the first element of the stored array is used as the saved progress.
 		GiftBoxData effectiveProgress = JsonHelper.FromMKNetJson<GiftBoxData>(key, null)[0];
 
 		GiftBoxData calculatedProgress = new GiftBoxData()

@@ -1077,7 +1077,7 @@ public class KittyController : MonoBehaviour
     {
         if (TreatsManager.Instance.HeartParticles != null)
         {
-            ParticleSystem particleObject = TreatsManager.Instance.GenerateParticleEffect(TreatsManager.Instance.HeartParticles, transform);
+            TreatsManager.Instance.GenerateParticleEffect(TreatsManager.Instance.HeartParticles, transform);
         }
     }
     #endregion
@@ -1406,9 +1406,6 @@ public class KittyController : MonoBehaviour
     /// </summary>
     private int AdjustedKittyMultiplier(int amount, Multiplier multiplierType)
     {
-        var hasTreat = Attributes.IsTreatComplete();
-        var hasHat = Attributes.IsHatComplete();
-
         if (Attributes.rarity == KittyController.Rarity.Common)
         {
             switch (multiplierType)
