@@ -745,8 +745,6 @@ public class FurnitureItem : MonoBehaviour, IDragHandler
         renderer.materials[materialIndex].DOComplete();
         // Using the renderer's own material instance keeps the shader swap and fade from changing
         // the shared material asset.
-        Material mat = renderer.materials[materialIndex];
-        renderer.materials[materialIndex] = mat;
         renderer.materials[materialIndex].shader = Shader.Find("KittyKeeper/Colour Change + Specular Transparent");
         renderer.materials[materialIndex].SetFloat("_Transparency", 1);
         renderer.materials[materialIndex].DOFloat(0.3f, "_Transparency", 0.6f);
@@ -754,8 +752,6 @@ public class FurnitureItem : MonoBehaviour, IDragHandler
 
     public void TweenToTransparentFurniturePlacement(Renderer renderer, int materialIndex)
     {
-        Material mat = renderer.materials[materialIndex];
-        renderer.materials[materialIndex] = mat;
         renderer.materials[materialIndex].shader = Shader.Find("KittyKeeper/Colour Change + Specular Transparent");
         renderer.materials[materialIndex].SetFloat("_Transparency", 1);
         renderer.materials[materialIndex].DOFloat(0.5f, "_Transparency", 0.6f);
@@ -772,8 +768,6 @@ public class FurnitureItem : MonoBehaviour, IDragHandler
         // the transparent shader is still active while transparency rises to 1.
         renderer.materials[materialIndex].DOFloat(1, "_Transparency", 0.2f).OnComplete(() =>
         {
-            Material mat = renderer.materials[materialIndex];
-            renderer.materials[materialIndex] = mat;
             renderer.materials[materialIndex].shader = Shader.Find("KittyKeeper/Colour Change + Specular Outline");
             renderer.materials[materialIndex].renderQueue = 3000;
         });
