@@ -120,7 +120,7 @@ public class GiftBoxProgressBar : MonoBehaviour
 	/// </summary>
 	/// <param name="screenPos"></param>
 	/// <param name="particleCount"></param>
-	private void SpawnParticleStorm(Vector3 screenPos, int particleCount = 32)
+	private void SpawnParticleStorm(Vector3 screenPos, int particleCount = ParticleStorms.SmallCount)
 	{
 		switch (giftBoxProgress.gift) 
 		{

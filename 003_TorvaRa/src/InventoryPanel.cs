@@ -125,7 +125,7 @@ public class InventoryPanel : InventoryShopBasePanel {
         if (treat != null) {
             // The particle burst is only played when the treat exists in the player's data,
             // matching the granted reward.
-            ParticleStorms.Instance.SpawnTreatsStorm(watchAdButton.GetScreenSpace(), 32, TreatsManager.Instance.GetTreatWithName(treat.name));
+            ParticleStorms.Instance.SpawnTreatsStorm(watchAdButton.GetScreenSpace(), ParticleStorms.SmallCount, TreatsManager.Instance.GetTreatWithName(treat.name));
         }
         Refresh();
     }
