@@ -435,7 +435,7 @@ public class CatSelectionPanel : Panel
         {
             return;
         }
-        ExplorationQuestFactory.ExplorationQuest quest = BetterSingleton<KittyQuestManager>.Instance.Quests.GetQuest(1) as ExplorationQuestFactory.ExplorationQuest;
+        ExplorationQuestFactory.ExplorationQuest quest = BetterSingleton<KittyQuestManager>.Instance.Quests.GetQuest(KittyQuestManager.CHARACTER_QUEST_SLOT) as ExplorationQuestFactory.ExplorationQuest;
         if (quest == null)
         {
             return;

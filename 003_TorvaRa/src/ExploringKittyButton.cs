@@ -156,7 +156,7 @@ public class ExploringKittyButton : KittyButton
         {
             // Only the quest stored under id 1 is checked; the badge shows when it is an
             // exploration quest from a character that tracks this cat.
-            TorvaRa.Quests.IQuest quest = KittyQuestManager.Instance.Quests.GetQuest(1);
+            TorvaRa.Quests.IQuest quest = KittyQuestManager.Instance.Quests.GetQuest(StoryChainController.QUEST_ID);
             if (quest != null)
             {
                 ExplorationQuestFactory.ExplorationQuest explorationQuest = quest as ExplorationQuestFactory.ExplorationQuest;
