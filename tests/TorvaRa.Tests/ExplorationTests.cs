@@ -523,18 +523,12 @@ namespace TorvaRa.Tests
         {
             BuildHome();
             BuildMap();
-            InventoryCatCollectionPanel collection = Make<InventoryCatCollectionPanel>(PanelManager.Instance.transform, null, panel =>
+            InventoryCatCollectionPanel collection = CatCollectionPanel(panel =>
             {
-                InventoryPanelCatCollectionContainer cats = Asset<InventoryPanelCatCollectionContainer>("Cats", "{}");
-                Set(cats, "cellPrefab", Make<InventoryCatCollectionCell>(panel.transform, null, cell => cell.gameObject.AddComponent<RectTransform>(), false).gameObject);
-                Set(panel, "containers", new List<InventoryShopPanelCategoryContainer> { cats });
-                Set(panel, "categoryButtons", new List<InventoryShopPanelCategoryButton> { Make<InventoryShopPanelCategoryButton>(panel.transform) });
-                Set(panel, "subCategoryButtonPrefab", Make<InventoryShopPanelSubCategoryButton>(panel.transform, active: false).gameObject);
-                JsonUtility.FromJsonOverwrite("{\"cellsPerPage\":12}", panel.ScrollViewPagination);
                 Set(panel, "profilePrefab", Make<ProfileCell>(panel.transform, active: false));
                 Get<Component>(panel, "cardPanel").gameObject.AddComponent<Animator>();
                 panel.LevelProgress.gameObject.AddComponent<Animator>();
-            }, false);
+            });
             int xp = kitty.levelXP;
 
             // A small chest is opened: its card comes with extra copies, and a tap on the cards
@@ -562,12 +556,10 @@ namespace TorvaRa.Tests
             NoExceptions();
         }
 
-        [Fact]
-        public void TheAssignCardPanelOpenedFromTheHudWithNoCardChosenListsNoCats()
+        // The cat collection panel with one container of cat cells, its category and tab buttons.
+        private static InventoryCatCollectionPanel CatCollectionPanel(Action<InventoryCatCollectionPanel> setup)
         {
-            BuildHome();
-            BuildMap();
-            InventoryCatCollectionPanel collection = Make<InventoryCatCollectionPanel>(PanelManager.Instance.transform, null, panel =>
+            return Make<InventoryCatCollectionPanel>(PanelManager.Instance.transform, null, panel =>
             {
                 InventoryPanelCatCollectionContainer cats = Asset<InventoryPanelCatCollectionContainer>("Cats", "{}");
                 Set(cats, "cellPrefab", Make<InventoryCatCollectionCell>(panel.transform, null, cell => cell.gameObject.AddComponent<RectTransform>(), false).gameObject);
@@ -575,7 +567,16 @@ namespace TorvaRa.Tests
                 Set(panel, "categoryButtons", new List<InventoryShopPanelCategoryButton> { Make<InventoryShopPanelCategoryButton>(panel.transform) });
                 Set(panel, "subCategoryButtonPrefab", Make<InventoryShopPanelSubCategoryButton>(panel.transform, active: false).gameObject);
                 JsonUtility.FromJsonOverwrite("{\"cellsPerPage\":12}", panel.ScrollViewPagination);
+                setup(panel);
             }, false);
+        }
+
+        [Fact]
+        public void TheAssignCardPanelOpenedFromTheHudWithNoCardChosenListsNoCats()
+        {
+            BuildHome();
+            BuildMap();
+            InventoryCatCollectionPanel collection = CatCollectionPanel(panel => { });
 
             PanelManager.Instance.GetPanel<HUDPanel>().ShowInventoryCatCollectionAssignCardPanel();
             StandInPlayer.RunFor(0.5f);
