@@ -124,7 +124,7 @@ public class GameLoopPanel : Panel
 
         if (loopItemText != null)
         {
-            loopItemText.text = gameLoopItem.description;
+            loopItemText.text = gameLoopItem.Description;
         }
     }
 
