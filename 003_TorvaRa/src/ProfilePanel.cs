@@ -233,27 +233,19 @@ public class ProfilePanel : Panel
                 return;
             }
             
-            // On failure, the message's delegate adds placeCatCost coins back when it fires.
+            // Coins are spent only after a room with space is confirmed.
+            if (!manager.HasAvailableRoom)
+            {
+                MKLog.Log("No Room!", "red");
+                return;
+            }
+            
+            // A failed spend takes nothing, so there is nothing to give back.
             if (!BetterSingleton<PlayerCurrency>.Instance.SpendCoins(placeCatCost,
                 PlayerCurrency.SpendTypes.PlaceCat, string.Empty, string.Empty))
             {
                 MKLog.Log("cant afford.", "red");
-                var panel = MessagePanel.ShowMessage(MessagePanel.MessageType.CatLimitReached);
-                if (panel != null)
-                {
-                    panel.SetMessageDelegate(() =>
-                    {
-                        BetterSingleton<PlayerCurrency>.Instance.AddCoins(placeCatCost, PlayerCurrency.CurrencyTypes.Soft, "PlaceCatCancelledRefund");
-                    });
-                }
-                return;
-            }
-            
-            // Coins have already been spent at this point, and they are not returned when there is
-            // no room.
-            if (!manager.HasAvailableRoom)
-            {
-                MKLog.Log("No Room!", "red");
+                MessagePanel.ShowMessage(MessagePanel.MessageType.CatLimitReached);
                 return;
             }
             
