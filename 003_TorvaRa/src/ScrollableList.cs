@@ -13,7 +13,7 @@ public class ScrollableList<T, U> : MonoBehaviour where T : Object
     [SerializeField]
     private Transform contentParent;
 
-    protected delegate void ConfigurationDelegate(U item);
+    protected delegate void ConfigurationDelegate(T cell, U item);
 
     protected List<T> cells;
     protected ConfigurationDelegate configurationDelegate;
@@ -51,9 +51,7 @@ public class ScrollableList<T, U> : MonoBehaviour where T : Object
 
             if (cell != null && configurationDelegate != null)
             {
-                // Only the item is passed to the delegate, not the new cell, so it cannot tell
-                // which cell it is setting up.
-                configurationDelegate(item);
+                configurationDelegate(cell, item);
             }
 
             cells.Add(cell);
