@@ -67,10 +67,8 @@ public class TreatsPanel : Panel
         {
             t.amount += amount;
             PlayerTreats.Instance.SaveTreats();
+            ParticleStorms.Instance.SpawnTreatsStorm(watchAdButton.GetScreenSpace(), ParticleStorms.SmallCount, TreatsManager.Instance.GetTreatWithName(t.name));
         }
-
-        // t is dereferenced here even when GetTreat returned null above.
-        ParticleStorms.Instance.SpawnTreatsStorm(watchAdButton.GetScreenSpace(), ParticleStorms.SmallCount, TreatsManager.Instance.GetTreatWithName(t.name));
 
         //Update treats cells
         foreach (TreatsCell c in cells)
@@ -216,8 +214,9 @@ public class TreatsPanel : Panel
                 // it does not depend on this panel staying active.
                 MasterCamera.Instance.StartCoroutine(SetCamNode(room));
 
-                // SelectCat runs at once and reads HouseController's current room, so it sees the
-                // room that is current before the deferred camera switch.
+                // SelectCat runs at once and reads HouseController's current room, so the chosen
+                // room is made current before the deferred camera switch.
+                HouseController.Instance.CurrentRoom = room;
                 SelectCat(treat);
             },
             () =>
