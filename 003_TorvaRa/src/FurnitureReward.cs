@@ -108,12 +108,11 @@ public class FurnitureReward : BaseReward
                     else
                         unlockSpecialPanelInstance.ConfigureShopItem(shopItem, true, false, false, false, HouseController.Instance.FtuReadyToRenovateFY02);
                     
-                    unlockSpecialPanelInstance.Show();
-                    // Called after Show, so it takes effect on the panel's next show.
                     if (ForceAddFurnitureToHouse == true)
                     {
                         unlockSpecialPanelInstance.ForceAddToHouseNextShow();   
                     }
+                    unlockSpecialPanelInstance.Show();
                 }
             }
         }
