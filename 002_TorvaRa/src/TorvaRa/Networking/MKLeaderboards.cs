@@ -310,7 +310,8 @@ namespace TorvaRa.Networking
                 });
         }
         /// <summary>
-        /// Receives the parsed global leaderboard, or null when the body could not be deserialized.
+        /// Receives the parsed global leaderboard, or null when the request failed or the body could not
+        /// be deserialized.
         /// </summary>
         public delegate void GlobalLeaderboardDelegate(GlobalLeaderboardResponse leaderboardData);
         /// <summary>
@@ -333,6 +334,7 @@ namespace TorvaRa.Networking
                     if (response.IsError)
                     {
                         MKNetLog.Error("Error obtaining global leaderboard data: " + response.error, MKNetLogSettings.Instance.Leaderboards);
+                        callback(null);
                     }
                     else
                     {
