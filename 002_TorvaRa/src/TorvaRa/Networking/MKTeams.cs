@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using UnityEngine;
 using System;
+using System.Globalization;
 using TorvaRa.Networking.Teams;
 using TorvaRa.Networking.UserIdentification;
 using TorvaRa.Networking.UserData;
@@ -223,7 +224,8 @@ namespace TorvaRa.Networking
             if (MKUserID.CurrentUser == null)
             {
                 MKNetLog.Error("Unable to perform this team request when CurrentUser is null.", MKNetLogSettings.Instance.Teams);
-                callback(null);
+                if (callback != null)
+                    callback(null);
                 return;
             }
 
@@ -316,7 +318,7 @@ namespace TorvaRa.Networking
 
         public static void SetTeamValue( string category, string key, float value)
         {
-            SetTeamValue(category, key, value.ToString(), ValueTypes.Float);
+            SetTeamValue(category, key, value.ToString(CultureInfo.InvariantCulture), ValueTypes.Float);
         }
 
         public static void SetTeamValue( string category, string key, string value)
