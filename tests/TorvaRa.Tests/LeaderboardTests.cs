@@ -36,14 +36,16 @@ namespace TorvaRa.Tests
         }
 
         [Fact]
-        public void GlobalLeaderboardIsFoundByName()
+        public void GlobalLeaderboardIsFoundByNameAndAnUnknownNameCallsBackWithNull()
         {
             LogIn();
             GlobalLeaderboardResponse board = null;
+            bool missingAnswered = false;
 
             MKLeaderboards.GetGlobalLeaderboard("Fish Catchers", "fr_FR", found => board = found);
+            MKLeaderboards.GetGlobalLeaderboard("No Such Board", "fr_FR", found => missingAnswered = found == null);
 
-            Wait(() => board != null);
+            Wait(() => board != null && missingAnswered);
         }
 
         [Fact]

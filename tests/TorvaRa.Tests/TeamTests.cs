@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
 using TorvaRa.Networking;
@@ -13,6 +14,9 @@ namespace TorvaRa.Tests
         [Fact]
         public void PlayerFindsJoinsAndLeavesATeam()
         {
+            // Before any log-in, asking for the team with no callback does nothing.
+            typeof(MKUserID).GetProperty(nameof(MKUserID.CurrentUser)).SetValue(null, null);
+            MKTeams.GetMyTeam(null, null);
             MKUser me = LogIn();
             OtherPlayer leader = OtherPlayer.Join(server);
             leader.Send("team", new MKRequestCreateTeam { teamName = "Night Prowlers", open = true });
@@ -48,7 +52,10 @@ namespace TorvaRa.Tests
             MKTeam team = null;
 
             MKTeams.SetTeamValue("pets", "count", 3);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             MKTeams.SetTeamValue("pets", "weight", 4.5f);
+            CultureInfo.CurrentCulture = culture;
             MKTeams.SetTeamValue("pets", "name", "Mochi");
             Wait(() => Backend.TeamOf(me.userId).teamData.strings.ContainsKey(me.userId + "_pets_name")
                 && Backend.TeamOf(me.userId).teamData.integers.Count == 1 && Backend.TeamOf(me.userId).teamData.floats.Count == 1);
