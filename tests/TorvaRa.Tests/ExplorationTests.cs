@@ -491,6 +491,29 @@ namespace TorvaRa.Tests
         }
 
         [Fact]
+        public void FurnitureForcedIntoTheHouseIsOfferedOnlyForTheHouseWhenTheCatReturns()
+        {
+            BuildHome();
+            BuildMap();
+            Make<PawManager>(managers.transform);
+            RewardScene.Add<UnlockSpecialPanel>(parent: PanelManager.Instance.transform).gameObject.SetActive(false);
+            ShopFurnitureItem sofa = Asset<ShopFurnitureItem>("Sofa", "{\"itemId\":\"sofa\"}");
+            ExplorationManager.Instance.ForceNextRewards(new List<BaseReward> { Make<RewardsManager>(managers.transform).GenerateFurnitureReward(sofa, true) });
+
+            luresPanel.ForceExplorationDuration = 0.005f;
+            luresPanel.Configure(new[] { kitty }, park);
+            luresPanel.OnExplore();
+            IconFor(kitty);
+            Assert.True(StandInPlayer.RunUntil(() => PanelManager.Instance.GetActivePanel() is ExplorationPanel, 5));
+            ((ExplorationPanel)PanelManager.Instance.GetActivePanel()).OnDone();
+
+            UnlockSpecialPanel found = Assert.IsType<UnlockSpecialPanel>(PanelManager.Instance.GetActivePanel());
+            Assert.False(Get<KittyButton>(found, "addToCollectionButton").Interactable);
+            Assert.True(Get<KittyButton>(found, "addToHouseButton").Pulsing);
+            NoExceptions();
+        }
+
+        [Fact]
         public void AChestFoundOnTheIslandOpensIntoCards()
         {
             MKPlayerPrefs.SetBool("Completed_Moment_Groups_MysteryIsland", true);
