@@ -64,6 +64,38 @@ namespace TorvaRa.Tests
         }
 
         [Fact]
+        public void VisitingCatKeptAtHomeIsPaidForAndNotGivenFreeCoinsWhenUnaffordable()
+        {
+            CatScene scene = CatScene.Build();
+            scene.Data.House.CostOfAddingCatsLevels1To11 = 100;
+            PlayerCurrency.Instance.AddCoins(150, PlayerCurrency.CurrencyTypes.Soft, "Test");
+            RoomSelectorPanel selector = scene.AddRoomSelector();
+            new GameObject("KittyQuestManager").AddComponent<KittyQuestManager>().enabled = false;
+            ProfilePanel profile = scene.Panels.GetPanel<ProfilePanel>();
+            CustomKittyAttributes kept = scene.Spawner.AddCat(true), refused = scene.Spawner.AddCat(true);
+            void KeepAtHome(CustomKittyAttributes visitor)
+            {
+                profile.ConfigureKitty(visitor, true);
+                profile.OnAddToHome();
+                // What a tap on the room does.
+                selector.SelectedRoom = scene.Room;
+                selector.OnConfirm();
+            }
+
+            KeepAtHome(kept);
+            Assert.Equal(50, PlayerCurrency.Instance.Coins.Value);
+            Assert.True(CatScene.SavedCats().Single(cat => cat.catId == kept.catId).placed);
+            Assert.True(scene.Room.RoomKitties.ContainsCat(kept.catId));
+
+            // Short of coins, the cat is not kept and dismissing the message pays nothing.
+            KeepAtHome(refused);
+            Assert.True(scene.Panels.IsPanelActive<MessagePanel>());
+            scene.Panels.GetPanel<MessagePanel>().OnConfirmPressed();
+            Assert.Equal(50, PlayerCurrency.Instance.Coins.Value);
+            Assert.False(refused.owned || refused.placed);
+        }
+
+        [Fact]
         public void CatsVisitWhenTheTimerRunsOutUnlessVisitsAreLocked()
         {
             CatScene scene = CatScene.Build();
@@ -236,6 +268,39 @@ namespace TorvaRa.Tests
             Assert.Equal(2f, saved.xpMultiplier);
             Assert.Equal(3f, saved.coinMultiplier);
             Assert.DoesNotContain(kitty, TreatsManager.Instance.KittiesWithoutTreats(scene.Room));
+        }
+
+        [Fact]
+        public void TreatChosenInTheTreatsPanelFromThePanCameraGoesToACatOfTheRoomPicked()
+        {
+            CatScene scene = CatScene.Build();
+            scene.AddTreat("Cookie", hours: 2, xpMultiplier: 2, coinMultiplier: 3);
+            PlayerTreats.Instance.LoadTreats();
+            Transform prefabs = scene.KittyPrefab.transform.parent;
+            CatScene.Set(scene.KittyPrefab.GetComponent<KittyController>(), "treatsMenuPrefab", CatScene.Wire(CatScene.Child("TreatsMenu", prefabs).AddComponent<TreatsMenu>()));
+            RoomManager bedroom = CatScene.Make<RoomManager>("R02", scene.Room.transform.parent, room =>
+            {
+                CatScene.Set(room, "roomNumber", "R02");
+                CatScene.Set(room, "groundMesh", CatScene.Child("Ground", room.transform).transform);
+            });
+            bedroom.RoomKitties.AdditionalNumberOfCats = new ObservablePrefInt("RoomManager_AdditionalNumberOfCats_R02", 0);
+            scene.House.RoomsRenovated.Add(bedroom);
+            KittyController kitty = scene.AddCatToRoom("Tom", bedroom);
+            RoomSelectorPanel selector = scene.AddRoomSelector();
+            new GameObject("PawManager").AddComponent<PawManager>();
+            TreatsPanel panel = CatScene.AddPanel<TreatsPanel>(scene.Panels.transform);
+            CatScene.Set(panel, "cellPrefab", CatScene.Wire(CatScene.Child("TreatsCell", prefabs).AddComponent<TreatsCell>()));
+            CatScene.Set(panel, "watchAdButton", CatScene.Child("WatchAd", panel.transform).AddComponent<WatchVideoCamera>());
+
+            // From the house view the player picks the cookie, then the bedroom, then Tom.
+            panel.Show();
+            panel.GetComponentInChildren<TreatsCell>().OnSelect();
+            selector.SelectedRoom = bedroom;
+            selector.OnConfirm();
+            Assert.Single(kitty.GetComponentsInChildren<TreatsMenu>()).OnTreat();
+
+            Assert.Equal("Cookie", CatScene.SavedCats().Single(cat => cat.catId == kitty.Attributes.catId).treatId);
+            Assert.Equal(4, PlayerTreats.Instance.GetTreat("Cookie").amount);
         }
 
         [Fact]
